@@ -1,0 +1,15 @@
+/*
+ * A MonoBehaviour whose Start and Update bodies are both empty.
+ */
+using UnityEngine;
+
+public class BgVideo : MonoBehaviour
+{
+	private void Start()
+	{
+	}
+
+	private void Update()
+	{
+	}
+}

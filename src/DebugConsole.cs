@@ -1,0 +1,103 @@
+/*
+ * Mirrors every Unity log message into an on-screen TextMeshPro list, with errors and exceptions
+ * in red. The Cancel button shows or hides the list, and Clear empties it while it is visible. The
+ * static Log goes through the most recently awakened instance, or falls back to plain Debug.Log
+ * when there is none.
+ */
+using System;
+using System.Collections.Generic;
+using TMPro;
+using UnityEngine;
+
+public class DebugConsole : MonoBehaviour
+{
+    private static DebugConsole _instance;
+    [SerializeField]
+    private Canvas _canvas;
+
+    [SerializeField]
+    private TMP_Text _text;
+
+    private List<string> _logItems = new List<string>();
+    
+    private void Awake()
+    {
+        _instance = this;
+        _canvas.enabled = false;
+        Application.logMessageReceived += LogCallback;
+    }
+
+    private void Update()
+    {
+        if (InputDeviceManager.Input.GetButtonDown(InputKeyMappingNames.Cancel))
+        {
+            _canvas.enabled = !_canvas.enabled;
+        }
+
+        if (_canvas.enabled && InputDeviceManager.Input.GetButtonDown(InputKeyMappingNames.Clear))
+        {
+	        _logItems.Clear();
+	        UpdateConsoleDisplay();
+        }
+    }
+
+    /// <summary>
+    /// Rebuilds the whole text, then drops the oldest entry and recurses while the rendered height
+    /// exceeds 1000, trimming from the top until the list fits.
+    /// </summary>
+    void UpdateConsoleDisplay()
+    {
+	    try
+	    {
+		    string temp = "";
+		    for (int i = 0; i < _logItems.Count; i++)
+		    {
+			    temp += _logItems[i] + "\n";
+		    }
+
+		    _text.text = temp;
+		    _text.ForceMeshUpdate();
+
+		    if (_logItems.Count > 0)
+		    {
+			    if (_text.textBounds.size.y > 1000)
+			    {
+				    _logItems.RemoveAt(0);
+				    UpdateConsoleDisplay();
+			    }
+		    }
+	    }
+	    catch (Exception ex)
+	    {
+	    }
+    }
+
+    public void LogCallback(string condition, string stackTrace, LogType type)
+    {
+	    LogToConsole(condition, type);
+    }
+
+    void LogToConsole(string text, LogType type = LogType.Log)
+    {
+	    string color = "#FFFFFF";
+	    if (type == LogType.Error || type == LogType.Exception)
+	    {
+		    color = "#FF0000";
+	    }
+			
+	    // Each line opens its own color tag, which then applies up to the next line's tag.
+	    _logItems.Add($"<color={color}>" + text);
+	    UpdateConsoleDisplay();
+    }
+
+    public static void Log(string text)
+    {
+	    if (_instance != null)
+			_instance.LogToConsole(text);
+	    else
+	    {
+			Debug.Log(text);
+	    }
+	 
+    }
+}

@@ -1,0 +1,90 @@
+using UnityEngine;
+using UnityEngine.Networking;
+using System.Text;
+
+public class GoogleCloudTextToSpeech
+{
+    private static UnityWebRequest CreateApiRequest(string url, string method, System.Object body)
+    {
+        string data = null;
+        if (body is string)
+        {
+            data = (string)body;
+        }
+        else if (body != null)
+        {
+            data = JsonUtility.ToJson(body);
+        }
+        Debug.Log(data);
+        UnityWebRequest request = new UnityWebRequest
+        {
+            url = url,
+            method = method,
+            downloadHandler = new DownloadHandlerBuffer(),
+            uploadHandler = new UploadHandlerRaw(string.IsNullOrEmpty(data) ? null : Encoding.UTF8.GetBytes(data))
+        };
+        request.SetRequestHeader("Accept", "application/json");
+        request.SetRequestHeader("Content-Type", "application/json");
+        request.timeout = 60;
+        return request;
+    }
+
+    [System.Serializable]
+    public class AudioResponse
+    {
+        public string audioContent;
+    }
+
+    [System.Serializable]
+    private class GoogleCloudTextToSpeechInput
+    {
+        public string text;
+    }
+
+    [System.Serializable]
+    private class GoogleCloudTextToSpeechAudioConfig
+    {
+        public string audioEncoding = "LINEAR16";
+    }
+
+    [System.Serializable]
+    private class GoogleCloudTextToSpeechVoice
+    {
+        public GoogleCloudTextToSpeechVoice(bool maleGender)
+        {
+            name = maleGender ? "en-US-Standard-D" : "en-US-Standard-C";
+            ssmlGender = maleGender ? "MALE" : "FEMALE";
+        }
+
+        public string name;
+        public string ssmlGender;
+        public string languageCode = "en-US";
+    }
+
+    [System.Serializable]
+    private class GoogleCloudTextToSpeechRequestData
+    {
+        public GoogleCloudTextToSpeechInput input;
+        public GoogleCloudTextToSpeechVoice voice;
+        public GoogleCloudTextToSpeechAudioConfig audioConfig;
+
+        public GoogleCloudTextToSpeechRequestData(string text, bool maleGender)
+        {
+            input = new GoogleCloudTextToSpeechInput { text = text };
+            voice = new GoogleCloudTextToSpeechVoice(maleGender);
+            audioConfig = new GoogleCloudTextToSpeechAudioConfig();
+        }
+    }
+
+    public static UnityWebRequest GetTTs(string text, bool maleGender)
+    {
+        GoogleCloudTextToSpeechRequestData data = new GoogleCloudTextToSpeechRequestData(text, maleGender);
+        return CreateApiRequest("https://texttospeech.googleapis.com/v1/text:synthesize?key=YOUR_GOOGLE_API_KEY", "POST", data);
+    }
+
+    public static string GetAudio(UnityWebRequest request)
+    {
+        AudioResponse response = (JsonUtility.FromJson<AudioResponse>(request.downloadHandler.text));
+        return response.audioContent;
+    }
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Reports through CanPause whether pausing is currently allowed.
+/// </summary>
+public interface ICanPauseChecker
+{
+    bool CanPause();
+}

@@ -1,0 +1,25 @@
+using UnityEngine;
+
+public static class JsonHelper {
+    [System.Serializable]
+    private class Wrapper<T> {
+        public T[] Items;
+    }
+ 
+    public static T[] FromJson<T>(string json) {
+        Wrapper<T> wrapper = JsonUtility.FromJson<Wrapper<T>> (json);
+        return wrapper.Items;
+    }
+ 
+    public static string ToJson<T>(T[] array) {
+        Wrapper<T> wrapper = new Wrapper<T> ();
+        wrapper.Items = array;
+        return JsonUtility.ToJson (wrapper);
+    }
+ 
+    public static string ToJson<T>(T[] array, bool prettyPrint) {
+        Wrapper<T> wrapper = new Wrapper<T> ();
+        wrapper.Items = array;
+        return JsonUtility.ToJson (wrapper, prettyPrint);
+    }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class LocalPlayWebMenuConnecting : MonoBehaviour {
+	private void Awake() {
+		DontDestroyOnLoad(this);
+	}
+}

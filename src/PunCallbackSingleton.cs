@@ -1,0 +1,6 @@
+using Photon.Pun;
+
+public abstract class PunCallbackSingleton<T> : MonoBehaviourPunCallbacks where T : MonoBehaviourPunCallbacks
+{
+    public static T instance;
+}

@@ -1,0 +1,19 @@
+using TMPro;
+using UnityEngine;
+
+public class TestTwitchDisconnect : MonoBehaviour
+{
+    [SerializeField] private TMP_InputField _input;
+
+    // Use this for initialization
+    void Awake()
+    {
+        Singleton<TwitchManager>.Instance.ConnectToChannel();
+    }
+
+    public void OnClick()
+    {
+        var text = _input.text;
+        Singleton<TwitchManager>.Instance.SendMessage(text);
+    }
+}
