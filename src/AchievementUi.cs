@@ -7,6 +7,7 @@
  * finishes.
  */
 using System;
+using Action = RewiredActions;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

@@ -36,7 +36,7 @@ public class CloudTtsTest : MonoBehaviour
         {
             Debug.Log(++count);
 
-            yield return WtdTtsManager.Instance.SpeakAndWait(text + " " + count, language: "en-US");
+            yield return WtdTtsManager.Instance.SpeakAndWait(text + " " + count, languageCode: "en-US");
         }
     }
 }

@@ -132,6 +132,22 @@ public class CreditsCast : CreditsPage
     };
 
     /// <summary>
+    /// One line per entry in the given order: the player's name in the names column and the role
+    /// from GenerateTitles beside it.
+    /// </summary>
+    public void UpdateDisplay(List<LeaderboardEntry> entries, bool displayingScores)
+    {
+        List<string> titles = GenerateTitles(entries.Count, displayingScores);
+        _namesText.text = "";
+        _rolesText.text = "";
+        for (int i = 0; i < entries.Count; i++)
+        {
+            _namesText.text += entries[i].player.name + "\n";
+            _rolesText.text += titles[i] + "\n";
+        }
+    }
+
+    /// <summary>
     /// Starts beyond the list length, so the first draw wraps to 0 and shuffles before any role is
     /// used.
     /// </summary>

@@ -45,15 +45,17 @@ public class GoogleCloudTextToSpeech
     private class GoogleCloudTextToSpeechAudioConfig
     {
         public string audioEncoding = "LINEAR16";
+        public int sampleRateHertz;
     }
 
     [System.Serializable]
     private class GoogleCloudTextToSpeechVoice
     {
-        public GoogleCloudTextToSpeechVoice(bool maleGender)
+        public GoogleCloudTextToSpeechVoice(bool maleGender, string languageCode)
         {
-            name = maleGender ? "en-US-Standard-D" : "en-US-Standard-C";
+            name = languageCode != "en-US" ? "" : maleGender ? "en-US-Standard-D" : "en-US-Standard-C";
             ssmlGender = maleGender ? "MALE" : "FEMALE";
+            this.languageCode = languageCode;
         }
 
         public string name;
@@ -68,18 +70,23 @@ public class GoogleCloudTextToSpeech
         public GoogleCloudTextToSpeechVoice voice;
         public GoogleCloudTextToSpeechAudioConfig audioConfig;
 
-        public GoogleCloudTextToSpeechRequestData(string text, bool maleGender)
+        public GoogleCloudTextToSpeechRequestData(string text, bool maleGender, string languageCode, int sampleRateHertz)
         {
             input = new GoogleCloudTextToSpeechInput { text = text };
-            voice = new GoogleCloudTextToSpeechVoice(maleGender);
-            audioConfig = new GoogleCloudTextToSpeechAudioConfig();
+            voice = new GoogleCloudTextToSpeechVoice(maleGender, languageCode);
+            audioConfig = new GoogleCloudTextToSpeechAudioConfig { sampleRateHertz = sampleRateHertz };
         }
     }
 
-    public static UnityWebRequest GetTTs(string text, bool maleGender)
+    public static UnityWebRequest GetTTs(string text, bool maleGender, string languageCode = "en-US", int sampleRateHertz = 0)
     {
-        GoogleCloudTextToSpeechRequestData data = new GoogleCloudTextToSpeechRequestData(text, maleGender);
+        GoogleCloudTextToSpeechRequestData data = new GoogleCloudTextToSpeechRequestData(text, maleGender, languageCode, sampleRateHertz);
         return CreateApiRequest("https://texttospeech.googleapis.com/v1/text:synthesize?key=YOUR_GOOGLE_API_KEY", "POST", data);
+    }
+
+    public static UnityWebRequest GetVoices()
+    {
+        return CreateApiRequest("https://texttospeech.googleapis.com/v1/voices?key=YOUR_GOOGLE_API_KEY", "GET", null);
     }
 
     public static string GetAudio(UnityWebRequest request)

@@ -33,7 +33,7 @@ public interface IVideoPlayerWrapper
     /// <summary>
     /// Readiness is signaled through the callback, or IsPrepared can be polled instead.
     /// </summary>
-    void Prepare(VideoPrepareCompleteCallback prepareCompleteCallback);
+    void Prepare(VideoPrepareCompleteCallback prepareCompleteCallback = null);
     void SetLoopPointReachedCallback(VideoLoopPointReachedCallback loopPointReachedCallback);
     bool IsPrepared();
     bool IsPlaying();

@@ -11,7 +11,7 @@ using Hashtable = ExitGames.Client.Photon.Hashtable;
 using ReceiverGroup = Photon.Realtime.ReceiverGroup;
 
 [Serializable]
-public class TwitchUserData
+public class TwitchUserDetailList
 {
     public TwitchUserDetailData[] data;
 }
@@ -955,7 +955,7 @@ public partial class LocalPlayWebGameManager : PunCallbackSingleton<LocalPlayWeb
 
         try
         {
-            var result = JsonUtility.FromJson<TwitchUserData>(www.text);
+            var result = JsonUtility.FromJson<TwitchUserDetailList>(www.text);
             var displayName = result.data[0].display_name;
             if (displayName.Length > 10)
             {

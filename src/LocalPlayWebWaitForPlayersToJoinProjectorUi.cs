@@ -434,7 +434,7 @@ public class LocalPlayWebWaitForPlayersToJoinProjectorUi : ILocalPlayWebWaitForP
                         string cleanUpName = player.NickName;
 
                         SaveDataGameSettings saveDataGameSettings = SaveDataManager.Instance.GetGameSettings();
-                        bool badNameFound = (saveDataGameSettings.badWordFilter && !saveDataGameSettings.requireTwitchLogin) && BWFManager.Instance.GetAll(cleanUpName).Count > 0;
+                        bool badNameFound = (saveDataGameSettings.profanityFilterType.UseBadWordFilter() && !saveDataGameSettings.requireTwitchLogin) && BWFManager.Instance.GetAll(cleanUpName).Count > 0;
                         if (badNameFound) {
                             cleanUpName = CENSORED_NAME_REPLACEMENTS[Random.Range(0, CENSORED_NAME_REPLACEMENTS.Length)];
                         } else {

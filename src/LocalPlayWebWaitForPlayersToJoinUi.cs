@@ -203,7 +203,7 @@ public class LocalPlayWebWaitForPlayersToJoinUi : ILocalPlayWebWaitForPlayersToJ
 				continue;
 
 			var name = player.NickName;
-			var isBad = SaveDataManager.Instance.GetGameSettings().badWordFilter && Crosstales.Common.Util.Singleton<BWFManager>.Instance.GetAll(name, ManagerMask.BadWord).Count > 0;
+			var isBad = SaveDataManager.Instance.GetGameSettings().profanityFilterType.UseBadWordFilter() && Crosstales.Common.Util.Singleton<BWFManager>.Instance.GetAll(name, ManagerMask.BadWord).Count > 0;
 			if (isBad)
 			{
 				name = CENSORED_NAME_REPLACEMENTS[Random.Range(0, CENSORED_NAME_REPLACEMENTS.Length)];

@@ -57,7 +57,7 @@ public abstract class MenuOption : MonoBehaviour, IPointerEnterHandler
         }
     }
 
-    public virtual void UpdateDisplay(bool isSelected)
+    public virtual void UpdateDisplay(bool isSelected = false)
     {
         StoreComponents();
         for (int i = 0; i < _text.Length; i++)

@@ -10,4 +10,7 @@ public enum ModerationEventType
     ValidLogin = 4,
     ApprovalSubmitted = 6,
     InputTimeExpired = 7,
+    ModeratorKicked = InvalidPassword,
+    AlreadyHasModerator = ModExists,
+    ModeratorApproved = ValidLogin,
 }

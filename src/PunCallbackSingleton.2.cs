@@ -2,9 +2,8 @@ using UnityEngine;
 using Photon;
 using Photon.Pun;
 
-public class PunCallbackSingleton<T> : MonoBehaviourPunCallbacks where T : MonoBehaviour {
+public partial class PunCallbackSingleton<T> : MonoBehaviourPunCallbacks where T : MonoBehaviourPunCallbacks {
 
-    protected static T instance;
 
     private static T FindInstance() {
         return (T)FindObjectOfType(typeof(T));

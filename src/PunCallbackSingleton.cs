@@ -1,6 +1,6 @@
 using Photon.Pun;
 
-public abstract class PunCallbackSingleton<T> : MonoBehaviourPunCallbacks where T : MonoBehaviourPunCallbacks
+public abstract partial class PunCallbackSingleton<T> : MonoBehaviourPunCallbacks where T : MonoBehaviourPunCallbacks
 {
     public static T instance;
 }

@@ -176,7 +176,7 @@ public class RoundResultsCard : MonoBehaviour
         if (_entry.currentRoundScore > 0)
         {
             yield return Yielders.Get(0.1f);
-            if (featuredCardType == RoundResultsUi.FeaturedCardType.HighestScore)
+            if (featuredCardType == RoundResultsUi.FeaturedCardType.TopEntry)
             {
                 yield return StartCoroutine(AudioManager.Instance.PlayAudioClipAndWait(AudioManager.Instance.GetPositiveResultsClip()));
             }

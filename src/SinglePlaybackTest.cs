@@ -68,7 +68,7 @@ public class SinglePlaybackTest : MonoBehaviour
             null,
             960,
             540,
-            playAudio: false,
+            playWhenPrepared: false,
             VideoAspectRatio.FitInside
         );
 

@@ -435,6 +435,7 @@ public class SubtitleBlock
     public double Length { get; }
     public double From { get; }
     public double To { get; }
+    public double EndTime => To;
     public string Text { get; }
     public string Speaker { get; }
     public bool IsForDub { get; }

@@ -104,7 +104,7 @@ public class Utils : MonoBehaviour {
         return ids;
     }
 
-    public static (float, float?) GetMovieDubStartAndEndTimes(string movieName) {
+    public static (float startTime, float? endTime) GetMovieDubStartAndEndTimes(string movieName) {
         ClipInfo info = GetClipInfo(movieName);
         return (info.startTime, info.endTime);
     }

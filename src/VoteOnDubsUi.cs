@@ -112,7 +112,7 @@ public class VoteOnDubsUi : MonoBehaviour
         // Any previous player is disposed before a new one is built for this movie at 960x540, fit
         // inside.
         _videoPlayer?.Dispose();
-        _videoPlayer = VideoPlayerHelper.SetupVideoPlayer(gameObject, _movie, null, 960, 540, false, videoAspectRatio: UnityEngine.Video.VideoAspectRatio.FitInside);
+        _videoPlayer = VideoPlayerHelper.SetupVideoPlayer(gameObject, _movie, null, 960, 540, false, aspectRatio: UnityEngine.Video.VideoAspectRatio.FitInside);
         _videoPlayer.SetLoopPointReachedCallback(EndOfMovie);
         gameObject.SetActive(true);
 

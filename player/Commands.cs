@@ -1,0 +1,98 @@
+// What a user does to the running game, shared by the start program and the tests: press controller actions, click
+// button handlers, type into input fields, act as the phones and the Twitch chat, read the texts on screen.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using Photon.Realtime;
+using TMPro;
+using TwitchChatConnect.Client;
+using UnityEngine;
+
+public static class Commands
+{
+	/// A controller action by its RewiredConsts.Action name (or number), down for one frame.
+	public static void Press(string action)
+	{
+		int id = int.TryParse(action, out var n) ? n
+			: (int)typeof(RewiredConsts.Action).GetField(action, BindingFlags.Public | BindingFlags.Static | BindingFlags.IgnoreCase)
+				.GetValue(null);
+		Rewired.ReInput.Press(id);
+	}
+
+	/// "Type.Method [argument]": invokes the handler on the live (active) object that has that component.
+	public static object Click(string text)
+	{
+		var parts = text.Split(' ', 2);
+		int dot = parts[0].LastIndexOf('.');
+		string typeName = parts[0].Substring(0, dot), methodName = parts[0].Substring(dot + 1);
+		var target = Engine.FindAll<MonoBehaviour>(false).FirstOrDefault(c => c.GetType().Name == typeName)
+			?? throw new ArgumentException("no live " + typeName);
+		var method = target.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
+			.First(m => m.Name == methodName && m.GetParameters().Length == (parts.Length > 1 ? 1 : 0));
+		var args = parts.Length > 1
+			? new[] { Convert.ChangeType(parts[1], method.GetParameters()[0].ParameterType, CultureInfo.InvariantCulture) }
+			: new object[0];
+		return method.Invoke(target, args);
+	}
+
+	/// "objectName text": types into the input field of the named live object, key by key as a keyboard does.
+	public static void Type(string text)
+	{
+		var parts = text.Split(' ', 2);
+		string value = parts.Length > 1 ? parts[1] : "";
+		var tmp = Engine.FindAll<TMP_InputField>(false).FirstOrDefault(f => f.gameObject.name == parts[0]);
+		if (tmp != null)
+		{
+			tmp.text = "";
+			var append = typeof(TMP_InputField).GetMethod("Append", BindingFlags.NonPublic | BindingFlags.Instance, new[] { typeof(string) });
+			append.Invoke(tmp, new object[] { value });
+			return;
+		}
+		var field = Engine.FindAll<UnityEngine.UI.InputField>(false).FirstOrDefault(f => f.gameObject.name == parts[0])
+			?? throw new ArgumentException("no input field " + parts[0]);
+		field.text = value;
+	}
+
+	public static RemotePlayer Join(string text)
+	{
+		var parts = text.Split(' ');
+		return PhotonServer.Join(null, parts[0], parts.Length > 1 ? parts[1] : "user-" + parts[0]);
+	}
+
+	public static RemotePlayer Phone(string nick)
+		=> PhotonServer.Phones.FirstOrDefault(p => p.Player.NickName == nick || p.UserId == nick)
+			?? throw new ArgumentException("no phone " + nick);
+
+	public static void Leave(string nick) => PhotonServer.Leave(Phone(nick));
+
+	/// "nick code content": the phone raises an event with that code and content (JSON text as the phones send it).
+	public static void Send(string text)
+	{
+		var parts = text.Split(' ', 3);
+		PhotonServer.SendEvent(Phone(parts[0]), byte.Parse(parts[1]), parts.Length > 2 ? parts[2] : null);
+	}
+
+	/// "user message": a line in the Twitch chat.
+	public static void Chat(string text)
+	{
+		var parts = text.Split(' ', 2);
+		TwitchChatClient.instance.Receive(parts[0], parts.Length > 1 ? parts[1] : "");
+	}
+
+	/// The texts of the active text components, in hierarchy order.
+	public static List<string> VisibleTexts()
+	{
+		var texts = new List<string>();
+		foreach (var t in Engine.FindAll<TMP_Text>(false))
+		{
+			if (t.enabled && !string.IsNullOrWhiteSpace(t.text)) texts.Add(t.text);
+		}
+		foreach (var t in Engine.FindAll<UnityEngine.UI.Text>(false))
+		{
+			if (t.enabled && !string.IsNullOrWhiteSpace(t.text)) texts.Add(t.text);
+		}
+		return texts;
+	}
+}

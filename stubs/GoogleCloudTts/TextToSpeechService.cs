@@ -1,0 +1,113 @@
+// Stand-in for the Google Cloud Text-to-Speech REST service (texttospeech.googleapis.com, v1), answered in process
+// through WebHosts: GET voices lists the espeak-ng voices (per language "<code>-Standard-C, -E, ..." female and
+// "-D, -F, ..." male); POST text:synthesize speaks input.text with espeak-ng and answers {"audioContent": base64}
+// as LINEAR16 (16-bit mono WAV with its 44-byte header) at audioConfig.sampleRateHertz (else 22050). Errors come
+// in the service's JSON error form.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Text;
+using System.Text.Encodings.Web;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using Crosstales.RTVoice.Model;
+using Crosstales.RTVoice.Model.Enum;
+using Crosstales.RTVoice.Tool;
+using UnityEngine.Networking;
+
+namespace GoogleCloudTts
+{
+	static class TextToSpeechService
+	{
+		static List<(string name, Voice voice)> catalogue;
+
+		[ModuleInitializer]
+		internal static void Register() => WebHosts.Register("texttospeech.googleapis.com", Handle);
+
+		static List<(string name, Voice voice)> Catalogue => catalogue ??= ESpeak.Voices.GroupBy(v => v.Culture).SelectMany(g =>
+			g.Where(v => v.Gender == Gender.FEMALE).Select((v, i) => (g.Key + "-Standard-" + (char)('C' + 2 * i), v))
+			.Concat(g.Where(v => v.Gender == Gender.MALE).Select((v, i) => (g.Key + "-Standard-" + (char)('D' + 2 * i), v)))).ToList();
+
+		static WebResponseData Handle(WebRequestData req)
+		{
+			var uri = new Uri(req.Url);
+			try
+			{
+				if (req.Method == "GET" && uri.AbsolutePath == "/v1/voices") return Voices(uri.Query);
+				if (req.Method == "POST" && uri.AbsolutePath == "/v1/text:synthesize") return Synthesize(JsonNode.Parse(req.Body ?? Array.Empty<byte>()));
+				return Error(404, "NOT_FOUND", "Method not found.");
+			}
+			catch (JsonException e) { return Error(400, "INVALID_ARGUMENT", "Invalid JSON payload received. " + e.Message); }
+		}
+
+		static WebResponseData Voices(string query)
+		{
+			string lang = query.TrimStart('?').Split('&').Select(Uri.UnescapeDataString).FirstOrDefault(p => p.StartsWith("languageCode="))?.Substring(13);
+			var voices = Catalogue.Where(c => string.IsNullOrEmpty(lang) || c.voice.Culture.Split('-')[0] == lang.Split('-')[0].ToLowerInvariant())
+				.Select(c => new JsonObject
+				{
+					["languageCodes"] = new JsonArray(c.voice.Culture), ["name"] = c.name,
+					["ssmlGender"] = c.voice.Gender.ToString(), ["naturalSampleRateHertz"] = ESpeak.SampleRate,
+				});
+			return Reply(200, new JsonObject { ["voices"] = new JsonArray(voices.ToArray<JsonNode>()) });
+		}
+
+		static WebResponseData Synthesize(JsonNode body)
+		{
+			string text = (string)body?["input"]?["text"], name = (string)body?["voice"]?["name"], lang = (string)body?["voice"]?["languageCode"];
+			string gender = (string)body?["voice"]?["ssmlGender"], encoding = (string)body?["audioConfig"]?["audioEncoding"];
+			int rate = (int)(body?["audioConfig"]?["sampleRateHertz"]?.GetValue<double>() ?? 0);
+			if (string.IsNullOrEmpty(text)) return Error(400, "INVALID_ARGUMENT", "Either `input.text` or `input.ssml` needs to be set.");
+			if (encoding != "LINEAR16") return Error(400, "INVALID_ARGUMENT", "Unsupported audio encoding: " + encoding);
+			if (string.IsNullOrEmpty(lang)) return Error(400, "INVALID_ARGUMENT", "Voice language code is required.");
+			Voice voice;
+			if (!string.IsNullOrEmpty(name))
+			{
+				voice = Catalogue.FirstOrDefault(c => c.name == name).voice;
+				if (voice == null) return Error(400, "INVALID_ARGUMENT", $"Voice '{name}' does not exist. Is it misspelled?");
+			}
+			else
+			{
+				var list = Crosstales.RTVoice.Util.Helper.ForCulture(ESpeak.Voices, lang);
+				voice = list.FirstOrDefault(v => v.Gender.ToString() == gender) ?? list.FirstOrDefault();
+				if (voice == null) return Error(400, "INVALID_ARGUMENT", $"Language code '{lang}' is not supported.");
+			}
+			string path = Path.Combine(Path.GetTempPath(), "gtts-" + Guid.NewGuid() + ".wav");
+			byte[] wav = ESpeak.Write(text, voice, 1, 1, 1, path) ? File.ReadAllBytes(path) : null;
+			File.Delete(path);
+			if (wav == null) return Error(500, "INTERNAL", "Synthesis failed.");
+			return Reply(200, new JsonObject { ["audioContent"] = Convert.ToBase64String(Linear16(wav, rate > 0 ? rate : ESpeak.SampleRate)) });
+		}
+
+		// espeak-ng's 16-bit mono samples, resampled linearly to rate, behind a canonical 44-byte WAV header.
+		static byte[] Linear16(byte[] wav, int rate)
+		{
+			int inRate = BitConverter.ToInt32(wav, 24), n = (wav.Length - 44) / 2, m = (int)((long)n * rate / inRate);
+			var ms = new MemoryStream();
+			var w = new BinaryWriter(ms);
+			w.Write(Encoding.ASCII.GetBytes("RIFF")); w.Write(36 + m * 2); w.Write(Encoding.ASCII.GetBytes("WAVEfmt "));
+			w.Write(16); w.Write((short)1); w.Write((short)1); w.Write(rate); w.Write(rate * 2); w.Write((short)2); w.Write((short)16);
+			w.Write(Encoding.ASCII.GetBytes("data")); w.Write(m * 2);
+			for (int i = 0; i < m; i++)
+			{
+				double x = (double)i * inRate / rate;
+				int k = (int)x;
+				short a = BitConverter.ToInt16(wav, 44 + k * 2), b = k + 1 < n ? BitConverter.ToInt16(wav, 46 + k * 2) : a;
+				w.Write((short)(a + (b - a) * (x - k)));
+			}
+			w.Flush();
+			return ms.ToArray();
+		}
+
+		static WebResponseData Reply(long code, JsonNode json) => new WebResponseData
+		{
+			Code = code, Body = Encoding.UTF8.GetBytes(json.ToJsonString(new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping })),
+			Headers = new Dictionary<string, string> { ["Content-Type"] = "application/json; charset=UTF-8" },
+		};
+
+		static WebResponseData Error(long code, string status, string message)
+			=> Reply(code, new JsonObject { ["error"] = new JsonObject { ["code"] = code, ["message"] = message, ["status"] = status } });
+	}
+}

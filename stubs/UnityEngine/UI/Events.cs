@@ -1,0 +1,38 @@
+// Stand-in for UnityEngine.Events (engine): UnityEvent / UnityAction. Listeners added in code are kept and invoked;
+// the runtime listener list is not serialized (Instantiate gives the copy an empty one, as Unity does).
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Events
+{
+	public delegate void UnityAction();
+	public delegate void UnityAction<T0>(T0 arg0);
+
+	[Serializable]
+	public abstract class UnityEventBase
+	{
+		[NonSerialized] List<Delegate> m_Calls;
+		List<Delegate> Calls => m_Calls ??= new List<Delegate>();
+		protected void Add(Delegate call) { if (call != null) Calls.Add(call); }
+		protected void Remove(Delegate call) => Calls.RemoveAll(c => c.Equals(call));
+		public void RemoveAllListeners() => Calls.Clear();
+		// A snapshot, so listeners added or removed while invoking take effect on the next Invoke.
+		protected Delegate[] Snapshot() => Calls.ToArray();
+	}
+
+	[Serializable]
+	public class UnityEvent : UnityEventBase
+	{
+		public void AddListener(UnityAction call) => Add(call);
+		public void RemoveListener(UnityAction call) => Remove(call);
+		public void Invoke() { foreach (UnityAction c in Snapshot()) c(); }
+	}
+
+	[Serializable]
+	public class UnityEvent<T0> : UnityEventBase
+	{
+		public void AddListener(UnityAction<T0> call) => Add(call);
+		public void RemoveListener(UnityAction<T0> call) => Remove(call);
+		public void Invoke(T0 arg0) { foreach (UnityAction<T0> c in Snapshot()) c(arg0); }
+	}
+}

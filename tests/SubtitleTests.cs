@@ -1,0 +1,18 @@
+using Crosstales.RTVoice.Model.Enum;
+using Xunit;
+
+public class SubtitleTests
+{
+	[Fact]
+	public void ShippedSrtHasItsDubBlock()
+	{
+		var parser = new SRTParser("SpaceDetective_0_12_40-f-2.00-4.5.mp4");
+		var dub = parser.GetDubBlock();
+		Assert.NotNull(dub);
+		Assert.Equal(2.0, dub.From, 3);
+		Assert.Equal(4.5, dub.To, 3);
+		Assert.Equal(Gender.FEMALE, dub.Gender);
+		var info = Utils.GetClipInfo("SpaceDetective_0_12_40-f-2.00-4.5.mp4");
+		Assert.Equal(2.0f, info.startTime, 3);
+	}
+}
