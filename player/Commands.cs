@@ -81,18 +81,29 @@ public static class Commands
 		TwitchChatClient.instance.Receive(parts[0], parts.Length > 1 ? parts[1] : "");
 	}
 
-	/// The texts of the active text components, in hierarchy order.
+	/// The texts on screen: active, enabled, not transparent, under no disabled canvas; in hierarchy order.
 	public static List<string> VisibleTexts()
 	{
 		var texts = new List<string>();
-		foreach (var t in Engine.FindAll<TMP_Text>(false))
+		foreach (var g in Engine.FindAll<UnityEngine.UI.Graphic>(false))
 		{
-			if (t.enabled && !string.IsNullOrWhiteSpace(t.text)) texts.Add(t.text);
-		}
-		foreach (var t in Engine.FindAll<UnityEngine.UI.Text>(false))
-		{
-			if (t.enabled && !string.IsNullOrWhiteSpace(t.text)) texts.Add(t.text);
+			string text = g is TMP_Text t ? t.text : g is UnityEngine.UI.Text u ? u.text : null;
+			if (g.enabled && g.color.a > 0 && !string.IsNullOrWhiteSpace(text)
+				&& UnderEnabledCanvases(g.transform))
+			{
+				texts.Add(text);
+			}
 		}
 		return texts;
+	}
+
+	static bool UnderEnabledCanvases(Transform t)
+	{
+		for (; t != null; t = t.parent)
+		{
+			var canvas = t.GetComponent<Canvas>();
+			if (canvas != null && !canvas.enabled) return false;
+		}
+		return true;
 	}
 }

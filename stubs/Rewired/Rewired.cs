@@ -39,7 +39,7 @@ namespace Rewired
 
 	public class Player
 	{
-		public int id { get; }
+		readonly int id;
 		public readonly ControllerHelper controllers;
 
 		internal Player(int id)

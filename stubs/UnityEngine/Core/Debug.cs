@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.Debug (engine): prints to the console ("[log] ...", "[warning] ...", "[error] ...")
 // and raises Application.logMessageReceived.
 using System;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -14,7 +15,8 @@ namespace UnityEngine
 		public static void LogException(Exception exception)
 		{
 			while (exception is System.Reflection.TargetInvocationException { InnerException: not null } tie) exception = tie.InnerException;
-			Write(LogType.Exception, exception.GetType().FullName + ": " + exception.Message, exception.StackTrace ?? "");
+			var stack = string.Join("\n", (exception.StackTrace ?? "").Split('\n').TakeWhile(l => !l.TrimStart().StartsWith("at System.Reflection.")));
+			Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, stack.TrimEnd());
 		}
 
 		static void Write(LogType type, object message, string stackTrace = "")
