@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using System.Text.Json;
 using Photon.Realtime;
 using TMPro;
 using TwitchChatConnect.Client;
@@ -22,9 +23,22 @@ public static class Commands
 	}
 
 	/// "Type.Method [argument]": invokes the handler on the live (active) object that has that component.
+	/// "ObjectName": clicks the button (or flips the toggle) on that live object.
 	public static object Click(string text)
 	{
 		var parts = text.Split(' ', 2);
+		if (!parts[0].Contains('.'))
+		{
+			var go = Engine.Find(parts[0], false) ?? throw new ArgumentException("no live object " + parts[0]);
+			var toggle = go.GetComponent<UnityEngine.UI.Toggle>();
+			if (toggle != null)
+			{
+				toggle.isOn = !toggle.isOn;
+				return null;
+			}
+			(go.GetComponent<UnityEngine.UI.Button>() ?? throw new ArgumentException("no button on " + parts[0])).onClick.Invoke();
+			return null;
+		}
 		int dot = parts[0].LastIndexOf('.');
 		string typeName = parts[0].Substring(0, dot), methodName = parts[0].Substring(dot + 1);
 		var target = Engine.FindAll<MonoBehaviour>(false).FirstOrDefault(c => c.GetType().Name == typeName)
@@ -73,6 +87,24 @@ public static class Commands
 		var parts = text.Split(' ', 3);
 		PhotonServer.SendEvent(Phone(parts[0]), byte.Parse(parts[1]), parts.Length > 2 ? parts[2] : null);
 	}
+
+	/// "nick Method [json array]": the phone (another app instance) calls the game's [PunRPC] method.
+	public static void Rpc(string text)
+	{
+		var parts = text.Split(' ', 3);
+		var args = parts.Length > 2 ? JsonDocument.Parse(parts[2]).RootElement.EnumerateArray().Select(Value).ToArray() : new object[0];
+		PhotonServer.RPC(Phone(parts[0]), parts[1], args);
+	}
+
+	static object Value(JsonElement e) => e.ValueKind switch
+	{
+		JsonValueKind.String => e.GetString(),
+		JsonValueKind.Number => e.TryGetInt32(out var i) ? i : (object)e.GetSingle(),
+		JsonValueKind.True => true,
+		JsonValueKind.False => false,
+		JsonValueKind.Array => e.EnumerateArray().Select(Value).ToArray(),
+		_ => null,
+	};
 
 	/// "user message": a line in the Twitch chat.
 	public static void Chat(string text)

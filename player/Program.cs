@@ -12,10 +12,12 @@ public static class Program
   press <Action>                 press a controller action (RewiredConsts.Action name or id)
   key <KeyCode> | button <name>  press a keyboard key / an input button
   click <Component.Method> [arg] invoke a public handler on the live object, as a button does
+  click <object>                 click the button (or flip the toggle) on the named live object
   type <object> <text>           type into the input field on the named object
   join <nick> [userId]           a phone joins the room
   leave <nick>                   a phone leaves
   send <nick> <code> <json>      a phone sends an event
+  rpc <nick> <Method> [json]     a phone calls the game's RPC with a JSON array of arguments
   chat <user> <message>          a Twitch chat line
   texts                          print the texts visible on screen
   quit";
@@ -62,6 +64,7 @@ public static class Program
             case "join": Commands.Join(rest); Engine.Step(); break;
             case "leave": Commands.Leave(rest); Engine.Step(); break;
             case "send": Commands.Send(rest); Engine.Step(); break;
+            case "rpc": Commands.Rpc(rest); Engine.Step(); break;
             case "chat": Commands.Chat(rest); Engine.Step(); break;
             case "texts": foreach (var t in Commands.VisibleTexts()) Console.WriteLine("  \"" + t + "\""); break;
             case "quit": return false;

@@ -227,7 +227,7 @@ public class GameManager : MonoBehaviourPunCallbacks
         }
 
 
-        photonView.RPC("StartGameRPC", RpcTarget.All, new object[]
+        photonView.RPC("StartGameRPC", RpcTarget.Others, new object[] // mended: All ran it here twice with the direct call below
         {
             allDubCommands.ToArray()
         });
@@ -265,7 +265,7 @@ public class GameManager : MonoBehaviourPunCallbacks
     public void SubmitDub(string movie, string dub, byte[] voiceOver)
     {
         string id = Guid.NewGuid().ToString();
-        photonView.RPC("SubmitDubRPC", RpcTarget.All, new object[]
+        photonView.RPC("SubmitDubRPC", RpcTarget.Others, new object[] // mended: All ran it here twice with the direct call below
         {
             id, movie, dub, voiceOver
         });
@@ -282,7 +282,7 @@ public class GameManager : MonoBehaviourPunCallbacks
     {
         if (_currentRoundClips.Count == 0)
         {
-            photonView.RPC("DisplayEndOfRoundScoresRPC", RpcTarget.All);
+            photonView.RPC("DisplayEndOfRoundScoresRPC", RpcTarget.Others); // mended: All ran it here twice with the direct call below
             DisplayEndOfRoundScoresRPC(new PhotonMessageInfo(PhotonNetwork.LocalPlayer, 0, photonView));
             return;
         }
@@ -311,7 +311,7 @@ public class GameManager : MonoBehaviourPunCallbacks
             ids[i] = clipDubs[i].id;
         }
 
-        photonView.RPC("ShowDubsAndVoteRPC", RpcTarget.All, new object[]
+        photonView.RPC("ShowDubsAndVoteRPC", RpcTarget.Others, new object[] // mended: All ran it here twice with the direct call below
         {
             ids
         });
@@ -355,7 +355,7 @@ public class GameManager : MonoBehaviourPunCallbacks
 
     public void SubmitVote(string votedForUserId)
     {
-        photonView.RPC("SubmitVoteRPC", RpcTarget.All, new object[]
+        photonView.RPC("SubmitVoteRPC", RpcTarget.Others, new object[] // mended: All ran it here twice with the direct call below
         {
             votedForUserId
         });
@@ -381,7 +381,7 @@ public class GameManager : MonoBehaviourPunCallbacks
             _waitingForDubPlayerList.text = "";
             if (PhotonNetwork.IsMasterClient)
             {
-                photonView.RPC("DisplayVotingResultsRPC", RpcTarget.All);
+                photonView.RPC("DisplayVotingResultsRPC", RpcTarget.Others); // mended: All ran it here twice with the direct call below
                 DisplayVotingResultsRPC(new PhotonMessageInfo(PhotonNetwork.LocalPlayer, 0, photonView));
             }
         }

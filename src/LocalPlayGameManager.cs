@@ -26,6 +26,7 @@ public class LocalPlayGameManager : PunCallbackSingleton<LocalPlayGameManager>
     [SerializeField] private LocalPlayDubMovieUi _enterDubUi;
     [SerializeField] private LocalPlayDubPlayback _submittedDubPlaybackUi;
     [SerializeField] private LocalPlayVoteOnDubs _dubVoteUi;
+    [SerializeField] private LocalPlayTheEnd _theEnd; // mended: The End was never played
 
     private List<string> _playerUserIds = new List<string>();
     private Dictionary<string, string> _playerNicknameLookup = new Dictionary<string, string>();
@@ -63,6 +64,7 @@ public class LocalPlayGameManager : PunCallbackSingleton<LocalPlayGameManager>
         _infoText.text = "";
         _hostGone.SetActive(false);
         _mainUi.SetActive(true);
+        _submittedDubPlaybackUi.SetupStaticSource(_playVideoToDub.GetStaticAudioSource()); // mended: as the web game does
         _playVideoToDub.gameObject.SetActive(false);
         _enterDubUi.gameObject.SetActive(false);
         _submittedDubPlaybackUi.gameObject.SetActive(false);
@@ -487,6 +489,12 @@ public class LocalPlayGameManager : PunCallbackSingleton<LocalPlayGameManager>
             yield return StartCoroutine(WtdTtsManager.Instance.SpeakAndWait("Felicitaciones " + entries[0].nickname + "¡! Eres el ganador"));
         }
 
+        _theEnd.PlayEndCredits(entries.Select(e => new global::LeaderboardEntry { userId = e.userId, player = new PlayerAndColor(e.userId, e.nickname, Color.white), totalScore = e.score }).ToList());
+        while (!_theEnd.AreCreditsComplete())
+        {
+            yield return null;
+        }
+
         while (Time.time - showScoresTime < 8)
         {
             yield return null;
@@ -592,6 +600,10 @@ public class LocalPlayGameManager : PunCallbackSingleton<LocalPlayGameManager>
     {
         _enterDubUi.gameObject.SetActive(false);
         _state = GameState.PlayingBackSubmittedDubs;
+        if (_isServer) // mended: nothing played the round's dubs back (playback ends in DubPlaybackComplete)
+        {
+            _submittedDubPlaybackUi.PlayDubs(_currentClip, _currentRoundDubs.Select(d => new SubmittedDub(null, d.Key, d.Value, Utils.GetClipInfo(_currentClip).gender)).ToList());
+        }
     }
 
     /// <summary>

@@ -51,6 +51,7 @@ public class LocalPlayWebWaitForPlayersToJoinUi : ILocalPlayWebWaitForPlayersToJ
 
 	private void OnEnable()
 	{
+		PhotonNetwork.AddCallbackTarget(this); // mended: nothing handed the room's joins on; this OnEnable hides the base registration
 		_playersMap.Clear();
 		_audienceMap.Clear();
 		_audienceJoinOrder.Clear();
@@ -62,6 +63,7 @@ public class LocalPlayWebWaitForPlayersToJoinUi : ILocalPlayWebWaitForPlayersToJ
 
 	private void OnDisable()
 	{
+		PhotonNetwork.RemoveCallbackTarget(this);
 		if (Singleton<WaitMusic>.Instance != null)
 			Singleton<WaitMusic>.Instance.Stop();
 	}
@@ -118,6 +120,10 @@ public class LocalPlayWebWaitForPlayersToJoinUi : ILocalPlayWebWaitForPlayersToJ
 
 		UpdateTitle("Are You Ready?!");
 	}
+
+	public override void OnPlayerEnteredRoom(Player newPlayer) => PlayerEnteredRoom(newPlayer);
+
+	public override void OnPlayerLeftRoom(Player otherPlayer) => PlayerLeftRoom(otherPlayer);
 
 	public override void PlayerEnteredRoom(Photon.Realtime.Player newPlayer)
 	{

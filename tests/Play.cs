@@ -41,19 +41,20 @@ public static class Play
 
 	public static IEnumerable<string> Errors => Log.Where(l => l.StartsWith("Error") || l.StartsWith("Exception"));
 
+	static Dictionary<FieldInfo, object> initialStatics;
+
+	/// The game's own statics (its objects and singletons) set back to what a new process starts with.
 	static void ForgetStatics()
 	{
 		var game = typeof(SaveDataManager).Assembly;
-		foreach (var type in game.GetTypes().Where(t => !t.IsGenericTypeDefinition))
+		initialStatics ??= game.GetTypes().Where(t => !t.IsGenericTypeDefinition)
+			.SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+			.Where(f => !f.IsInitOnly && !f.IsLiteral && !f.FieldType.IsValueType
+				&& (typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType) || f.FieldType.Assembly == game))
+			.ToDictionary(f => f, f => f.GetValue(null));
+		foreach (var field in initialStatics)
 		{
-			foreach (var f in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-			{
-				if (!f.IsInitOnly && !f.IsLiteral && !f.FieldType.IsValueType
-					&& (typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType) || f.FieldType.Assembly == game))
-				{
-					f.SetValue(null, null);
-				}
-			}
+			field.Key.SetValue(null, field.Value);
 		}
 	}
 }

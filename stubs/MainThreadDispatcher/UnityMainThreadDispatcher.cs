@@ -26,6 +26,7 @@ public class UnityMainThreadDispatcher : MonoBehaviour
 		if (_instance == null)
 		{
 			_instance = this;
+			lock (_queue) _queue.Clear();  // work queued for a dispatcher of an earlier world (tests restart the world)
 			DontDestroyOnLoad(gameObject);
 		}
 	}

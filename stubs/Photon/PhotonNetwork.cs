@@ -106,6 +106,8 @@ namespace Photon.Pun
 				NetworkClientState = ClientState.Joined;
 				if (!existed) Each<MonoBehaviourPunCallbacks>(c => c.OnCreatedRoom());
 				Each<MonoBehaviourPunCallbacks>(c => c.OnJoinedRoom());
+				// A client that syncs scenes loads the room's scene as its master published it (PUN's LoadLevelIfSynced).
+				if (AutomaticallySyncScene && !IsMasterClient && room.CustomProperties["curScn"] is string scene) SceneManager.LoadScene(scene);
 			});
 			return true;
 		}

@@ -33,10 +33,10 @@ namespace TwitchApi
 		static string Setting(string name, string fallback) =>
 			string.IsNullOrWhiteSpace(Environment.GetEnvironmentVariable(name)) ? fallback : Environment.GetEnvironmentVariable(name);
 
-		/// <summary>Gives a login a new access token (as Twitch's sign-in would) and returns it.</summary>
-		public static string IssueToken(string login)
+		/// <summary>Gives a login a new access token (as Twitch's sign-in would; or the token given) and returns it.</summary>
+		public static string IssueToken(string login, string token = null)
 		{
-			string token = Guid.NewGuid().ToString("N");
+			token ??= Guid.NewGuid().ToString("N");
 			loginByToken[token] = login;
 			return token;
 		}
@@ -93,7 +93,7 @@ namespace TwitchApi
 		}
 
 		/// <summary>A stable numeric user id for a login (FNV-1a of the lower-cased name).</summary>
-		static string UserId(string login)
+		public static string UserId(string login)
 		{
 			uint h = 2166136261;
 			foreach (char c in login.ToLowerInvariant()) h = (h ^ c) * 16777619;

@@ -116,6 +116,7 @@ namespace TwitchChatConnect.Client
 			{
 				var (name, message) = _incoming.Dequeue();
 				TwitchUser user = TwitchUserManager.GetUser(name);
+				if (user.Id == null) user.SetData(TwitchApiStandIn.UserId(name), name, false);  // IRC tags user-id, display-name
 				if (message.StartsWith(CommandPrefix)) onChatCommandReceived?.Invoke(new TwitchChatCommand(user, message, 0));
 				else onChatMessageReceived?.Invoke(new TwitchChatMessage(user, message, 0));
 			}

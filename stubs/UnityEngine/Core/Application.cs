@@ -13,8 +13,9 @@ namespace UnityEngine
 		static string Setting(string name, string fallback) { var v = Environment.GetEnvironmentVariable(name); return string.IsNullOrEmpty(v) ? fallback : v; }
 		internal static string gameDataPath => Setting("GAME_DATA_PATH", AppContext.BaseDirectory);
 		public static string streamingAssetsPath => Setting("STREAMING_ASSETS_PATH", Path.Combine(gameDataPath, "StreamingAssets"));
-		public static string persistentDataPath => Setting("PERSISTENT_DATA_PATH",
-			Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".local", "share", "partygame"));
+		public static string persistentDataPath => Made(Setting("PERSISTENT_DATA_PATH",
+			Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".local", "share", "partygame")));
+		static string Made(string folder) { Directory.CreateDirectory(folder); return folder; }  // it exists, as Unity makes it
 		public static string version => Setting("GAME_VERSION", "1.0.0");
 		public static int targetFrameRate { get; set; } = -1;
 

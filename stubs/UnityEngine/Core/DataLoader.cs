@@ -3,7 +3,11 @@
 // missing data would set. Format (indent 2 spaces a level; '#' comments):
 //   ObjectName | !InactiveObject
 //     + TypeName field=value field="a string" listField=3 ref=null asset=StreamingAssets/x.txt   (full name if namespaced)
+//       (an array/list of values, not of objects: field="a,b c,d" = its items, comma-separated)
+//       (a Color: field=#RRGGBB or #RRGGBBAA; an array/list of objects: field=3 blanks, or field=A,B the objects so named; assets: blank ones so named)
+//       (an AnimationCurve: field=0:0,1:1 its keys time:value, flat tangents)
 //     + Animator Open=0.5:OpenComplete Close=0.5:A,B          (trigger/state = clip seconds : animation events)
+//     + UnityEngine.UI.Button onClick=OptionsMenu.ShowAudioMenu  (a UnityEvent's persistent call: that component of the prefab)
 //     ChildName
 // Placeholders (components created from data only; not for fields given on the line): a null serialized reference to
 // a GameObject/Component gets, in order, the object of the same tree (the prefab; the whole scene) named like the field
@@ -36,6 +40,8 @@ namespace UnityEngine
 			public List<Transform> roots = new List<Transform>();
 			public HashSet<Component> declared = new HashSet<Component>();
 			public HashSet<(object, FieldInfo)> given = new HashSet<(object, FieldInfo)>();
+			public List<(Component c, Events.UnityEventBase evt, string call)> calls = new List<(Component, Events.UnityEventBase, string)>();
+			public List<(Component c, FieldInfo f, Type elem, string[] names)> refs = new List<(Component, FieldInfo, Type, string[])>();
 		}
 
 		const int MaxDepth = 6;
@@ -54,6 +60,19 @@ namespace UnityEngine
 			{
 				var created = new List<Component>();
 				foreach (var n in nodes) { var go = Create(n, null, ctx, created); result.Add(go); ctx.roots.Add(go.transform); }
+				foreach (var (c, f, elem, names) in ctx.refs)  // listField=A,B: the objects of the same prefab so named, in that order
+				{
+					var all = c.transform.root.GetComponentsInChildren<Transform>(true);
+					var items = Array.CreateInstance(elem, names.Length);
+					for (int i = 0; i < names.Length; i++)
+					{
+						if (IsAsset(elem)) { items.SetValue(Blank(elem, names[i], c, ctx, 0), i); continue; }  // assets: blank ones so named
+						var go = all.FirstOrDefault(t => t.name == names[i])?.gameObject;
+						if (go == null) Debug.LogError($"{ctx.source}: no object '{names[i]}' for {f.Name}");
+						else items.SetValue(elem == typeof(GameObject) ? go : go.GetComponent(elem), i);
+					}
+					f.SetValue(c, f.FieldType.IsArray ? items : Activator.CreateInstance(f.FieldType, items));
+				}
 				if (asset)
 					foreach (var go in result)  // each prefab is its own tree
 					{
@@ -61,6 +80,13 @@ namespace UnityEngine
 						foreach (var c in created.Where(c => c.transform.root == go.transform)) Fill(c, c, own, 0);
 					}
 				else foreach (var c in created) Fill(c, c, ctx, 0);
+				foreach (var (c, evt, call) in ctx.calls)  // a persistent call's target: the component of that type in the same prefab
+				{
+					var type = ResolveType(call.Substring(0, Math.Max(0, call.LastIndexOf('.'))));
+					var target = type == null ? null : c.transform.root.gameObject.GetComponentsInChildren<Component>(true).FirstOrDefault(type.IsInstanceOfType);
+					if (target == null) Debug.LogError($"{ctx.source}: no target for the call '{call}'");
+					else evt.AddPersistentCall(target, call.Substring(call.LastIndexOf('.') + 1));
+				}
 			}
 			finally { Engine.suspend--; if (asset) Engine.creatingAssets--; }
 			if (!asset) foreach (var go in result) Engine.Sync(go);
@@ -133,20 +159,26 @@ namespace UnityEngine
 		internal static Type ResolveType(string name)
 		{
 			if (types.TryGetValue(name, out var found) && found != null) return found;
-			LoadReferencedAssemblies();  // the game's assembly may not be loaded yet when the first scene is read
+			LoadReferencedAssemblies();
 			var all = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); } });
 			found = all.FirstOrDefault(t => t.FullName == name || t.FullName?.Replace('+', '.') == name)
 				?? all.Where(t => t.Name == name && typeof(Object).IsAssignableFrom(t)).OrderBy(t => t.Assembly == Serializer.StubAssembly ? 1 : 0).FirstOrDefault();
 			return types[name] = found;
 		}
 
+		// The game's assembly is loaded lazily by the runtime; load the program's own dlls before looking types up.
+		static bool _assembliesLoaded;
 		static void LoadReferencedAssemblies()
 		{
+			if (_assembliesLoaded) return;
+			_assembliesLoaded = true;
 			var loaded = new HashSet<string>(AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetName().Name));
-			foreach (var a in AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic && !a.GetName().Name.StartsWith("System") && !a.GetName().Name.StartsWith("Microsoft")).ToList())
-				foreach (var r in a.GetReferencedAssemblies())
-					if (loaded.Add(r.Name) && !r.Name.StartsWith("System") && !r.Name.StartsWith("Microsoft"))
-						try { Assembly.Load(r); } catch (Exception) { }
+			foreach (var file in Directory.GetFiles(AppContext.BaseDirectory, "*.dll"))
+			{
+				var name = Path.GetFileNameWithoutExtension(file);
+				if (loaded.Contains(name) || name.StartsWith("System") || name.StartsWith("Microsoft") || name.StartsWith("xunit") || name.StartsWith("testhost")) continue;
+				try { Assembly.Load(AssemblyName.GetAssemblyName(file)); } catch (Exception) { }
+			}
 		}
 
 		static void SetArg(Component c, string key, string value, Context ctx, int line)
@@ -155,14 +187,20 @@ namespace UnityEngine
 			var prop = field == null ? c.GetType().GetProperty(key, AnyInstance) : null;
 			var type = field?.FieldType ?? prop?.PropertyType;
 			if (type == null || prop != null && !prop.CanWrite) { Debug.LogError($"{ctx.source}:{line}: {c.GetType().Name} has no field '{key}'"); return; }
+			if (typeof(Events.UnityEventBase).IsAssignableFrom(type))  // onClick=Type.Method: a persistent call, bound once the tree is built
+			{ ctx.calls.Add((c, (Events.UnityEventBase)(field != null ? field.GetValue(c) : prop.GetValue(c)), value)); return; }
 			object v;
 			try
 			{
 				var elem = type.IsArray ? type.GetElementType() : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : null;
 				if (value == "null" && typeof(Object).IsAssignableFrom(type)) v = null;  // keep the reference empty (no placeholder)
 				else if (IsAsset(type)) v = AssetFromFile(type, value);
+				else if (elem != null && typeof(Object).IsAssignableFrom(elem) && field != null && !char.IsDigit(value[0])) { ctx.refs.Add((c, field, elem, value.Split(','))); v = null; }
 				else if (elem != null && typeof(Object).IsAssignableFrom(elem)) v = Collection(type, elem, key, int.Parse(value, CultureInfo.InvariantCulture), c, ctx, 0);
 				else if (type == typeof(string)) v = value;
+				else if (elem != null) { var a = value.Split(','); var items = Array.CreateInstance(elem, a.Length); for (int i = 0; i < a.Length; i++) items.SetValue(elem == typeof(string) ? a[i] : Convert.ChangeType(a[i], elem, CultureInfo.InvariantCulture), i); v = type.IsArray ? items : Activator.CreateInstance(type, items); }
+				else if (type == typeof(Color)) v = ColorUtility.TryParseHtmlString(value, out var color) ? color : throw new FormatException("not a #RRGGBB[AA] colour");
+				else if (type == typeof(AnimationCurve)) v = new AnimationCurve(value.Split(',').Select(k => k.Split(':')).Select(k => new Keyframe(float.Parse(k[0], CultureInfo.InvariantCulture), float.Parse(k[1], CultureInfo.InvariantCulture))).ToArray());
 				else if (type.IsEnum) v = Enum.Parse(type, value, true);
 				else if (type == typeof(bool)) v = value == "1" || value.Equals("true", StringComparison.OrdinalIgnoreCase);
 				else v = Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
@@ -209,15 +247,16 @@ namespace UnityEngine
 			}
 		}
 
-		// field=<path under GAME_DATA_PATH>: a TextAsset holds the file's text, an AudioClip a .wav file's sound; other assets
-		// are blank, named after the file.
+		// field=<path under GAME_DATA_PATH>: a TextAsset holds the file's text, an AudioClip a .wav file's sound, another asset
+		// its serialized fields from a .json file (as JsonUtility reads them); else blank, named after the file.
 		static Object AssetFromFile(Type type, string path)
 		{
 			var full = Path.Combine(Application.gameDataPath, path);
 			if (type == typeof(TextAsset)) return new TextAsset(File.ReadAllText(full)) { name = Path.GetFileNameWithoutExtension(path) };
 			if (!File.Exists(full)) throw new FileNotFoundException(full);
 			if (type == typeof(AudioClip) && full.EndsWith(".wav", StringComparison.OrdinalIgnoreCase)) return WavFile.Read(full);
-			var asset = (Object)Serializer.NewInstance(type);
+			var asset = (Object)(full.EndsWith(".json") ? JsonUtility.FromJson(File.ReadAllText(full), type) : Serializer.NewInstance(type));
+			if (full.EndsWith(".json")) Serializer.ApplyDefaults(asset);  // a .json file holds the asset's serialized fields
 			asset.name = Path.GetFileNameWithoutExtension(path);
 			return asset;
 		}

@@ -19,7 +19,7 @@ namespace UnityEngine
 		public GameObject(string name, params Type[] components)
 		{
 			this.name = name;
-			_transform = components.Contains(typeof(RectTransform)) ? new RectTransform() : new Transform();
+			_transform = new RectTransform(); // every object here may carry UI, so each gets a RectTransform
 			_transform._gameObject = this;
 			this.components.Add(_transform);
 			Engine.Register(this);

@@ -18,6 +18,12 @@ namespace UnityEngine.Events
 		public void RemoveAllListeners() => Calls.Clear();
 		// A snapshot, so listeners added or removed while invoking take effect on the next Invoke.
 		protected Delegate[] Snapshot() => Calls.ToArray();
+		// Persistent calls, as scene/prefab data sets them (DataLoader: `onClick=Type.Method`): a target and its public
+		// argument-less method; serialized, so Instantiate copies them with the target remapped. Invoked before the others.
+		[SerializeField] List<Object> m_Targets = new List<Object>();
+		[SerializeField] List<string> m_Methods = new List<string>();
+		internal void AddPersistentCall(Object target, string method) { m_Targets.Add(target); m_Methods.Add(method); }
+		protected void InvokePersistent() { for (int i = 0; i < m_Targets.Count; i++) if (m_Targets[i]) m_Targets[i].GetType().GetMethod(m_Methods[i], Type.EmptyTypes).Invoke(m_Targets[i], null); }
 	}
 
 	[Serializable]
@@ -25,7 +31,7 @@ namespace UnityEngine.Events
 	{
 		public void AddListener(UnityAction call) => Add(call);
 		public void RemoveListener(UnityAction call) => Remove(call);
-		public void Invoke() { foreach (UnityAction c in Snapshot()) c(); }
+		public void Invoke() { InvokePersistent(); foreach (UnityAction c in Snapshot()) c(); }
 	}
 
 	[Serializable]

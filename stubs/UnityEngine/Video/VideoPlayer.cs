@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.Video.VideoPlayer (engine): keeps time and frame from the clip file's own MP4 header
 // (duration, frame rate, size), prepares on a later frame, plays on the audio clock (unscaled time, as Unity's
 // default DSP time update does), fires prepareCompleted/loopPointReached/seekCompleted/errorReceived; a target
-// AudioSource plays along. Nothing is drawn or heard.
+// AudioSource plays along. A relative url (as scene data gives it) lies under GAME_DATA_PATH. Nothing is drawn or heard.
 using System;
 using System.IO;
 
@@ -118,6 +118,7 @@ namespace UnityEngine.Video
 		{
 			_preparing = false;
 			string path = _url.StartsWith("file:", StringComparison.OrdinalIgnoreCase) ? new Uri(_url).LocalPath : _url;
+			if (!Path.IsPathRooted(path)) path = Path.Combine(Application.gameDataPath, path);  // a url set by scene data
 			try { _header = Mp4Header.Read(path); }
 			catch (Exception e)
 			{
