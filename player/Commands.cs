@@ -69,10 +69,26 @@ public static class Commands
 		field.text = value;
 	}
 
+	/// "nick [userId] [properties as a JSON object]": a phone joins the game's room.
 	public static RemotePlayer Join(string text)
 	{
+		var parts = text.Split(' ', 3);
+		ExitGames.Client.Photon.Hashtable properties = null;
+		if (parts.Length > 2)
+		{
+			properties = new ExitGames.Client.Photon.Hashtable();
+			foreach (var p in JsonDocument.Parse(parts[2]).RootElement.EnumerateObject()) properties[p.Name] = Value(p.Value);
+		}
+		return PhotonServer.Join(null, parts[0], parts.Length > 1 ? parts[1] : "user-" + parts[0], properties);
+	}
+
+	/// "nick ROOM [Scene]": another app instance creates a room (and publishes its scene) for the game to join.
+	public static RemotePlayer Host(string text)
+	{
 		var parts = text.Split(' ');
-		return PhotonServer.Join(null, parts[0], parts.Length > 1 ? parts[1] : "user-" + parts[0]);
+		var phone = PhotonServer.Join(parts[1], parts[0], "user-" + parts[0], null, true);
+		if (parts.Length > 2) PhotonServer.SetRoomProperties(phone, new ExitGames.Client.Photon.Hashtable { { "curScn", parts[2] } });
+		return phone;
 	}
 
 	public static RemotePlayer Phone(string nick)

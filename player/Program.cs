@@ -14,7 +14,8 @@ public static class Program
   click <Component.Method> [arg] invoke a public handler on the live object, as a button does
   click <object>                 click the button (or flip the toggle) on the named live object
   type <object> <text>           type into the input field on the named object
-  join <nick> [userId]           a phone joins the room
+  join <nick> [userId] [json]    a phone joins the room (with player properties)
+  host <nick> <ROOM> [Scene]     another app instance creates a room for the game to join
   leave <nick>                   a phone leaves
   send <nick> <code> <json>      a phone sends an event
   rpc <nick> <Method> [json]     a phone calls the game's RPC with a JSON array of arguments
@@ -62,6 +63,7 @@ public static class Program
             case "click": Commands.Click(rest); Engine.Step(); break;
             case "type": Commands.Type(rest); Engine.Step(); break;
             case "join": Commands.Join(rest); Engine.Step(); break;
+            case "host": Commands.Host(rest); Engine.Step(); break;
             case "leave": Commands.Leave(rest); Engine.Step(); break;
             case "send": Commands.Send(rest); Engine.Step(); break;
             case "rpc": Commands.Rpc(rest); Engine.Step(); break;

@@ -84,7 +84,7 @@ public class GameTests
 			Assert.True(AchievementManager.IsAchievementUnlocked(achievement), achievement.ToString());
 
 		Play.Wait(1);
-		Commands.Click("LocalPlayWebNextGameUi.StartGameSamePlayers");
+		Commands.Press("MenuConfirm");  // the host picks the first option: same players
 		Play.Wait(1.5f);
 		Assert.Contains("2", Play.Texts);
 		Commands.Send("Bob 12");  // a phone cancels the countdown

@@ -10,13 +10,18 @@ using GameState = LocalPlayWebGameManager.GameState;
 
 public class LobbyTests
 {
-	/// A fresh start up to the title menu, the settings the test wants, then the host opens the lobby.
+	/// A fresh start up to the title menu, the settings the test wants, then the host's Start Game opens the lobby.
 	internal static LocalPlayWebGameManager OpenLobby(Action<SaveDataGameSettings> settings = null)
 	{
 		Play.Start();
 		Assert.True(Play.Until(() => Play.Find<LocalPlayWebMenu>() != null, 15));
 		settings?.Invoke(SaveDataManager.Instance.GetGameSettings());
-		Commands.Click("LocalPlayWebGameManager.ConnectToServerAndPlayGame true");
+		Play.Wait(1);
+		for (int i = 0; i < 30 && LocalPlayWebGameManager.Instance.GetGameState() == GameState.Inactive; i++)
+		{
+			Commands.Press("MenuConfirm");  // once the menu takes input (What's New first, on a new save)
+			Play.Wait(1);
+		}
 		Assert.True(Play.Until(() => PhotonNetwork.InRoom, 5));
 		Play.Wait(0.5f);
 		return LocalPlayWebGameManager.Instance;
@@ -54,6 +59,7 @@ public class LobbyTests
 		Play.Wait(0.1f);
 		Assert.Equal(new[] { "user-Ann", "user-Bob", "user-Cy" }, (string[])room.CustomProperties["player_ids"]);
 		Assert.Single(Sent(EventType.PlayingInstructions));
+		Assert.DoesNotContain(Play.Log, l => l.StartsWith("Exception"));
 	}
 
 	[Fact]

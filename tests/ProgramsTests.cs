@@ -15,9 +15,6 @@ public class ProgramsTests
 
 	static bool Spoken(string text) => Play.Log.Any(l => l.Contains("\"text\":\"" + text + "\""));
 
-	static string Text(Component c, string field) => ((TMPro.TMP_Text)c.GetType()
-		.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(c)).text;
-
 	[Fact]
 	public void RemoteGame_LobbyDubsVotesAndScores()
 	{
@@ -77,6 +74,7 @@ public class ProgramsTests
 		}
 		Assert.True(Play.Until(() => Play.Texts.Any(t => t.StartsWith("PUNTAJES FIN DE JUEGO")), 10));
 		Assert.Contains($"PUNTAJES FIN DE JUEGO:\n\nHost: {votes[host]}\n\nAnn: {votes["user-Ann"]}\n\nBob: {votes["user-Bob"]}\n", Play.Texts);
+		Assert.Empty(Play.Errors);
 	}
 
 	[Fact]
@@ -123,6 +121,7 @@ public class ProgramsTests
 			foreach (var phone in phones.Take(2)) PhotonServer.RPC(phone, "DubSubmittedRpc", phone.Player.NickName + " dub " + round);
 			Assert.True(Play.Until(() => Rpcs("SetupVotingRpc").Count == round, 60));  // after the playback (Cid's dub timed out)
 			Assert.Equal(new[] { "user-Ann", "user-Bob" }, (string[])Args(Rpcs("SetupVotingRpc")[round - 1])[0]);
+			Assert.True(Spoken("Ann dub " + round) && Spoken("Bob dub " + round));
 			PhotonServer.RPC(phones[0], "SubmitVoteRpc", "user-Bob");
 			PhotonServer.RPC(phones[0], "SubmitVoteRpc", "user-Bob");  // a second vote: ignored
 			PhotonServer.RPC(phones[1], "SubmitVoteRpc", "user-Cid");  // no dub from Cid: ignored
@@ -175,6 +174,7 @@ public class ProgramsTests
 		Assert.Equal(new object[] { "user-ann" }, Args(Rpcs("SubmitVoteRpc").Single()));
 		PhotonServer.RPC(server, "DisconnectGameOverRpc");
 		Assert.True(Play.Until(() => Play.Find<LocalPlayClientMainMenu>() != null, 5));
+		Assert.Empty(Play.Errors);
 	}
 
 	[Fact]
@@ -183,15 +183,18 @@ public class ProgramsTests
 		Play.Start("LocalPlayWebMenu");
 		Assert.True(Play.Until(() => Play.Find<LocalPlayWebWaitForPlayersToJoinUi>() != null, 5));
 		Assert.Matches("^[A-Z]{4}$", PhotonNetwork.CurrentRoom.Name);
+		Play.Wait(0.1f);
 		Assert.Equal(3, PhotonNetwork.CurrentRoom.CustomProperties["min_players"]);
+		SaveDataManager.Instance.GetGameSettings().allowClientManagement = false;  // the host starts the game
 		foreach (var nick in new[] { "Ann", "Bob", "Cid" }) Commands.Join(nick);
 		Assert.True(Play.Until(() => new[] { "Welcome", "Hello", "How's it going" }.Any(w => Spoken(w + " Cid")), 20));
 		Assert.Contains("Ann\nBob\nCid\n", Play.Texts);
-		Assert.NotNull(Engine.Find("_startGameButton", false));
+		Assert.NotNull(Engine.Find("_startGameButton", false));  // four in the room
 		Commands.Click("LocalPlayWebWaitForPlayersToJoinUi.BeginStartGameCountdown");
 		Assert.True(Play.Until(() => Spoken("Starting the game in"), 5));
 		Assert.Contains("Starting the Game", Play.Texts);
 		Assert.True(Play.Until(() => Spoken("1") && Play.Texts.Contains("0"), 10));
 		Assert.True(Spoken("3") && Spoken("2"));
+		Assert.Empty(Play.Errors);
 	}
 }
