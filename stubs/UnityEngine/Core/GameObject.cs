@@ -76,12 +76,13 @@ namespace UnityEngine
 		public T[] GetComponentsInChildren<T>(bool includeInactive)
 		{
 			var result = new List<T>();
-			CollectInChildren(this, includeInactive, result);
+			CollectInChildren(this, includeInactive, result, true);
 			return result.ToArray();
 		}
-		static void CollectInChildren<T>(GameObject go, bool includeInactive, List<T> result)
+		// As Unity: the object it is called on is always searched; includeInactive decides which children are.
+		static void CollectInChildren<T>(GameObject go, bool includeInactive, List<T> result, bool root = false)
 		{
-			if (go.destroyed || !includeInactive && !go.activeInHierarchy) return;
+			if (go.destroyed || !includeInactive && !root && !go.activeSelf) return;
 			result.AddRange(go.components.Where(c => !c.destroyed).OfType<T>());
 			foreach (var child in go._transform.children.ToArray()) CollectInChildren(child.gameObject, includeInactive, result);
 		}
