@@ -15,4 +15,15 @@ public class SubtitleTests
 		var info = Utils.GetClipInfo("SpaceDetective_0_12_40-f-2.00-4.5.mp4");
 		Assert.Equal(2.0f, info.startTime, 3);
 	}
+
+	[Theory]
+	[InlineData("Untagged_0_01_02-f-1.5-3.25.mp4", Gender.FEMALE, 1.5f, 3.25f)]
+	[InlineData("Untagged_0_01_02-m-2.mp4", Gender.MALE, 2f, null)]
+	public void WithoutADubTagTheClipNameGivesGenderAndWindow(string clip, Gender gender, float start, float? end)
+	{
+		var info = Utils.GetClipInfo(clip);
+		Assert.Equal(gender, info.gender);
+		Assert.Equal(start, info.startTime, 3);
+		Assert.Equal(end, info.endTime);
+	}
 }
