@@ -602,7 +602,8 @@ public class LocalPlayGameManager : PunCallbackSingleton<LocalPlayGameManager>
         _state = GameState.PlayingBackSubmittedDubs;
         if (_isServer) // mended: nothing played the round's dubs back (playback ends in DubPlaybackComplete)
         {
-            _submittedDubPlaybackUi.PlayDubs(_currentClip, _currentRoundDubs.Select(d => new SubmittedDub(null, d.Key, d.Value, Utils.GetClipInfo(_currentClip).gender)).ToList());
+            var gender = Utils.GetClipInfo(_currentClip).gender;
+            _submittedDubPlaybackUi.PlayDubs(_currentClip, _currentRoundDubs.Select(d => new SubmittedDub(null, d.Key, d.Value, gender)).ToList());
         }
     }
 
