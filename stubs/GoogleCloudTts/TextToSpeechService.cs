@@ -81,24 +81,23 @@ namespace GoogleCloudTts
 			return Reply(200, new JsonObject { ["audioContent"] = Convert.ToBase64String(Linear16(wav, rate > 0 ? rate : ESpeak.SampleRate)) });
 		}
 
-		// espeak-ng's 16-bit mono samples, resampled linearly to rate, behind a canonical 44-byte WAV header.
+		// espeak-ng's mono speech, resampled linearly to rate, as a 16-bit WAV (read and written by WavFile).
 		static byte[] Linear16(byte[] wav, int rate)
 		{
-			int inRate = BitConverter.ToInt32(wav, 24), n = (wav.Length - 44) / 2, m = (int)((long)n * rate / inRate);
-			var ms = new MemoryStream();
-			var w = new BinaryWriter(ms);
-			w.Write(Encoding.ASCII.GetBytes("RIFF")); w.Write(36 + m * 2); w.Write(Encoding.ASCII.GetBytes("WAVEfmt "));
-			w.Write(16); w.Write((short)1); w.Write((short)1); w.Write(rate); w.Write(rate * 2); w.Write((short)2); w.Write((short)16);
-			w.Write(Encoding.ASCII.GetBytes("data")); w.Write(m * 2);
-			for (int i = 0; i < m; i++)
+			var speech = UnityEngine.WavFile.Read(wav);
+			var input = new float[speech.samples];
+			speech.GetData(input, 0);
+			var output = new float[(int)((long)input.Length * rate / speech.frequency)];
+			for (int i = 0; i < output.Length; i++)
 			{
-				double x = (double)i * inRate / rate;
+				double x = (double)i * speech.frequency / rate;
 				int k = (int)x;
-				short a = BitConverter.ToInt16(wav, 44 + k * 2), b = k + 1 < n ? BitConverter.ToInt16(wav, 46 + k * 2) : a;
-				w.Write((short)(a + (b - a) * (x - k)));
+				float a = input[k], b = k + 1 < input.Length ? input[k + 1] : a;
+				output[i] = (float)(a + (b - a) * (x - k));
 			}
-			w.Flush();
-			return ms.ToArray();
+			var clip = UnityEngine.AudioClip.Create("speech", output.Length, 1, rate, false);
+			clip.SetData(output, 0);
+			return UnityEngine.WavFile.ToBytes(clip);
 		}
 
 		static WebResponseData Reply(long code, JsonNode json) => new WebResponseData

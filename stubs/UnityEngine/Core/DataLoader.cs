@@ -63,15 +63,15 @@ namespace UnityEngine
 				foreach (var (c, f, elem, names) in ctx.refs)  // listField=A,B: the objects of the same prefab so named, in that order
 				{
 					var all = c.transform.root.GetComponentsInChildren<Transform>(true);
-					var items = Array.CreateInstance(elem, names.Length);
-					for (int i = 0; i < names.Length; i++)
+					var items = new List<object>();
+					foreach (var name in names)
 					{
-						if (IsAsset(elem)) { items.SetValue(Blank(elem, names[i], c, ctx, 0), i); continue; }  // assets: blank ones so named
-						var go = all.FirstOrDefault(t => t.name == names[i])?.gameObject;
-						if (go == null) Debug.LogError($"{ctx.source}: no object '{names[i]}' for {f.Name}");
-						else items.SetValue(elem == typeof(GameObject) ? go : go.GetComponent(elem), i);
+						if (IsAsset(elem)) { items.Add(Blank(elem, name, c, ctx, 0)); continue; }  // assets: blank ones so named
+						var go = all.FirstOrDefault(t => t.name == name)?.gameObject;
+						if (go == null) Debug.LogError($"{ctx.source}: no object '{name}' for {f.Name}");
+						items.Add(go == null ? null : elem == typeof(GameObject) ? go : go.GetComponent(elem));
 					}
-					f.SetValue(c, f.FieldType.IsArray ? items : Activator.CreateInstance(f.FieldType, items));
+					f.SetValue(c, Serializer.NewCollection(f.FieldType, items));
 				}
 				if (asset)
 					foreach (var go in result)  // each prefab is its own tree
@@ -192,13 +192,13 @@ namespace UnityEngine
 			object v;
 			try
 			{
-				var elem = type.IsArray ? type.GetElementType() : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : null;
+				var elem = Serializer.ElementType(type);
 				if (value == "null" && typeof(Object).IsAssignableFrom(type)) v = null;  // keep the reference empty (no placeholder)
 				else if (IsAsset(type)) v = AssetFromFile(type, value);
 				else if (elem != null && typeof(Object).IsAssignableFrom(elem) && field != null && !char.IsDigit(value[0])) { ctx.refs.Add((c, field, elem, value.Split(','))); v = null; }
 				else if (elem != null && typeof(Object).IsAssignableFrom(elem)) v = Collection(type, elem, key, int.Parse(value, CultureInfo.InvariantCulture), c, ctx, 0);
 				else if (type == typeof(string)) v = value;
-				else if (elem != null) { var a = value.Split(','); var items = Array.CreateInstance(elem, a.Length); for (int i = 0; i < a.Length; i++) items.SetValue(elem == typeof(string) ? a[i] : Convert.ChangeType(a[i], elem, CultureInfo.InvariantCulture), i); v = type.IsArray ? items : Activator.CreateInstance(type, items); }
+				else if (elem != null) v = Serializer.NewCollection(type, value.Split(',').Select(a => elem == typeof(string) ? a : Convert.ChangeType(a, elem, CultureInfo.InvariantCulture)).ToList());
 				else if (type == typeof(Color)) v = ColorUtility.TryParseHtmlString(value, out var color) ? color : throw new FormatException("not a #RRGGBB[AA] colour");
 				else if (type == typeof(AnimationCurve)) v = new AnimationCurve(value.Split(',').Select(k => k.Split(':')).Select(k => new Keyframe(float.Parse(k[0], CultureInfo.InvariantCulture), float.Parse(k[1], CultureInfo.InvariantCulture))).ToArray());
 				else if (type.IsEnum) v = Enum.Parse(type, value, true);
@@ -234,9 +234,8 @@ namespace UnityEngine
 				{
 					if (!(v is Object o) || o == null) f.SetValue(target, Placeholder(t, f.Name, owner, ctx, depth));
 				}
-				else if (t.IsArray || t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
+				else if (Serializer.ElementType(t) is Type elem)
 				{
-					var elem = t.IsArray ? t.GetElementType() : t.GetGenericArguments()[0];
 					if (IsAsset(elem) && (v == null || ((ICollection)v).Count == 0)) f.SetValue(target, Collection(t, elem, f.Name, 3, owner, ctx, depth));
 				}
 				else if (v != null && Serializer.IsGameType(t) && !t.IsEnum && !t.IsPrimitive)
@@ -265,12 +264,7 @@ namespace UnityEngine
 
 		static object Collection(Type type, Type elem, string name, int count, Component owner, Context ctx, int depth)
 		{
-			var items = Array.CreateInstance(elem, count);
-			for (int i = 0; i < count; i++) items.SetValue(Blank(elem, $"{name}{i}", owner, ctx, depth), i);
-			if (type.IsArray) return items;
-			var list = (IList)Activator.CreateInstance(type);
-			foreach (var item in items) list.Add(item);
-			return list;
+			return Serializer.NewCollection(type, Enumerable.Range(0, count).Select(i => Blank(elem, $"{name}{i}", owner, ctx, depth)).ToList());
 		}
 
 		static string Norm(string s) => Regex.Replace(s.StartsWith("m_") ? s.Substring(2) : s, "[^A-Za-z0-9]", "").ToLowerInvariant();

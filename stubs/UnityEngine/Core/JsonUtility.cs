@@ -66,9 +66,8 @@ namespace UnityEngine
 			if (t == typeof(double)) { sb.Append(((double)v).ToString("R", CultureInfo.InvariantCulture)); return; }
 			if (t.IsPrimitive) { sb.Append(Convert.ToString(v, CultureInfo.InvariantCulture)); return; }
 			if (typeof(Object).IsAssignableFrom(t)) { sb.Append("{\"instanceID\":").Append(v is Object o && o != null ? o.GetInstanceID() : 0).Append('}'); return; }
-			if (t.IsArray || t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
+			if (Serializer.ElementType(t) is Type elem)
 			{
-				var elem = t.IsArray ? t.GetElementType() : t.GetGenericArguments()[0];
 				var items = (IList)v ?? Array.Empty<object>();
 				sb.Append('[');
 				for (int i = 0; i < items.Count; i++)
@@ -116,15 +115,10 @@ namespace UnityEngine
 				if (t.IsEnum) return e.ValueKind == JsonValueKind.String ? Enum.Parse(t, e.GetString(), true) : Enum.ToObject(t, e.GetInt64());
 				if (t.IsPrimitive) return Convert.ChangeType(e.ValueKind == JsonValueKind.String ? e.GetString() : e.GetRawText(), t, CultureInfo.InvariantCulture);
 				if (typeof(Object).IsAssignableFrom(t)) return current;
-				if (t.IsArray || t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
+				if (Serializer.ElementType(t) is Type elem)
 				{
 					if (e.ValueKind != JsonValueKind.Array) return current;
-					var elem = t.IsArray ? t.GetElementType() : t.GetGenericArguments()[0];
-					var items = e.EnumerateArray().Select(x => ReadValue(x, elem, null)).ToList();
-					if (t.IsArray) { var arr = Array.CreateInstance(elem, items.Count); for (int i = 0; i < items.Count; i++) arr.SetValue(items[i], i); return arr; }
-					var list = (IList)Activator.CreateInstance(t);
-					foreach (var item in items) list.Add(item);
-					return list;
+					return Serializer.NewCollection(t, e.EnumerateArray().Select(x => ReadValue(x, elem, null)).ToList());
 				}
 				if (e.ValueKind != JsonValueKind.Object) return current;
 				return ReadObject(e, current ?? Serializer.NewInstance(t));

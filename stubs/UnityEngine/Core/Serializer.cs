@@ -21,6 +21,20 @@ namespace UnityEngine
 		internal static bool IsGameType(Type t) => t.Assembly != StubAssembly && !IsSystem(t);
 		static bool IsSystem(Type t) => t.Namespace != null && (t.Namespace == "System" || t.Namespace.StartsWith("System.") || t.Namespace.StartsWith("Microsoft."));
 
+		/// The element type of an array or List<>; null for any other type.
+		internal static Type ElementType(Type t)
+			=> t.IsArray ? t.GetElementType() : t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) ? t.GetGenericArguments()[0] : null;
+
+		/// An array or List<> of collection type t holding the items in order.
+		internal static object NewCollection(Type t, IList items)
+		{
+			var elem = ElementType(t);
+			if (t.IsArray) { var arr = Array.CreateInstance(elem, items.Count); for (int i = 0; i < items.Count; i++) arr.SetValue(items[i], i); return arr; }
+			var list = (IList)Activator.CreateInstance(t);
+			foreach (var item in items) list.Add(item);
+			return list;
+		}
+
 		/// Types Unity's serializer handles (collections one level deep).
 		internal static bool IsSerializableType(Type t, bool allowCollection = true)
 		{
