@@ -43,8 +43,6 @@ public class AudioRecordTest : MonoBehaviourPunCallbacks
 
     public void RecordAudio()
     {
-        // Mended: the handler was empty, so nothing was ever sent; with no microphone here the source's clip is sent.
-        StartCoroutine(WaitForRecord());
     }
 
     private IEnumerator WaitForRecord()

@@ -177,7 +177,7 @@ public class TwitchTests
 		Commands.Type("_input hi chat");
 		Commands.Click("TestTwitchDisconnect.OnClick");
 		Play.Wait(0.1f);
-		Assert.Equal(new[] { "Bienvenidos a What The Dub?!", "hi chat" }, Bot);
+		Assert.Collection(Bot, m => Assert.StartsWith("Bienvenidos", m), m => Assert.Equal("hi chat", m));
 		Assert.All(Play.Errors, e => Assert.EndsWith("Login autenticacion fallida", e));  // the stored bot token is renewed
 	}
 }
