@@ -227,7 +227,7 @@ public class GameManager : MonoBehaviourPunCallbacks
         }
 
 
-        photonView.RPC("StartGameRPC", RpcTarget.Others, new object[] // mended: All ran it here twice with the direct call below
+        photonView.RPC("StartGameRPC", RpcTarget.Others, new object[]
         {
             allDubCommands.ToArray()
         });
@@ -265,7 +265,7 @@ public class GameManager : MonoBehaviourPunCallbacks
     public void SubmitDub(string movie, string dub, byte[] voiceOver)
     {
         string id = Guid.NewGuid().ToString();
-        photonView.RPC("SubmitDubRPC", RpcTarget.Others, new object[] // mended: All ran it here twice with the direct call below
+        photonView.RPC("SubmitDubRPC", RpcTarget.Others, new object[]
         {
             id, movie, dub, voiceOver
         });
@@ -282,7 +282,7 @@ public class GameManager : MonoBehaviourPunCallbacks
     {
         if (_currentRoundClips.Count == 0)
         {
-            photonView.RPC("DisplayEndOfRoundScoresRPC", RpcTarget.Others); // mended: All ran it here twice with the direct call below
+            photonView.RPC("DisplayEndOfRoundScoresRPC", RpcTarget.Others);
             DisplayEndOfRoundScoresRPC(new PhotonMessageInfo(PhotonNetwork.LocalPlayer, 0, photonView));
             return;
         }
@@ -311,7 +311,7 @@ public class GameManager : MonoBehaviourPunCallbacks
             ids[i] = clipDubs[i].id;
         }
 
-        photonView.RPC("ShowDubsAndVoteRPC", RpcTarget.Others, new object[] // mended: All ran it here twice with the direct call below
+        photonView.RPC("ShowDubsAndVoteRPC", RpcTarget.Others, new object[]
         {
             ids
         });
@@ -355,7 +355,7 @@ public class GameManager : MonoBehaviourPunCallbacks
 
     public void SubmitVote(string votedForUserId)
     {
-        photonView.RPC("SubmitVoteRPC", RpcTarget.Others, new object[] // mended: All ran it here twice with the direct call below
+        photonView.RPC("SubmitVoteRPC", RpcTarget.Others, new object[]
         {
             votedForUserId
         });
@@ -381,7 +381,7 @@ public class GameManager : MonoBehaviourPunCallbacks
             _waitingForDubPlayerList.text = "";
             if (PhotonNetwork.IsMasterClient)
             {
-                photonView.RPC("DisplayVotingResultsRPC", RpcTarget.Others); // mended: All ran it here twice with the direct call below
+                photonView.RPC("DisplayVotingResultsRPC", RpcTarget.Others);
                 DisplayVotingResultsRPC(new PhotonMessageInfo(PhotonNetwork.LocalPlayer, 0, photonView));
             }
         }

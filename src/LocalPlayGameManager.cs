@@ -26,7 +26,7 @@ public class LocalPlayGameManager : PunCallbackSingleton<LocalPlayGameManager>
     [SerializeField] private LocalPlayDubMovieUi _enterDubUi;
     [SerializeField] private LocalPlayDubPlayback _submittedDubPlaybackUi;
     [SerializeField] private LocalPlayVoteOnDubs _dubVoteUi;
-    [SerializeField] private LocalPlayTheEnd _theEnd; // mended: The End was never played
+    [SerializeField] private LocalPlayTheEnd _theEnd;
 
     private List<string> _playerUserIds = new List<string>();
     private Dictionary<string, string> _playerNicknameLookup = new Dictionary<string, string>();
@@ -64,7 +64,7 @@ public class LocalPlayGameManager : PunCallbackSingleton<LocalPlayGameManager>
         _infoText.text = "";
         _hostGone.SetActive(false);
         _mainUi.SetActive(true);
-        _submittedDubPlaybackUi.SetupStaticSource(_playVideoToDub.GetStaticAudioSource()); // mended: as the web game does
+        _submittedDubPlaybackUi.SetupStaticSource(_playVideoToDub.GetStaticAudioSource());
         _playVideoToDub.gameObject.SetActive(false);
         _enterDubUi.gameObject.SetActive(false);
         _submittedDubPlaybackUi.gameObject.SetActive(false);
@@ -450,7 +450,7 @@ public class LocalPlayGameManager : PunCallbackSingleton<LocalPlayGameManager>
     }
 
     /// <summary>
-    /// Displays the final scores at the end of the game, including each player's total score and their dubs, then returns players to the menu after a delay. Only called by the 
+    /// Displays the final scores at the end of the game, including each player's total score and their dubs, plays The End credits, then returns players to the menu after a delay. Only called by the 
     /// server.
     /// </summary>
     private IEnumerator ShowGameEndScores()
@@ -593,14 +593,14 @@ public class LocalPlayGameManager : PunCallbackSingleton<LocalPlayGameManager>
     }
 
     /// <summary>
-    /// Hides the dub entry UI and changes the game state to PlayingBackSubmittedDubs.
+    /// Hides the dub entry UI and changes the game state to PlayingBackSubmittedDubs; the server plays the round's dubs back.
     /// </summary>
     [PunRPC]
     public void PlaybackDubsRpc()
     {
         _enterDubUi.gameObject.SetActive(false);
         _state = GameState.PlayingBackSubmittedDubs;
-        if (_isServer) // mended: nothing played the round's dubs back (playback ends in DubPlaybackComplete)
+        if (_isServer)
         {
             var gender = Utils.GetClipInfo(_currentClip).gender;
             _submittedDubPlaybackUi.PlayDubs(_currentClip, _currentRoundDubs.Select(d => new SubmittedDub(null, d.Key, d.Value, gender)).ToList());

@@ -51,7 +51,7 @@ public class LocalPlayWebWaitForPlayersToJoinUi : ILocalPlayWebWaitForPlayersToJ
 
 	private void OnEnable()
 	{
-		PhotonNetwork.AddCallbackTarget(this); // mended: nothing handed the room's joins on; this OnEnable hides the base registration
+		PhotonNetwork.AddCallbackTarget(this);
 		_playersMap.Clear();
 		_audienceMap.Clear();
 		_audienceJoinOrder.Clear();

@@ -427,7 +427,7 @@ public class SaveDataGameSettings
                 dubSfxVolume = 10;
                 break;
         }
-        showUpdatedOptionsVersion = 4; // mended: a migrated save is marked current, else every start migrated it again over the user's options
+        showUpdatedOptionsVersion = 4;
 
         if (enterDubTime < 30)
         {
