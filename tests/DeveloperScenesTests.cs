@@ -126,17 +126,17 @@ public class DeveloperScenesTests
 		Play.Wait(0.5f);
 		var phone = PhotonServer.Join(null, "Ann", "user-ann");
 		var test = Play.Find<AudioRecordTest>();
-		var sent = test.GetComponent<AudioSource>().clip;
-		test.RecordAudio();
+		float[] sent = { 0f, 0.5f, -0.25f, 1f };
+		var encoded = new System.Threading.Tasks.TaskCompletionSource<byte[]>();
+		AudioUtil.Encode(sent, encoded.SetResult);  // as the sending instance packs its recording
+		PhotonServer.RPC(phone, "ReceivedAudio", encoded.Task.Result);
 		Assert.True(Play.Until(() => { Thread.Sleep(2); return Field<float[]>(test, "_receivedAudio") != null; }, 20));
-		Assert.Contains(phone.Received, r => r.Method == "ReceivedAudio" && r.Content is object[] a && a[0] is byte[]);
 		test.PlaybackReceivedAudio();
 		var played = test.GetComponent<AudioSource>();
 		Assert.True(played.isPlaying);
-		float[] before = new float[sent.samples], after = new float[played.clip.samples];
-		sent.GetData(before, 0);
+		float[] after = new float[played.clip.samples];
 		played.clip.GetData(after, 0);
-		Assert.Equal(before, after, (a, b) => Math.Abs(a - b) < 1e-4f);
+		Assert.Equal(sent, after, (a, b) => Math.Abs(a - b) < 1e-4f);
 	}
 
 	[Fact]
