@@ -84,11 +84,6 @@ public class GoogleCloudTextToSpeech
         return CreateApiRequest("https://texttospeech.googleapis.com/v1/text:synthesize?key=YOUR_GOOGLE_API_KEY", "POST", data);
     }
 
-    public static UnityWebRequest GetVoices()
-    {
-        return CreateApiRequest("https://texttospeech.googleapis.com/v1/voices?key=YOUR_GOOGLE_API_KEY", "GET", null);
-    }
-
     public static string GetAudio(UnityWebRequest request)
     {
         AudioResponse response = (JsonUtility.FromJson<AudioResponse>(request.downloadHandler.text));

@@ -1,8 +1,7 @@
 /*
  * The cloud half of the game's speech: each line is synthesized by the Google Cloud Text-to-Speech service through
  * GoogleCloudTextToSpeech, and the LINEAR16 audio it returns is turned into a clip at the asked sample rate. A spoken
- * clip plays on an AudioSource of this object, so a speech lasts as long as its audio. Init asks the service for its
- * voices, so that the front end offers only those of the game's languages that the service can speak.
+ * clip plays on an AudioSource of this object, so a speech lasts as long as its audio.
  */
 using System;
 using System.Collections;
@@ -20,64 +19,14 @@ public class WtdGoogleCloudTtsManager : MonoBehaviour
     /// </summary>
     private const int WAV_HEADER_SIZE = 44;
 
-    [Serializable]
-    private class VoiceList
-    {
-        public VoiceEntry[] voices;
-    }
-
-    [Serializable]
-    private class VoiceEntry
-    {
-        public string[] languageCodes;
-    }
-
     private readonly List<AudioSource> _playing = new List<AudioSource>();
-    private HashSet<string> _serviceLanguages;
-    private bool _loadingVoices;
     private double _sampleRate = Constants.DEFAULT_SAMPLE_RATE;
     private int _pendingSpeeches;
     private int _silenceCount;
 
-    public void Init()
-    {
-        if (_serviceLanguages == null && !_loadingVoices)
-        {
-            StartCoroutine(LoadVoices());
-        }
-    }
-
-    private IEnumerator LoadVoices()
-    {
-        _loadingVoices = true;
-        using (var request = GoogleCloudTextToSpeech.GetVoices())
-        {
-            yield return request.SendWebRequest();
-            _loadingVoices = false;
-            if (request.result != UnityWebRequest.Result.Success)
-            {
-                Debug.LogWarning("Could not list the cloud voices: " + request.error);
-                yield break;
-            }
-
-            var list = JsonUtility.FromJson<VoiceList>(request.downloadHandler.text);
-            _serviceLanguages = new HashSet<string>(list.voices.SelectMany(v => v.languageCodes).Select(LanguageOf));
-        }
-    }
-
-    private static string LanguageOf(string languageCode)
-    {
-        return languageCode.Split('-')[0].ToLowerInvariant();
-    }
-
-    /// <summary>
-    /// Until the service has listed its voices, every language of the game is offered.
-    /// </summary>
     public Dictionary<string, string> GetLanguageOptionsForFrontEnd()
     {
-        return WtdTtsManager.LANGUAGES
-            .Where(l => _serviceLanguages == null || _serviceLanguages.Contains(LanguageOf(l.Key)))
-            .ToDictionary(l => l.Key, l => l.Value);
+        return WtdTtsManager.LANGUAGES;
     }
 
     public void SetSampleRate(double sampleRate)

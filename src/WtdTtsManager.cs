@@ -109,7 +109,7 @@ public class WtdTtsManager : MonoBehaviour, IWtdTtsManager
     }
 
     /// <summary>
-    /// Readies both voices: the native speaker lists its voices, the cloud manager asks the service for its own.
+    /// Readies the native voices: the native speaker lists its voices.
     /// </summary>
     public void Init()
     {
@@ -117,7 +117,6 @@ public class WtdTtsManager : MonoBehaviour, IWtdTtsManager
         {
             Debug.LogWarning("No native text-to-speech voices found");
         }
-        Cloud.Init();
     }
 
     public Dictionary<string, string> GetLanguageOptionsForFrontEnd()

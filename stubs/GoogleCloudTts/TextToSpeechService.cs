@@ -1,8 +1,8 @@
 // Stand-in for the Google Cloud Text-to-Speech REST service (texttospeech.googleapis.com, v1), answered in process
-// through WebHosts: GET voices lists the espeak-ng voices (per language "<code>-Standard-C, -E, ..." female and
-// "-D, -F, ..." male); POST text:synthesize speaks input.text with espeak-ng and answers {"audioContent": base64}
-// as LINEAR16 (16-bit mono WAV with its 44-byte header) at audioConfig.sampleRateHertz (else 22050). Errors come
-// in the service's JSON error form.
+// through WebHosts: POST text:synthesize speaks input.text with espeak-ng (voice.name per language "<code>-Standard-C,
+// -E, ..." the female and "-D, -F, ..." the male espeak-ng voices) and answers {"audioContent": base64} as LINEAR16
+// (16-bit mono WAV with its 44-byte header) at audioConfig.sampleRateHertz (else 22050). Errors come in the service's
+// JSON error form.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -35,23 +35,10 @@ namespace GoogleCloudTts
 			var uri = new Uri(req.Url);
 			try
 			{
-				if (req.Method == "GET" && uri.AbsolutePath == "/v1/voices") return Voices(uri.Query);
 				if (req.Method == "POST" && uri.AbsolutePath == "/v1/text:synthesize") return Synthesize(JsonNode.Parse(req.Body ?? Array.Empty<byte>()));
 				return Error(404, "NOT_FOUND", "Method not found.");
 			}
 			catch (JsonException e) { return Error(400, "INVALID_ARGUMENT", "Invalid JSON payload received. " + e.Message); }
-		}
-
-		static WebResponseData Voices(string query)
-		{
-			string lang = query.TrimStart('?').Split('&').Select(Uri.UnescapeDataString).FirstOrDefault(p => p.StartsWith("languageCode="))?.Substring(13);
-			var voices = Catalogue.Where(c => string.IsNullOrEmpty(lang) || c.voice.Culture.Split('-')[0] == lang.Split('-')[0].ToLowerInvariant())
-				.Select(c => new JsonObject
-				{
-					["languageCodes"] = new JsonArray(c.voice.Culture), ["name"] = c.name,
-					["ssmlGender"] = c.voice.Gender.ToString(), ["naturalSampleRateHertz"] = ESpeak.SampleRate,
-				});
-			return Reply(200, new JsonObject { ["voices"] = new JsonArray(voices.ToArray<JsonNode>()) });
 		}
 
 		static WebResponseData Synthesize(JsonNode body)
