@@ -18,8 +18,6 @@ public class DubVideoUi : MonoBehaviour
     private TMP_InputField _dubInput;
     [SerializeField]
     private Button _submitButton;
-    [SerializeField]
-    private TMP_Text _clipCountText;
 
     private List<string> _movies = new List<string>();
     private int _movieIndex;
@@ -28,11 +26,6 @@ public class DubVideoUi : MonoBehaviour
     private void Awake()
     {
         _submitButton.onClick.AddListener(SubmitDub);
-    }
-
-    private void Update()
-    {
-        _submitButton.gameObject.SetActive(_movieIndex < _movies.Count && _dubInput.text.Trim() != "");
     }
 
     public void DubMovies(List<string> movies)
@@ -54,7 +47,6 @@ public class DubVideoUi : MonoBehaviour
         }
 
         _dubInput.text = "";
-        _clipCountText.text = "Doblaje " + (_movieIndex + 1) + " de " + _movies.Count;
         _videoPlayer = VideoPlayerHelper.SetupVideoPlayer(gameObject, _movies[_movieIndex], null, 960, 540, false, VideoAspectRatio.FitInside);
         _videoPlayer.SetLooping(true);
         _videoPlayer.Prepare(PrepareComplete);

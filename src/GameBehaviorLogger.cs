@@ -13,8 +13,6 @@ public class GameBehaviorLogger
     [Serializable]
     private class GameRecord
     {
-        public string userId;
-        public string version;
         public int players;
         public int audience;
         public bool samePlayers;
@@ -42,11 +40,9 @@ public class GameBehaviorLogger
     private readonly List<GameRecord> _games = new List<GameRecord>();
     private GameRecord _currentGame;
     private float _currentGameStartTime;
-    private string _userId;
 
     public void Init()
     {
-        _userId = SaveDataManager.Instance.GetGameSettings().userId;
     }
 
     public void GameStarted(int players, int audience, bool samePlayers)
@@ -54,8 +50,6 @@ public class GameBehaviorLogger
         EndCurrentGame(false);
         _currentGame = new GameRecord
         {
-            userId = _userId,
-            version = Application.version,
             players = players,
             audience = audience,
             samePlayers = samePlayers,

@@ -97,7 +97,6 @@ public class ProgramsTests
 		Assert.Null(Engine.Find("_startGameButton", false));
 		string me = PhotonNetwork.LocalPlayer.UserId;
 		PhotonServer.RPC(master, "StartGameRPC", (object)new[] { me + "|CowboyChef_0_33_05-m-1.00-3.5.mp4", "user-mia|CowboyChef_0_33_05-m-1.00-3.5.mp4" });
-		Assert.True(Play.Until(() => Play.Texts.Contains("Doblaje 1 de 1"), 2));
 	}
 
 	[Fact]

@@ -7,18 +7,13 @@ namespace FrostweepGames.Plugins.GoogleCloud.TextToSpeech
     {
         public enum AudioEncoding
         {
-            AUDIO_ENCODING_UNSPECIFIED,
-            LINEAR16,
-            MP3,
-            OGG_OPUS
+            LINEAR16
         }
 
         public enum SsmlVoiceGender
         {
-            SSML_VOICE_GENDER_UNSPECIFIED,
             MALE,
-            FEMALE,
-            NEUTRAL
+            FEMALE
         }
     }
 }
