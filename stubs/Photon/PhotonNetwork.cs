@@ -24,7 +24,6 @@ namespace Photon.Pun
 
 		public static string NickName { get => LocalPlayer.NickName; set => LocalPlayer.NickName = value; }
 		public static bool IsConnected => NetworkClientState != ClientState.PeerCreated && NetworkClientState != ClientState.Disconnected;
-		public static bool IsConnectedAndReady => NetworkClientState == ClientState.ConnectedToMasterServer || NetworkClientState == ClientState.Joined;
 		public static bool InRoom => NetworkClientState == ClientState.Joined;
 		public static bool IsMasterClient => InRoom && CurrentRoom.MasterClientId == LocalPlayer.ActorNumber;
 		public static Player[] PlayerList => CurrentRoom == null ? new Player[0] : CurrentRoom.Players.Values.OrderBy(p => p.ActorNumber).ToArray();

@@ -92,13 +92,6 @@ namespace Photon.Realtime
 			if (GameIn(room)) PhotonNetwork.Later(() => PhotonNetwork.DeliverEvent(room, code, content, phone.ActorNumber));
 		}
 
-		public static void SetPlayerProperties(RemotePlayer phone, Hashtable properties)
-		{
-			var room = InRoom(phone);
-			Merge(phone.Player.CustomProperties, properties);
-			if (GameIn(room)) PhotonNetwork.Later(() => PhotonNetwork.Each<MonoBehaviourPunCallbacks>(c => c.OnPlayerPropertiesUpdate(phone.Player, properties)));
-		}
-
 		public static void SetRoomProperties(RemotePlayer phone, Hashtable properties)
 		{
 			var room = InRoom(phone);
@@ -118,10 +111,6 @@ namespace Photon.Realtime
 				if (!done) UnityEngine.Debug.LogError($"No PhotonView has a (compatible) [PunRPC] method \"{methodName}\"");
 			});
 		}
-
-		/// The game's client loses its connection (OnLeftRoom if in a room, then OnDisconnected(cause)).
-		public static void DisconnectClient(DisconnectCause cause = DisconnectCause.ServerTimeout)
-			=> PhotonNetwork.Later(() => PhotonNetwork.Drop(cause));
 
 		/// Readable text of event content: JSON strings as they are, dictionaries as {k: v}, arrays as [a, b].
 		public static string Format(object content)

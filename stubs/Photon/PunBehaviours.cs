@@ -14,16 +14,13 @@ namespace Photon.Pun
 
 	public struct PhotonMessageInfo
 	{
-		readonly int timeInt;
 		public readonly Player Sender;
 		public readonly PhotonView photonView;
 
 		public PhotonMessageInfo(Player player, int timestamp, PhotonView view)
 		{
-			Sender = player; timeInt = timestamp; photonView = view;
+			Sender = player; photonView = view;
 		}
-
-		public int SentServerTimestamp => timeInt;
 	}
 
 	public class PhotonView : MonoBehaviour

@@ -9,7 +9,6 @@ namespace Rewired
 	{
 		static readonly Dictionary<int, HashSet<int>> down = new Dictionary<int, HashSet<int>>();
 
-		public static bool isReady => true;
 		public static readonly PlayerHelper players = new PlayerHelper();
 
 		/// <summary>Presses an action (an id of RewiredConsts.Action) on a player's device for the coming frame.</summary>

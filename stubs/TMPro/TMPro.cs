@@ -45,14 +45,12 @@ namespace TMPro
 		public delegate char OnValidateInput(string text, int charIndex, char addedChar);
 
 		[SerializeField] protected string m_Text = "";
-		bool m_IsFocused;
 
 		public string text { get => m_Text; set => m_Text = value ?? ""; }
 		public OnValidateInput onValidateInput { get; set; }
-		public bool isFocused => m_IsFocused;
 
-		public void ActivateInputField() => m_IsFocused = true;
-		public void DeactivateInputField(bool clearSelection = false) => m_IsFocused = false;
+		public void ActivateInputField() { }
+		public void DeactivateInputField(bool clearSelection = false) { }
 
 		// Typing: each character goes through onValidateInput (a '\0' answer drops it), as with keyboard input.
 		protected virtual void Append(string input) { foreach (char c in input ?? "") Append(c); }

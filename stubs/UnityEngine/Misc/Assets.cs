@@ -18,14 +18,12 @@ namespace UnityEngine
 
 	public class RenderTexture : Texture
 	{
-		bool _created;
 		public int depth { get; set; }
 		public static RenderTexture active { get; set; }
 		public RenderTexture() { }
 		public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; this.depth = depth; }
-		public bool Create() { _created = true; return true; }
-		public void Release() { _created = false; }
-		public bool IsCreated() => _created;
+		public bool Create() => true;
+		public void Release() { }
 	}
 
 	public class Sprite : Object { }

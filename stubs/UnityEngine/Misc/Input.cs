@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.Input/KeyCode (engine): no devices; keys are fed from outside.
 // Input.Press(key) / Input.PressButton(name) make the key / virtual button down until the end of the next frame
-// (GetKeyDown/GetKey and GetButtonDown/GetButton true during exactly one frame);
+// (GetKeyDown and GetButtonDown/GetButton true during exactly one frame);
 // the engine loop calls Input.EndFrame() after LateUpdate. mousePosition is set from outside.
 using System.Collections.Generic;
 
@@ -12,7 +12,6 @@ namespace UnityEngine
 		static readonly HashSet<string> _buttons = new HashSet<string>();
 		public static Vector3 mousePosition { get; set; }
 		public static bool GetKeyDown(KeyCode key) => _down.Contains(key);
-		public static bool GetKey(KeyCode key) => _down.Contains(key);
 		public static bool GetButtonDown(string buttonName) => _buttons.Contains(buttonName);
 		public static bool GetButton(string buttonName) => _buttons.Contains(buttonName);
 		public static void Press(KeyCode key) { _down.Add(key); }

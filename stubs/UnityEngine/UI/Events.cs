@@ -15,7 +15,6 @@ namespace UnityEngine.Events
 		List<Delegate> Calls => m_Calls ??= new List<Delegate>();
 		protected void Add(Delegate call) { if (call != null) Calls.Add(call); }
 		protected void Remove(Delegate call) => Calls.RemoveAll(c => c.Equals(call));
-		public void RemoveAllListeners() => Calls.Clear();
 		// A snapshot, so listeners added or removed while invoking take effect on the next Invoke.
 		protected Delegate[] Snapshot() => Calls.ToArray();
 		// Persistent calls, as scene/prefab data sets them (DataLoader: `onClick=Type.Method`): a target and its public

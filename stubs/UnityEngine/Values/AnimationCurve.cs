@@ -28,16 +28,6 @@ namespace UnityEngine
 		}
 		public int length => _keys.Count;
 
-		public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
-		public int AddKey(Keyframe key)
-		{
-			if (_keys.Exists(k => k.time == key.time)) return -1;
-			int i = _keys.FindIndex(k => k.time > key.time);
-			if (i < 0) i = _keys.Count;
-			_keys.Insert(i, key);
-			return i;
-		}
-
 		public float Evaluate(float time)
 		{
 			int n = _keys.Count;
@@ -54,19 +44,5 @@ namespace UnityEngine
 			return (2 * t3 - 3 * t2 + 1) * k0.value + (t3 - 2 * t2 + t) * k0.outTangent * dt
 				+ (-2 * t3 + 3 * t2) * k1.value + (t3 - t2) * k1.inTangent * dt;
 		}
-
-		public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-		{
-			if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
-			float s = (valueEnd - valueStart) / (timeEnd - timeStart);
-			return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, s), new Keyframe(timeEnd, valueEnd, s, 0f));
-		}
-		public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-		{
-			if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
-			return new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
-		}
-		public static AnimationCurve Constant(float timeStart, float timeEnd, float value)
-			=> new AnimationCurve(new Keyframe(timeStart, value), new Keyframe(timeEnd, value));
 	}
 }

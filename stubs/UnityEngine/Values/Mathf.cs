@@ -25,7 +25,6 @@ namespace UnityEngine
 	public static class Random
 	{
 		static System.Random _rng = new System.Random();
-		public static void InitState(int seed) { _rng = new System.Random(seed); }
 		// [0, 1], both ends included.
 		public static float value => (float)(_rng.Next(0, 16777217) / 16777216.0);
 		// Min included, max included.

@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.Video.VideoPlayer (engine): keeps time and frame from the clip file's own MP4 header
 // (duration, frame rate, size), prepares on a later frame, plays on the audio clock (unscaled time, as Unity's
-// default DSP time update does), fires prepareCompleted/loopPointReached/seekCompleted/errorReceived; a target
+// default DSP time update does), fires prepareCompleted/loopPointReached/seekCompleted; a target
 // AudioSource plays along. A relative url (as scene data gives it) lies under GAME_DATA_PATH. Nothing is drawn or heard.
 using System;
 using System.IO;
@@ -15,10 +15,8 @@ namespace UnityEngine.Video
 	public sealed class VideoPlayer : Behaviour
 	{
 		public delegate void EventHandler(VideoPlayer source);
-		public delegate void ErrorEventHandler(VideoPlayer source, string message);
 
 		public event EventHandler prepareCompleted, loopPointReached, seekCompleted;
-		public event ErrorEventHandler errorReceived;
 
 		public VideoSource source { get; set; } = VideoSource.VideoClip;
 		public string url { get => _url; set { if (value != _url) { Stop(); _url = value ?? ""; } } }
@@ -125,7 +123,6 @@ namespace UnityEngine.Video
 				_playWhenPrepared = false;
 				string message = e is FileNotFoundException || e is DirectoryNotFoundException ? "Cannot read file." : "Unsupported file format: " + e.Message;
 				Debug.LogError($"VideoPlayer cannot play url {_url}: {message}");
-				errorReceived?.Invoke(this, message);
 				return;
 			}
 			_prepared = true;
