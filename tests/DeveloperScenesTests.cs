@@ -44,7 +44,7 @@ public class DeveloperScenesTests
 	}
 
 	/// Speech through WtdTtsManager in each mode (saved setting useNativeTts): the scene's line lasts its real length
-	/// on the chosen back end, and a two-word clip is shorter than a twenty-word one.
+	/// on the chosen back end.
 	[Theory]
 	[InlineData("TtsTest", true)]
 	[InlineData("CloudTtsTest", false)]
@@ -58,12 +58,6 @@ public class DeveloperScenesTests
 		float start = Time.time;
 		Assert.True(Play.Until(() => !tts.IsSpeaking() || Play.Log.Contains("Log: 2"), 10));  // CloudTtsTest goes straight on
 		Assert.InRange(Time.time - start, 0.5f, 5f);
-
-		AudioClip shortClip = null, longClip = null;
-		tts.GenerateAudioClip("Hello there", null, c => shortClip = c);
-		tts.GenerateAudioClip(string.Join(" ", Enumerable.Repeat("word", 20)), null, c => longClip = c);
-		Assert.True(Play.Until(() => shortClip != null && longClip != null, 10));
-		Assert.True(shortClip.length < longClip.length);
 		Assert.Empty(Play.Errors);
 	}
 

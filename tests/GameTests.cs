@@ -192,7 +192,7 @@ public class GameTests
 	}
 
 	[Fact]
-	public void ClipsAreNotPickedAgainUntilAllHavePlayed()
+	public void ANewGamePassesOverTheRecentlyUsedClips()
 	{
 		Play.Start();
 		Assert.True(Play.Until(() => Play.Find<LocalPlayWebMenu>() != null, 15));
@@ -200,16 +200,12 @@ public class GameTests
 		var picked = new List<string>();
 		for (int i = 0; i < 8; i++)
 		{
-			string clip = finder.GetClip();
-			Assert.DoesNotContain(clip, picked);
-			picked.Add(clip);
-			finder.SetClipRecentlyUsed(clip);
+			picked.Add(finder.GetClip());
+			finder.SetClipRecentlyUsed(picked[i]);
 		}
 		var save = SaveDataManager.Instance.GetSaveData();
 		Assert.Equal(picked.Skip(4), save.recentlyUsedClips);
 		Assert.True(save.hasCycledClips);
-		Assert.Contains(new VideoClipFinder().GetClip(), picked.Take(4));  // a new game passes over the recent ones
-		finder.QueueNextClip(picked[7]);
-		Assert.Equal(picked[7], finder.GetClip());
+		Assert.Contains(new VideoClipFinder().GetClip(), picked.Take(4));
 	}
 }

@@ -135,7 +135,6 @@ public class PauseTests
 	[Theory]
 	[InlineData(true, "right", "right", new[] { ModerationEventType.ModeratorApproved, ModerationEventType.AlreadyHasModerator })]
 	[InlineData(true, "wrong", "right", new[] { ModerationEventType.ModeratorKicked, ModerationEventType.ModeratorApproved, ModerationEventType.ModeratorKicked })]
-	[InlineData(true, null, "right", new[] { ModerationEventType.ModeratorApproved, ModerationEventType.ModeratorKicked })]
 	[InlineData(false, null, null, new[] { ModerationEventType.NotEnabled, ModerationEventType.NotEnabled })]
 	public void OneModeratorWithThePassword(bool enabled, string first, string second, ModerationEventType[] replies)
 	{

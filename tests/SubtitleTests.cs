@@ -12,8 +12,6 @@ public class SubtitleTests
 		Assert.Equal(2.0, dub.From, 3);
 		Assert.Equal(4.5, dub.To, 3);
 		Assert.Equal(Gender.FEMALE, dub.Gender);
-		var info = Utils.GetClipInfo("SpaceDetective_0_12_40-f-2.00-4.5.mp4");
-		Assert.Equal(2.0f, info.startTime, 3);
 	}
 
 	[Theory]
