@@ -118,7 +118,8 @@ public static class Commands
 		JsonValueKind.Number => e.TryGetInt32(out var i) ? i : (object)e.GetSingle(),
 		JsonValueKind.True => true,
 		JsonValueKind.False => false,
-		JsonValueKind.Array => e.EnumerateArray().Select(Value).ToArray(),
+		JsonValueKind.Array => e.EnumerateArray().All(x => x.ValueKind == JsonValueKind.String)
+			? e.EnumerateArray().Select(x => x.GetString()).ToArray() : e.EnumerateArray().Select(Value).ToArray(),
 		_ => null,
 	};
 

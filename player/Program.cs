@@ -43,6 +43,7 @@ public static class Program
                 Console.WriteLine("! " + (e.InnerException ?? e).Message);
             }
         }
+        Engine.Quit();
         return 0;
     }
 

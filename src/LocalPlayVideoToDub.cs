@@ -265,7 +265,7 @@ public class LocalPlayVideoToDub : MonoBehaviour
 
             if (newSubtitle.IsForDub)
             {
-                LocalPlayWebGameManager.Instance.SetCurrentRoundDubGender(newSubtitle.Gender);
+                LocalPlayWebGameManager.Instance?.SetCurrentRoundDubGender(newSubtitle.Gender);
                 _staticAudioSource.time = 1;
                 _staticAudioSource.volume = maxStaticVolume;
                 _staticAudioSource.Play();

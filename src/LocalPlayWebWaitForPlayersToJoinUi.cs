@@ -226,7 +226,7 @@ public class LocalPlayWebWaitForPlayersToJoinUi : ILocalPlayWebWaitForPlayersToJ
 			if (name != tmpName || isBad)
 			{
 				player.NickName = tmpName;
-				PunCallbackSingleton<LocalPlayWebGameManager>.Instance.PlayerNameChanged(player);
+				PunCallbackSingleton<LocalPlayWebGameManager>.Instance?.PlayerNameChanged(player);
 			}
 
 			names.Add(tmpName);
@@ -314,7 +314,7 @@ public class LocalPlayWebWaitForPlayersToJoinUi : ILocalPlayWebWaitForPlayersToJ
         }
         else
         {
-			PunCallbackSingleton<LocalPlayWebGameManager>.Instance.StartGame();
+			PunCallbackSingleton<LocalPlayWebGameManager>.Instance?.StartGame();
 		}
     }
 

@@ -354,6 +354,7 @@ public class SaveDataGameSettings
         showDubSubtitles = true;
         dubVolume = 10;
         dubSfxVolume = 10;
+        profanityFilterType = ProfanityFilterType.Unknown;
 
         allowSleepDisable = true;
     }

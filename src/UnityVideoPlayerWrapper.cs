@@ -1,7 +1,7 @@
 /*
  * Plays one clip with a VideoPlayer added to the holder object. Frames go into a RenderTexture of
  * the requested size, shown by the RawImage given to Play; sound goes through an AudioSource of the
- * holder that no other video there uses (one is added when there is none). A Play made before
+ * holder that no other prepared video there uses (one is added when there is none). A Play made before
  * preparation finishes starts playback once prepared when playWhenPrepared is set, and otherwise
  * only prepares. The wrapper registers with the pause menu while it lives, and Dispose removes the
  * player, the AudioSource it added and its texture. The camera helpers act on the player's target
@@ -63,7 +63,8 @@ public class UnityVideoPlayerWrapper : IVideoPlayerWrapper
     }
 
     /// <summary>
-    /// An AudioSource on the holder that no other video player there sends its sound to.
+    /// An AudioSource on the holder that no other prepared video player there sends its sound to (a stopped one
+    /// is no longer prepared and frees its source).
     /// </summary>
     private static AudioSource FindFreeAudioSource(GameObject holder)
     {
@@ -73,7 +74,7 @@ public class UnityVideoPlayerWrapper : IVideoPlayerWrapper
             bool used = false;
             foreach (VideoPlayer videoPlayer in videoPlayers)
             {
-                used |= videoPlayer.GetTargetAudioSource(0) == audioSource;
+                used |= videoPlayer.isPrepared && videoPlayer.GetTargetAudioSource(0) == audioSource;
             }
 
             if (!used)

@@ -41,6 +41,10 @@ public class DeveloperScenesTests
 		Assert.True(On<UnityEngine.UI.Toggle>("_srtIssueToggle").isOn);
 		Assert.Equal("lip sync late", On<TMPro.TMP_InputField>("_freeformInput").text);
 		Assert.Empty(Play.Errors);
+
+		Console.SetIn(new StringReader("wait 2\nclick _clipTimingOffToggle\nquit\n"));  // the start program: a flag is saved at quit
+		Program.Main(new[] { "ClipReview" });
+		Assert.Contains("\"clipTimingOff\":true", File.ReadAllText(Path.Combine(dir, "wtd_clip_review.json")));
 	}
 
 	/// Speech through WtdTtsManager in each mode (saved setting useNativeTts): the scene's line lasts its real length
@@ -105,6 +109,8 @@ public class DeveloperScenesTests
 			played.UnionWith(Engine.FindAll<VideoPlayer>(false).Where(v => v.isPlaying).Select(v => Path.GetFileName(v.url)));
 		}
 		Assert.Subset(played, expected);
+		if (scene == "AudioManipulationTesting")  // each clip's sound goes to the source the scene fades
+			Assert.Single(Play.Find<AudioManipulationTesting>().GetComponents<AudioSource>());
 		Assert.DoesNotContain(Play.Errors, e => !e.Contains("prepared in"));  // VideoLoadTimeTest logs its time as an error
 	}
 

@@ -136,10 +136,18 @@ public class OptionsTests
 		Assert.Equal(1, ReadSave(folder).completedGameCount);
 		Assert.True(AchievementManager.IsAchievementUnlocked(Achievement.COMPLETED_FIRST_GAME));
 		Assert.True(SteamUserStats.GetStat(Stat.TOTAL_GAMES.ToString(), out int total) && total >= 1);
+		Play.Wait(0.1f);  // the achievement manager stores the stats on its next frame
 
 		Play.Start(null, folder);
 		Assert.True(Play.Until(TitleMenuUp, 15));
 		Assert.Equal(1, SaveDataManager.Instance.GetSaveData().completedGameCount);
+		Assert.True(AchievementManager.IsAchievementUnlocked(Achievement.COMPLETED_FIRST_GAME));
+
+		System.Environment.SetEnvironmentVariable("STEAM_USER_ID", "76561190000000002");  // another user: nothing unlocked
+		Play.Start(null, folder);
+		bool up = Play.Until(TitleMenuUp, 15);
+		System.Environment.SetEnvironmentVariable("STEAM_USER_ID", null);
+		Assert.True(up && !AchievementManager.IsAchievementUnlocked(Achievement.COMPLETED_FIRST_GAME));
 	}
 
 	// An older save (lower showUpdatedOptionsVersion) takes the new options' values once; the options set afterwards stay.
@@ -156,6 +164,8 @@ public class OptionsTests
 		(old.settings.profanityFilterType, old.settings.badWordFilter) = (ProfanityFilterType.Unknown, true);
 		var folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-tests", System.Guid.NewGuid().ToString("N"));
 		WriteSave(folder, old);
+		var latin1 = System.Text.Encoding.Latin1;  // a save from before profanityFilterType: the field is not in it
+		System.IO.File.WriteAllText(SavePath(folder), System.IO.File.ReadAllText(SavePath(folder), latin1).Replace("profanityFilterType", "profanityFilterTypX"), latin1);
 		Play.Start(null, folder);
 		Assert.True(Play.Until(TitleMenuUp, 15));
 		var s = Settings;

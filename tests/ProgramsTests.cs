@@ -96,7 +96,12 @@ public class ProgramsTests
 		Assert.Contains("Esperando que el anfitrion inicie el juego", Play.Texts);
 		Assert.Null(Engine.Find("_startGameButton", false));
 		string me = PhotonNetwork.LocalPlayer.UserId;
-		PhotonServer.RPC(master, "StartGameRPC", (object)new[] { me + "|CowboyChef_0_33_05-m-1.00-3.5.mp4", "user-mia|CowboyChef_0_33_05-m-1.00-3.5.mp4" });
+		Commands.Rpc($"Mia StartGameRPC [[\"{me}|CowboyChef_0_33_05-m-1.00-3.5.mp4\",\"user-mia|CowboyChef_0_33_05-m-1.00-3.5.mp4\"]]");
+		Commands.Rpc("Mia SubmitDubRPC [\"m1\",\"CowboyChef_0_33_05-m-1.00-3.5.mp4\",\"Mia line\",null]");  // the master's side, as typed
+		Commands.Rpc("Mia ShowDubsAndVoteRPC [[\"m1\"]]");
+		Commands.Rpc("Mia DisplayVotingResultsRPC");
+		Commands.Rpc("Mia DisplayEndOfRoundScoresRPC");
+		Assert.True(Play.Until(() => Play.Texts.Contains("PUNTAJES FIN DE JUEGO:\n\nMia: 0\n\nZed: 0\n\nNed: 0\n"), 2));
 	}
 
 	[Fact]
@@ -139,6 +144,7 @@ public class ProgramsTests
 		Assert.True(Spoken("Felicitaciones Bob¡! Eres el ganador"));
 		Assert.True(Play.Until(() => Play.Find<LocalPlayServerMainMenu>() != null, 30));  // back to the host's menu
 		Assert.Single(Rpcs("DisconnectGameOverRpc"));
+		Assert.Empty(Play.Errors);
 	}
 
 	[Fact]
@@ -165,7 +171,7 @@ public class ProgramsTests
 		Commands.Click("_submitButton");
 		Assert.Equal(new object[] { "My line" }, Args(Rpcs("DubSubmittedRpc").Single()));
 		string me = PhotonNetwork.LocalPlayer.UserId;
-		PhotonServer.RPC(server, "SetupVotingRpc", new[] { me, "user-ann" }, new[] { "My line", "Ann's line" });
+		Commands.Rpc($"Server SetupVotingRpc [[\"{me}\",\"user-ann\"],[\"My line\",\"Ann's line\"]]");
 		Play.Wait(0.2f);
 		Assert.Contains("Ann's line", Play.Texts);
 		Assert.DoesNotContain("My line", Play.Texts);  // no vote for one's own dub
@@ -189,11 +195,14 @@ public class ProgramsTests
 		Assert.True(Play.Until(() => new[] { "Welcome", "Hello", "How's it going" }.Any(w => Spoken(w + " Cid")), 20));
 		Assert.Contains("Ann\nBob\nCid\n", Play.Texts);
 		Assert.NotNull(Engine.Find("_startGameButton", false));  // four in the room
+		Commands.Join("Ann user-ann2");  // a second Ann is renamed and listed
+		Assert.True(Play.Until(() => Play.Texts.Contains("Ann\nBob\nCid\nAnn 1\n"), 5));
 		Commands.Click("LocalPlayWebWaitForPlayersToJoinUi.BeginStartGameCountdown");
 		Assert.True(Play.Until(() => Spoken("Starting the game in"), 5));
 		Assert.Contains("Starting the Game", Play.Texts);
 		Assert.True(Play.Until(() => Spoken("1") && Play.Texts.Contains("0"), 10));
 		Assert.True(Spoken("3") && Spoken("2"));
+		Play.Wait(1.5f);  // the countdown ends
 		Assert.Empty(Play.Errors);
 	}
 }

@@ -1,8 +1,12 @@
 // Stand-in for Steamworks.NET (and its sample SteamManager): always initialized, the local user id comes from the
-// setting STEAM_USER_ID, the app id from STEAM_APP_ID (default 480); stats and achievements are kept in memory for
-// the run. Callbacks are queued and delivered by SteamManager's Update (one frame later), as SteamAPI.RunCallbacks does.
+// setting STEAM_USER_ID, the app id from STEAM_APP_ID (default 480); stats and achievements are kept per user in
+// <persistent data path>/steam_stats_<user id>.txt ("NAME=value" per stat, "NAME" per achievement), read when the game
+// requests its stats and written when it stores them. Callbacks are queued and delivered by SteamManager's Update (one
+// frame later), as SteamAPI.RunCallbacks does.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using UnityEngine;
 
 namespace Steamworks
@@ -90,8 +94,18 @@ namespace Steamworks
 		static readonly Dictionary<string, int> stats = new Dictionary<string, int>();
 		static readonly HashSet<string> achieved = new HashSet<string>();
 
+		static string FilePath => Path.Combine(Application.persistentDataPath, "steam_stats_" + SteamUser.GetSteamID() + ".txt");
+
 		public static bool RequestCurrentStats()
 		{
+			stats.Clear();
+			achieved.Clear();
+			foreach (var line in File.Exists(FilePath) ? File.ReadAllLines(FilePath) : new string[0])
+			{
+				var parts = line.Split('=');
+				if (parts.Length > 1) stats[parts[0]] = int.Parse(parts[1]);
+				else achieved.Add(line);
+			}
 			var result = new UserStatsReceived_t
 			{
 				m_nGameID = (ulong)new CGameID(SteamUtils.GetAppID()), m_eResult = EResult.k_EResultOK, m_steamIDUser = SteamUser.GetSteamID()
@@ -110,7 +124,11 @@ namespace Steamworks
 			if (achieved.Add(name)) Debug.Log("[steam] achievement unlocked: " + name);
 			return true;
 		}
-		public static bool StoreStats() => true;
+		public static bool StoreStats()
+		{
+			File.WriteAllLines(FilePath, stats.Select(s => s.Key + "=" + s.Value).Concat(achieved));
+			return true;
+		}
 	}
 }
 

@@ -61,11 +61,15 @@ namespace UnityEngine
 			SceneManager.ProcessPending();
 			Input.EndFrame(); Rewired.ReInput.EndFrame();  // presses last one frame
 			components.RemoveAll(c => c.destroyed);
-			if (QuitRequested && !quitCalled)
-			{
-				quitCalled = true;
-				foreach (var c in components.ToArray()) if (!c.destroyed) Lifecycle.Call(c, "OnApplicationQuit");
-			}
+			if (QuitRequested) Quit();
+		}
+
+		/// OnApplicationQuit on every live component, once, as Unity does when the player quits.
+		public static void Quit()
+		{
+			if (quitCalled) return;
+			quitCalled = true;
+			foreach (var c in components.ToArray()) if (!c.destroyed) Lifecycle.Call(c, "OnApplicationQuit");
 		}
 
 		// Start needs every enabled component not yet started (Update-less ones too); the others only those with the method.
