@@ -5,15 +5,17 @@
 //     + TypeName field=value field="a string" listField=3 ref=null asset=StreamingAssets/x.txt   (full name if namespaced)
 //       (an array/list of values, not of objects: field="a,b c,d" = its items, comma-separated)
 //       (a Color: field=#RRGGBB or #RRGGBBAA; an array/list of objects: field=3 blanks, or field=A,B the objects so named; assets: blank ones so named)
-//       (an AnimationCurve: field=0:0,1:1 its keys time:value, flat tangents)
+//       (an AnimationCurve: field=0:0,1:1 its keys time:value, flat tangents; a Vector2: field=0,-80)
 //     + Animator Open=0.5:OpenComplete Close=0.5:A,B          (trigger/state = clip seconds : animation events)
 //     + UnityEngine.UI.Button onClick=OptionsMenu.ShowAudioMenu  (a UnityEvent's persistent call: that component of the prefab)
 //     ChildName
 // Placeholders (components created from data only; not for fields given on the line): a null serialized reference to
-// a GameObject/Component gets, in order, the object of the same tree (the prefab; the whole scene) named like the field
-// (case, '_' and 'm_' ignored), a component of that type on the same object, one declared in the tree, else a new
-// child object named after the field with that component (filled the same way, up to 6 levels). Null asset
-// references get a blank asset (AudioClip: 3 s of silence), empty asset arrays/lists 3 blank items.
+// a GameObject/Component gets, in order, the object of the data in the same tree (the prefab; the whole scene) named
+// like the field (case, '_' and 'm_' ignored; never a placeholder made for another field), a component of that type on
+// the same object, one of the game's own components of that type declared in the tree (never an engine or plug-in
+// component such as a text, image or audio source), else a new child object named after the field with that component
+// (filled the same way, up to 6 levels). Null asset references get a blank asset (AudioClip: 3 s of silence), empty
+// asset arrays/lists 3 blank items.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -39,6 +41,7 @@ namespace UnityEngine
 			public string source;
 			public List<Transform> roots = new List<Transform>();
 			public HashSet<Component> declared = new HashSet<Component>();
+			public HashSet<GameObject> blanks = new HashSet<GameObject>();
 			public HashSet<(object, FieldInfo)> given = new HashSet<(object, FieldInfo)>();
 			public List<(Component c, Events.UnityEventBase evt, string call)> calls = new List<(Component, Events.UnityEventBase, string)>();
 			public List<(Component c, FieldInfo f, Type elem, string[] names)> refs = new List<(Component, FieldInfo, Type, string[])>();
@@ -76,7 +79,7 @@ namespace UnityEngine
 				if (asset)
 					foreach (var go in result)  // each prefab is its own tree
 					{
-						var own = new Context { source = ctx.source, roots = { go.transform }, declared = ctx.declared, given = ctx.given };
+						var own = new Context { source = ctx.source, roots = { go.transform }, declared = ctx.declared, given = ctx.given, blanks = ctx.blanks };
 						foreach (var c in created.Where(c => c.transform.root == go.transform)) Fill(c, c, own, 0);
 					}
 				else foreach (var c in created) Fill(c, c, ctx, 0);
@@ -200,6 +203,7 @@ namespace UnityEngine
 				else if (type == typeof(string)) v = value;
 				else if (elem != null) v = Serializer.NewCollection(type, value.Split(',').Select(a => elem == typeof(string) ? a : Convert.ChangeType(a, elem, CultureInfo.InvariantCulture)).ToList());
 				else if (type == typeof(Color)) v = ColorUtility.TryParseHtmlString(value, out var color) ? color : throw new FormatException("not a #RRGGBB[AA] colour");
+				else if (type == typeof(Vector2)) { var xy = value.Split(',').Select(a => float.Parse(a, CultureInfo.InvariantCulture)).ToArray(); v = new Vector2(xy[0], xy[1]); }
 				else if (type == typeof(AnimationCurve)) v = new AnimationCurve(value.Split(',').Select(k => k.Split(':')).Select(k => new Keyframe(float.Parse(k[0], CultureInfo.InvariantCulture), float.Parse(k[1], CultureInfo.InvariantCulture))).ToArray());
 				else if (type.IsEnum) v = Enum.Parse(type, value, true);
 				else if (type == typeof(bool)) v = value == "1" || value.Equals("true", StringComparison.OrdinalIgnoreCase);
@@ -280,7 +284,7 @@ namespace UnityEngine
 			{
 				string norm = Norm(field);
 				foreach (var go in TreeObjects(ctx))  // an object named after the field
-					if (Norm(go.name) == norm && go.transform != owner.transform)
+					if (Norm(go.name) == norm && go.transform != owner.transform && !ctx.blanks.Contains(go))
 					{
 						if (t == typeof(GameObject)) return go;
 						if (go.GetComponent(t) is Component named) return named;
@@ -289,7 +293,7 @@ namespace UnityEngine
 				{
 					if (owner.gameObject.GetComponent(t) is Component own && own != owner) return own;
 					var declared = TreeObjects(ctx).SelectMany(go => go.components).FirstOrDefault(c => ctx.declared.Contains(c) && t.IsInstanceOfType(c));
-					if (declared != null) return declared;
+					if (declared != null && t.Assembly != Serializer.StubAssembly) return declared;
 				}
 			}
 			return Blank(t, field, owner, ctx, depth);
@@ -303,6 +307,7 @@ namespace UnityEngine
 			{
 				if (depth >= MaxDepth) return null;
 				var go = new GameObject(name);
+				ctx.blanks.Add(go);
 				go.transform.AttachRaw(owner.transform);
 				if (t == typeof(GameObject)) return go;
 				var c = go.AddComponent(t);
