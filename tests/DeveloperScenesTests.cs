@@ -111,6 +111,8 @@ public class DeveloperScenesTests
 		Assert.Subset(played, expected);
 		if (scene == "AudioManipulationTesting")  // each clip's sound goes to the source the scene fades
 			Assert.Single(Play.Find<AudioManipulationTesting>().GetComponents<AudioSource>());
+		if (scene == "TheaterUiTest") Assert.True(Engine.Find("LeftCurtain").transform.localPosition.x < 0);  // the curtains open
+		if (scene == "VideoLoadTimeTest") Assert.True(Time.time >= 3);  // played after its timed prepare
 		Assert.DoesNotContain(Play.Errors, e => !e.Contains("prepared in"));  // VideoLoadTimeTest logs its time as an error
 	}
 
@@ -169,6 +171,8 @@ public class DeveloperScenesTests
 		Play.Start("TestRoundResultsScene");
 		Play.Wait(40);
 		Assert.Contains("5,400", Play.Texts);  // Charlie: 1400 + 4000, counted up
+		Assert.Equal(new[] { "5,400", "4,500", "2,250", "2,000", "2,000", "1,500" }, Engine.FindAll<RoundResultsScore>(false)
+			.OrderByDescending(s => s.transform.localPosition.y).Select(s => s.GetComponentsInChildren<TMPro.TMP_Text>()[1].text));  // reordered by score
 		Assert.Equal(0.8f, On<AudioSource>("ResultsMusic").volume, 3);  // the music lowered at the very end
 
 		Play.Start("CharacterTestScript");

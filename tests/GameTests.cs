@@ -66,6 +66,7 @@ public class GameTests
 			Assert.True(Play.Until(() => game.GetGameState() == GameState.DisplayingVotingResults, 5));
 			Assert.True(Play.Until(() => Play.Texts.Contains("Resultados ronda " + round), 3));
 			Assert.True(Play.Until(() => LobbyTests.Sent(EventType.DisplayingIndividualRoundScore).Count == 3 * round, 30));
+			Assert.True(Play.Until(() => Play.Texts.Contains("+1 Audience"), 10));  // Dee's vote on Bob's card
 			var scores = LobbyTests.Sent(EventType.DisplayingIndividualRoundScore).Skip(3 * (round - 1))
 				.Select(r => (Dictionary<string, object>)r.Content).ToDictionary(d => (string)d["userId"], d => (int)d["score"]);
 			Assert.Equal(250 * round, scores["user-Ann"]);  // two votes, progressive
@@ -87,6 +88,7 @@ public class GameTests
 		Commands.Press("MenuConfirm");  // the host picks the first option: same players
 		Play.Wait(1.5f);
 		Assert.Contains("2", Play.Texts);
+		Assert.Contains("CANCEL", Play.Texts);  // the host's button that cancels the countdown
 		Commands.Send("Bob 12");  // a phone cancels the countdown
 		Play.Wait(0.5f);
 		Assert.Contains("SAME PLAYERS", Play.Texts);

@@ -95,6 +95,7 @@ public class OptionsTests
 			(s.numberOfRounds, s.enterDubTime, s.voteTime, s.profanityFilterType, s.negativeVo, s.allowRankedVoting));
 		Assert.Equal(new[] { "6", "60", "15", "SOME", "OFF", "OFF", "OFF", "ON", "ON" },
 			Engine.Find("GameplayMenu", false).GetComponentsInChildren<MenuOption>().Select(o => o.GetComponent<TMPro.TMP_Text>().text));
+		Assert.Contains(AudioManager.Instance.GetCreditScrollClip().name, new[] { "credits_1", "credits_3", "credits_9" });  // the credits' positive lines only
 	}
 
 	[Fact]

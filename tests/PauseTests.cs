@@ -67,6 +67,11 @@ public class PauseTests
 		Play.Wait(1);
 		Assert.IsType<OptionsMenuTopLevel>(Engine.FindAll<OptionsSubMenu>(false).Single());  // both locked
 		Assert.Contains("GAMEPLAY|STREAMING|AUDIO", string.Join("|", Play.Texts));
+		StartTests.Press("MenuConfirm");  // Audio, the first one not locked
+		Play.Wait(1);
+		StartTests.Press("MenuLeft", "MenuBack");  // master volume 10 -> 9, saved; back to the top level
+		Play.Wait(1);
+		Assert.Equal((9, true), (SaveDataManager.Instance.GetGameSettings().masterVolume, Play.Texts.Contains("AUDIO")));
 		Commands.Press("MenuBack");
 		Play.Wait(1);
 		Commands.Click("LocalPlayWebPauseGame.UnPauseSelected");
@@ -79,6 +84,7 @@ public class PauseTests
 		Commands.Click("LocalPlayWebPauseGame.OpenKickPlayerMenu");
 		Play.Wait(1);
 		Assert.Contains("Ann|Bob|Cy|Dee|BACK", string.Join("|", Play.Texts));
+		Assert.Contains("Selecciona al jugador que quieras echar del juego.", Play.Texts);
 		Commands.Click("KickPlayerPanel.PlayerSelectedToKick 1");
 		Play.Wait(1);
 		Assert.Contains("Are you sure you want to kick \"Bob\"?", Play.Texts);
@@ -127,6 +133,9 @@ public class PauseTests
 		Play.Wait(5);
 		Assert.Equal(State.UserSubmittingDubs, game.GetGameState());
 		Moderation("Mo", 6, Verdict(settings.moderationPassword, "Cy", false));
+		Assert.True(Play.Until(() => game.GetGameState() == State.PlayingBackSubmittedDubs, 5));
+		Play.Wait(2);
+		Assert.DoesNotContain(Play.Texts, t => t.All(char.IsDigit));  // no countdown left from the wait for the moderator
 		Assert.True(Play.Until(() => game.GetGameState() == State.VotingOnDubs, 60));
 		var vote = PhotonServer.Sent.Last(r => r.Code == (byte)LocalPlayWebGameManager.LocalPlayEventType.VoteTime);
 		Assert.Equal(new[] { "Ann1", "Cy1" }, ((System.Collections.IDictionary)vote.Content).Keys.Cast<string>().OrderBy(k => k));

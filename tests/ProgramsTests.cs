@@ -174,6 +174,7 @@ public class ProgramsTests
 		Commands.Rpc($"Server SetupVotingRpc [[\"{me}\",\"user-ann\"],[\"My line\",\"Ann's line\"]]");
 		Play.Wait(0.2f);
 		Assert.Contains("Ann's line", Play.Texts);
+		Assert.Contains("Voting Time!", Play.Texts);
 		Assert.DoesNotContain("My line", Play.Texts);  // no vote for one's own dub
 		Commands.Click("LocalPlayVoteOnDubs.ButtonClicked 0");
 		Assert.Equal(new object[] { "user-ann" }, Args(Rpcs("SubmitVoteRpc").Single()));
