@@ -292,8 +292,8 @@ namespace UnityEngine
 				if (t != typeof(GameObject))
 				{
 					if (owner.gameObject.GetComponent(t) is Component own && own != owner) return own;
-					var declared = TreeObjects(ctx).SelectMany(go => go.components).FirstOrDefault(c => ctx.declared.Contains(c) && t.IsInstanceOfType(c));
-					if (declared != null && t.Assembly != Serializer.StubAssembly) return declared;
+					var declared = Serializer.IsGameType(t) ? TreeObjects(ctx).SelectMany(go => go.components).FirstOrDefault(c => ctx.declared.Contains(c) && t.IsInstanceOfType(c)) : null;
+					if (declared != null) return declared;
 				}
 			}
 			return Blank(t, field, owner, ctx, depth);
