@@ -11,14 +11,10 @@ public class PauseTests
 	/// The title menu's Start Game, then the phones join the lobby.
 	static LocalPlayWebGameManager Lobby(bool moderation, params string[] nicks)
 	{
-		Play.Start();
-		Play.Wait(20);
-		SaveDataManager.Instance.GetGameSettings().moderationEnabled = moderation;  // Options > Streaming > Moderation
-		Commands.Click("LocalPlayWebMenu.StartGame");
-		Play.Wait(5);
+		var game = LobbyTests.OpenLobby(s => s.moderationEnabled = moderation);  // Options > Streaming > Moderation
 		foreach (var nick in nicks) Commands.Join(nick);
 		Play.Wait(1);
-		return LocalPlayWebGameManager.Instance;
+		return game;
 	}
 
 	static void Pause()

@@ -112,15 +112,7 @@ public class TwitchTests
 	[Fact]
 	public void ChatVotesCountOncePerViewerForTheNumbersShown()
 	{
-		Play.Start();
-		Assert.True(Play.Until(StartTests.TitleMenuUp, 30));
-		var settings = SaveDataManager.Instance.GetGameSettings();
-		settings.useTwitchIntegration = true;
-		settings.twitchIntegrationChannel = "teststreamer";
-		settings.twitchSelectsNextClip = false;
-		Commands.Click("LocalPlayWebMenu.StartGame");
-		Assert.True(Play.Until(() => Photon.Pun.PhotonNetwork.InRoom, 30));
-		var game = LocalPlayWebGameManager.Instance;
+		var game = LobbyTests.OpenLobby(s => (s.useTwitchIntegration, s.twitchIntegrationChannel, s.twitchSelectsNextClip) = (true, "teststreamer", false));
 		var ann = Commands.Join("Ann");
 		var bob = Commands.Join("Bob");
 		var cy = JoinWithTwitch("Cy_TV");
