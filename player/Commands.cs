@@ -104,11 +104,18 @@ public static class Commands
 		PhotonServer.SendEvent(Phone(parts[0]), byte.Parse(parts[1]), parts.Length > 2 ? parts[2] : null);
 	}
 
-	/// "nick Method [json array]": the phone (another app instance) calls the game's [PunRPC] method.
+	/// "nick Method [json array]": the phone (another app instance) calls the game's [PunRPC] method. Each JSON value
+	/// becomes the type of that method's parameter (a byte[] is written as a base64 string).
 	public static void Rpc(string text)
 	{
 		var parts = text.Split(' ', 3);
-		var args = parts.Length > 2 ? JsonDocument.Parse(parts[2]).RootElement.EnumerateArray().Select(Value).ToArray() : new object[0];
+		var json = parts.Length > 2 ? JsonDocument.Parse(parts[2]).RootElement.EnumerateArray().ToArray() : new JsonElement[0];
+		var types = UnityEngine.Object.FindObjectsOfType<Photon.Pun.PhotonView>().SelectMany(v => v.GetComponents<MonoBehaviour>())
+			.SelectMany(b => b.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+			.Where(m => m.Name == parts[1] && m.IsDefined(typeof(Photon.Pun.PunRPC)))
+			.Select(m => m.GetParameters().Select(p => p.ParameterType).ToArray())
+			.FirstOrDefault(p => p.Length == json.Length || p.Length == json.Length + 1);
+		var args = json.Select((e, i) => types == null ? Value(e) : e.Deserialize(types[i])).ToArray();
 		PhotonServer.RPC(Phone(parts[0]), parts[1], args);
 	}
 
@@ -118,8 +125,7 @@ public static class Commands
 		JsonValueKind.Number => e.TryGetInt32(out var i) ? i : (object)e.GetSingle(),
 		JsonValueKind.True => true,
 		JsonValueKind.False => false,
-		JsonValueKind.Array => e.EnumerateArray().All(x => x.ValueKind == JsonValueKind.String)
-			? e.EnumerateArray().Select(x => x.GetString()).ToArray() : e.EnumerateArray().Select(Value).ToArray(),
+		JsonValueKind.Array => e.EnumerateArray().Select(Value).ToArray(),
 		_ => null,
 	};
 

@@ -26,15 +26,20 @@ public class VideoClipFinder
 
     public string GetClip()
     {
-        if (_queuedClip != null)
+        string clip = _queuedClip;
+        _queuedClip = null;
+        if (clip == null)
         {
-            string queued = _queuedClip;
-            _queuedClip = null;
-            return queued;
+            List<string> candidates = GetCandidateTiers().FirstOrDefault(x => x.Count > 0);
+            clip = candidates == null ? null : candidates[Random.Range(0, candidates.Count)];
         }
 
-        List<string> candidates = GetCandidateTiers().FirstOrDefault(x => x.Count > 0);
-        return candidates == null ? null : candidates[Random.Range(0, candidates.Count)];
+        if (clip != null)
+        {
+            _usedThisGame.Add(clip);
+        }
+
+        return clip;
     }
 
     public void SetClipRecentlyUsed(string clip)

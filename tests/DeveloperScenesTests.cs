@@ -13,7 +13,7 @@ using Xunit;
 
 public class DeveloperScenesTests
 {
-	static T Field<T>(object target, string name)
+	internal static T Field<T>(object target, string name)
 		=> (T)target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
 
 	static T On<T>(string objectName) where T : Component => Engine.Find(objectName, false).GetComponent<T>();
@@ -126,13 +126,15 @@ public class DeveloperScenesTests
 
 		Play.Start("AudioRecordTest");
 		Play.Wait(0.5f);
-		var phone = PhotonServer.Join(null, "Ann", "user-ann");
+		Commands.Join("Ann");
 		var test = Play.Find<AudioRecordTest>();
+		Commands.Rpc("Ann ReceivedAudioFloats [[0.5,0.25,0.125]]");  // the start program's rpc gives the float[] the RPC takes
+		Assert.True(Play.Until(() => Field<float[]>(test, "_receivedAudio")?.Length == 3, 1));
 		float[] sent = { 0f, 0.5f, -0.25f, 1f };
 		var encoded = new System.Threading.Tasks.TaskCompletionSource<byte[]>();
 		AudioUtil.Encode(sent, encoded.SetResult);  // as the sending instance packs its recording
-		PhotonServer.RPC(phone, "ReceivedAudio", encoded.Task.Result);
-		Assert.True(Play.Until(() => { Thread.Sleep(2); return Field<float[]>(test, "_receivedAudio") != null; }, 20));
+		Commands.Rpc("Ann ReceivedAudio [\"" + Convert.ToBase64String(encoded.Task.Result) + "\"]");
+		Assert.True(Play.Until(() => { Thread.Sleep(2); return Field<float[]>(test, "_receivedAudio")?.Length == 4; }, 20));
 		test.PlaybackReceivedAudio();
 		var played = test.GetComponent<AudioSource>();
 		Assert.True(played.isPlaying);

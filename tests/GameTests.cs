@@ -89,6 +89,12 @@ public class GameTests
 		Play.Wait(1.5f);
 		Assert.Contains("2", Play.Texts);
 		Assert.Contains("CANCEL", Play.Texts);  // the host's button that cancels the countdown
+		Commands.Press("MenuConfirm");
+		Play.Wait(0.5f);
+		Assert.Contains("SAME PLAYERS", Play.Texts);
+		Commands.Press("MenuConfirm");  // the same press starts it again
+		Play.Wait(1.5f);
+		Assert.Contains("2", Play.Texts);
 		Commands.Send("Bob 12");  // a phone cancels the countdown
 		Play.Wait(0.5f);
 		Assert.Contains("SAME PLAYERS", Play.Texts);

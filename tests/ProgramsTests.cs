@@ -116,11 +116,13 @@ public class ProgramsTests
 		Play.Wait(0.5f);
 		Assert.Contains("Players:\nAnn\nBob\nCid\n", Play.Texts);
 		Commands.Click("LocalPlayWaitForPlayersToJoinUi.StartGame");
+		var clips = new List<string>();
 		for (int round = 1; round <= 3; round++)
 		{
 			Assert.True(Play.Until(() => Rpcs("StartNextRoundRpc").Count == round, 15));
 			PhotonServer.RPC(phones[2], "DubSubmittedRpc", "too early");  // ignored: not dubbing yet
 			Assert.True(Play.Until(() => Rpcs("EnterYourDub").Count == round, 30));
+			clips.Add(DeveloperScenesTests.Field<string>(LocalPlayGameManager.Instance, "_currentClip"));
 			Assert.True(Spoken("Ronda " + round));
 			foreach (var phone in phones.Take(2)) PhotonServer.RPC(phone, "DubSubmittedRpc", phone.Player.NickName + " dub " + round);
 			Assert.True(Play.Until(() => Rpcs("SetupVotingRpc").Count == round, 60));  // after the playback (Cid's dub timed out)
@@ -136,6 +138,7 @@ public class ProgramsTests
 			Assert.Contains($"Resultados Ronda {round}\n\nBob\n\"Bob dub {round}\"\nTotal de votos: 2\n\nAnn\n\"Ann dub {round}\"\nTotal de votos: 1\n\n"
 				+ "Cid\nNada entregado\nTotal de votos: 0\n\n", Play.Texts);
 		}
+		Assert.Equal(3, clips.Distinct().Count());  // no clip twice in one game
 		Assert.True(Play.Until(() => Play.Texts.Any(t => t.StartsWith("Resultados finales")), 15));
 		Assert.Contains("Resultados finales\n\n\nBob\nPuntaje Total: 6\n\n\nAnn\nPuntaje Total: 3\n\n\nCid\nPuntaje Total: 0\n\n", Play.Texts);
 		Assert.True(Play.Until(() => PhotonServer.Sent.Any(r => r.Kind == "event" && r.Code == 152), 15));  // The End names the winner

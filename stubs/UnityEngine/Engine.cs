@@ -52,7 +52,8 @@ namespace UnityEngine
 			Coroutines.Tick(Coroutines.Phase.Fixed);
 			foreach (var c in Snapshot("Start"))
 				if (c.enabledState && !c.started) { c.started = true; Lifecycle.Start(c); }
-			foreach (var c in Snapshot("Update")) if (c.enabledState && c.started) Lifecycle.Call(c, "Update");
+			// Only components enabled when the pass begins get this frame's Update.
+			foreach (var c in Snapshot("Update").Where(c => c.enabledState && c.started).ToList()) if (c.enabledState) Lifecycle.Call(c, "Update");
 			Coroutines.Tick(Coroutines.Phase.Update);
 			DestroyDue();
 			foreach (var c in Snapshot("LateUpdate")) if (c.enabledState && c.started) Lifecycle.Call(c, "LateUpdate");
