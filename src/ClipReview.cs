@@ -531,6 +531,8 @@ public class ClipReview : MonoBehaviour
 
 	void OnApplicationQuit()
 	{
+		if (_currentReport != null)
+			_currentReport.text = _freeformInput.text;
 		SaveFile();
 	}
 

@@ -42,9 +42,9 @@ public class DeveloperScenesTests
 		Assert.Equal("lip sync late", On<TMPro.TMP_InputField>("_freeformInput").text);
 		Assert.Empty(Play.Errors);
 
-		Console.SetIn(new StringReader("wait 2\nclick _clipTimingOffToggle\nquit\n"));  // the start program: a flag is saved at quit
+		Console.SetIn(new StringReader("wait 2\nclick _clipTimingOffToggle\ntype _freeformInput too dark\nquit\n"));  // the start program: a flag and a note are saved at quit
 		Program.Main(new[] { "ClipReview" });
-		Assert.Contains("\"clipTimingOff\":true", File.ReadAllText(Path.Combine(dir, "wtd_clip_review.json")));
+		Assert.Contains("\"clipTimingOff\":true,\"srtIssue\":false,\"approval\":0,\"text\":\"too dark\"", File.ReadAllText(Path.Combine(dir, "wtd_clip_review.json")));
 	}
 
 	/// Speech through WtdTtsManager in each mode (saved setting useNativeTts): the scene's line lasts its real length
