@@ -129,6 +129,7 @@ public class SinglePlaybackTest : MonoBehaviour
         {
             _staticAudioSource.time = 1;
             _staticAudioSource.volume = maxStaticVolume;
+            _staticAudioSource.Play();
             _videoAudioSource.volume = 0;
         }
         else
@@ -140,6 +141,7 @@ public class SinglePlaybackTest : MonoBehaviour
 
             _staticAudioSource.time = 1;
             _staticAudioSource.volume = maxStaticVolume * 0.5f;
+            _staticAudioSource.Play();
             _staticAudioSource.volume = maxStaticVolume;
             _videoAudioSource.volume = 0;
         }

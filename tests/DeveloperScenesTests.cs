@@ -113,6 +113,7 @@ public class DeveloperScenesTests
 			Assert.Single(Play.Find<AudioManipulationTesting>().GetComponents<AudioSource>());
 		if (scene == "TheaterUiTest") Assert.True(Engine.Find("LeftCurtain").transform.localPosition.x < 0);  // the curtains open
 		if (scene == "VideoLoadTimeTest") Assert.True(Time.time >= 3);  // played after its timed prepare
+		if (scene == "SinglePlaybackTest") { Play.Wait(2); Assert.True(On<AudioSource>("StaticAudioSource").isPlaying); }  // static over the dub window
 		Assert.DoesNotContain(Play.Errors, e => !e.Contains("prepared in"));  // VideoLoadTimeTest logs its time as an error
 	}
 
