@@ -2,8 +2,8 @@
  * Generates or speaks English text with the text-to-speech speaker. StoreVoices caches the first
  * en-US voice of each gender and returns early once any voice is cached. Generate writes audio
  * under a GUID name in persistent data and shows the path with ".wav" added. If no voice of the
- * chosen gender was cached, the dictionary lookup throws. Speak uses native speech after removing
- * bad characters.
+ * chosen gender was cached, the speaker's default voice is used. Speak uses native speech after
+ * removing bad characters.
  */
 using System.Collections.Generic;
 using Crosstales.RTVoice;
@@ -46,7 +46,7 @@ public class GenerateTtsAudioClip : MonoBehaviour
         }
 
         var outputPath = Application.persistentDataPath + "/" + System.Guid.NewGuid().ToString();
-        var voice = _isFemale.isOn ? _voices[Gender.FEMALE] : _voices[Gender.MALE];
+        _voices.TryGetValue(_isFemale.isOn ? Gender.FEMALE : Gender.MALE, out var voice);
         
         Crosstales.Common.Util.Singleton<Speaker>.Instance.Generate(text, outputPath, voice, 1, 1, 1, true);
         
