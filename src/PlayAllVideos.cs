@@ -37,6 +37,7 @@ public class PlayAllVideos : MonoBehaviour
         {
             Debug.Log("\n ALL CLIPS PLAYED");
             LoadVideos();
+            if (_clips.Values.All(x => x.Count == 0)) return;
         }
 
         var folder = _clips.Keys.First();
