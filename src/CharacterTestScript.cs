@@ -48,6 +48,7 @@ public class CharacterTestScript : MonoBehaviour
             }
             
             _transition.StartTransition(transition, players, null);
+            _countdown = true;
             StartCoroutine(Countdown());
             
             while (playerIds.Count > 0)
