@@ -40,6 +40,7 @@ public class PunTest : MonoBehaviourPunCallbacks
     {
         if (PhotonNetwork.InRoom)
         {
+            _isConnecting = true;
             PhotonNetwork.LeaveRoom(true);
             return;
         }
