@@ -196,7 +196,7 @@ public class Splash : Singleton<Splash>
 			yield return null;
 
 			StartWatch();
-			var obj = bundle.LoadAsset(prefabName);
+			var obj = bundle != null ? bundle.LoadAsset(prefabName) : null;
 			yield return null;
 
 			if (obj == null)

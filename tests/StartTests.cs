@@ -50,6 +50,16 @@ public class StartTests
 		Assert.NotNull(Play.Find<LocalPlayWebGameManager>());
 		Assert.NotNull(Play.Find<TwitchManager>());
 		Assert.Empty(Play.Errors);
+
+		var assets = Path.Combine(Path.GetTempPath(), "game-tests", System.Guid.NewGuid().ToString("N"));
+		Microsoft.VisualBasic.FileIO.FileSystem.CopyDirectory(Application.streamingAssetsPath, assets);
+		File.WriteAllText(Path.Combine(assets, "AssetBundles", "thumbnails"), "");  // a damaged bundle: the rest still load
+		System.Environment.SetEnvironmentVariable("STREAMING_ASSETS_PATH", assets);
+		Play.Start();
+		bool up = Play.Until(TitleMenuUp, 15);
+		System.Environment.SetEnvironmentVariable("STREAMING_ASSETS_PATH", null);
+		Assert.True(up && Play.Find<Splash>() == null);
+		Assert.DoesNotContain(Play.Log, l => l.StartsWith("Exception"));
 	}
 
 	[Fact]
