@@ -27,6 +27,11 @@ public class DebugConsole : MonoBehaviour
         Application.logMessageReceived += LogCallback;
     }
 
+    private void OnDestroy()
+    {
+        Application.logMessageReceived -= LogCallback;
+    }
+
     private void Update()
     {
         if (InputDeviceManager.Input.GetButtonDown(InputKeyMappingNames.Cancel))

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Runtime.Serialization.Formatters.Binary;
 using Steamworks;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.Video;
 using Xunit;
 
@@ -127,5 +128,9 @@ public class StartTests
 		Assert.Equal("", text.text);
 		Press("ShowDebugConsole");
 		Assert.False(canvas.enabled);
+		SceneManager.LoadScene(0);  // the console is destroyed with its scene
+		Engine.Step();
+		Debug.Log("after the load");
+		Assert.DoesNotContain("after the load", text.text);
 	}
 }
