@@ -30,7 +30,7 @@ public class SteamAchievementManager : MonoBehaviour, IAchievementManager
     private bool _requestedStats;
     private bool _statsValid;
     /// <summary>
-    /// Set by UnlockAchievement and kept true until a StoreStats call succeeds.
+    /// Set by UnlockAchievement and SetStat and kept true until a StoreStats call succeeds.
     /// </summary>
     private bool _needToStoreStats;
     /// <summary>
@@ -174,6 +174,8 @@ public class SteamAchievementManager : MonoBehaviour, IAchievementManager
         if (value < _statValueMap[stat]) return;
 
         SteamUserStats.SetStat(stat.ToString(), value);
+        _needToStoreStats = true;
+        _statValueMap[stat] = value;
     }
 
     

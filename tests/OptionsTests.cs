@@ -143,6 +143,10 @@ public class OptionsTests
 		Assert.True(Play.Until(TitleMenuUp, 15));
 		Assert.Equal(1, SaveDataManager.Instance.GetSaveData().completedGameCount);
 		Assert.True(AchievementManager.IsAchievementUnlocked(Achievement.COMPLETED_FIRST_GAME));
+		SaveDataManager.Instance.CompletedGame();  // unlocks nothing new: the stat alone is stored
+		Play.Wait(0.1f);
+		Play.Start(null, folder);
+		Assert.True(Play.Until(TitleMenuUp, 15) && SteamUserStats.GetStat(Stat.TOTAL_GAMES.ToString(), out total) && total == 2);
 
 		System.Environment.SetEnvironmentVariable("STEAM_USER_ID", "76561190000000002");  // another user: nothing unlocked
 		Play.Start(null, folder);
