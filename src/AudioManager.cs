@@ -271,15 +271,13 @@ public class AudioManager : MonoBehaviour
         {
             Destroy(_instance);
         }
-        else
-        {
-            _instance = this;
-            SetupInlineSfx();
-            SetupInlineSfxForFrontEnd();
-            SetupCreditsPositiveOnly();
-            ResetVolumes();
-            StartCoroutine(StoreCustomInlineSfx());
-        }
+
+        _instance = this;
+        SetupInlineSfx();
+        SetupInlineSfxForFrontEnd();
+        SetupCreditsPositiveOnly();
+        ResetVolumes();
+        StartCoroutine(StoreCustomInlineSfx());
     }
 
     private void SetupCreditsPositiveOnly()
