@@ -5,6 +5,7 @@ using System.Linq;
 using System.Runtime.Serialization.Formatters.Binary;
 using Steamworks;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.Video;
 using Xunit;
 
@@ -50,6 +51,16 @@ public class StartTests
 		Assert.NotNull(Play.Find<LocalPlayWebGameManager>());
 		Assert.NotNull(Play.Find<TwitchManager>());
 		Assert.Empty(Play.Errors);
+
+		var assets = Path.Combine(Path.GetTempPath(), "game-tests", System.Guid.NewGuid().ToString("N"));
+		Microsoft.VisualBasic.FileIO.FileSystem.CopyDirectory(Application.streamingAssetsPath, assets);
+		File.WriteAllText(Path.Combine(assets, "AssetBundles", "thumbnails"), "");  // a damaged bundle: the rest still load
+		System.Environment.SetEnvironmentVariable("STREAMING_ASSETS_PATH", assets);
+		Play.Start();
+		bool up = Play.Until(TitleMenuUp, 15);
+		System.Environment.SetEnvironmentVariable("STREAMING_ASSETS_PATH", null);
+		Assert.True(up && Play.Find<Splash>() == null);
+		Assert.DoesNotContain(Play.Log, l => l.StartsWith("Exception"));
 	}
 
 	[Fact]
@@ -117,5 +128,9 @@ public class StartTests
 		Assert.Equal("", text.text);
 		Press("ShowDebugConsole");
 		Assert.False(canvas.enabled);
+		SceneManager.LoadScene(0);  // the console is destroyed with its scene
+		Engine.Step();
+		Debug.Log("after the load");
+		Assert.DoesNotContain("after the load", text.text);
 	}
 }
