@@ -60,6 +60,7 @@ public class TwitchIntegrationModal : MonoBehaviour
         if (_originalConnectedChannel != null)
         {
             SaveDataManager.Instance.GetGameSettings().twitchIntegrationChannel = _originalConnectedChannel;
+            SaveDataManager.Instance.GetGameSettings().useTwitchIntegration = true;
         }
         enabled = false;
         _menuGroup.enabled = false;
