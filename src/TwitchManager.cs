@@ -143,7 +143,7 @@ public class TwitchManager : Singleton<TwitchManager>
         Debug.Log("Comprobando token actualizado");
         _checkedS3Token = true;
         // Make an HTTP GET request to retrieve the file from S3
-        UnityWebRequest webRequest = UnityWebRequest.Get("https://token-bucket.example/bot-access-token.txt");
+        using UnityWebRequest webRequest = UnityWebRequest.Get("https://token-bucket.example/bot-access-token.txt");
         yield return webRequest.SendWebRequest();
 
         if (webRequest.result != UnityWebRequest.Result.Success)
@@ -215,7 +215,7 @@ public class TwitchManager : Singleton<TwitchManager>
             try
             {
                 wasSent = TwitchChatClient.instance.SendChatMessage(message);
-                yield break;
+                if (wasSent) yield break;
             }
             catch (Exception e)
             {
@@ -305,7 +305,7 @@ public class TwitchManager : Singleton<TwitchManager>
         Hashtable headers = new Hashtable();
         headers.Add("Authorization", "Bearer " + _initTwitchConnectData.TwitchConnectConfig.UserToken);
         headers.Add("Client-Id", "YOUR_TWITCH_CLIENT_ID");
-        WWW www = new WWW("https://api.twitch.tv/helix/users/?login=" + channelName, null, headers);
+        WWW www = new WWW("https://api.twitch.tv/helix/users/?login=" + Uri.EscapeDataString(channelName), null, headers);
         yield return www;
 
         if (www.error != null)
@@ -314,13 +314,18 @@ public class TwitchManager : Singleton<TwitchManager>
         }
         
         TwitchUserData responseData = JsonUtility.FromJson<TwitchUserData>(www.text);
+        if (responseData.data.Length == 0)
+        {
+            yield break;
+        }
+
         FollowRequest request = new FollowRequest()
         {
             to_id = responseData.data[0].id,
             from_id = "YOUR_TWITCH_USER_ID", //This is WTD's user ID
         };
 
-        UnityWebRequest uwr = new UnityWebRequest("https://api.twitch.tv/helix/users/follows", "POST");
+        using UnityWebRequest uwr = new UnityWebRequest("https://api.twitch.tv/helix/users/follows", "POST");
         byte[] bodyRaw = Encoding.UTF8.GetBytes(JsonUtility.ToJson(request));
         uwr.uploadHandler = new UploadHandlerRaw(bodyRaw);
         uwr.downloadHandler = new DownloadHandlerBuffer();
