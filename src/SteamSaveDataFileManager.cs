@@ -61,13 +61,14 @@ public class SteamSaveDataFileManager : SaveDataManager.ISaveDataFileHandler
         try
         {
             BinaryFormatter formatter = new BinaryFormatter();
-            FileStream stream = new FileStream(GetSaveDataPath(), FileMode.Create);
+            using FileStream stream = new FileStream(GetSaveDataPath(), FileMode.Create);
 
             formatter.Serialize(stream, data);
             stream.Close();
         }
-        catch (Exception)
+        catch (Exception e)
         {
+            Debug.LogException(e);
         }
     }
 }
