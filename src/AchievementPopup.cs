@@ -117,7 +117,7 @@ public class AchievementPopup : Singleton<AchievementPopup>
             // The 1-second gap is added only between popups, not after the last one.
             if (_toDisplay.Count > 0)
             {
-                yield return Yielders.Get(1f);
+                yield return Yielders.GetRealtime(1f);
             }
         }
 

@@ -6,6 +6,7 @@ public class ResultsMusic : Singleton<ResultsMusic>
 {
     private AudioSource _audioSource;
     private float _maxVolume;
+    private bool _fadingOut;
 
     private void Awake()
     {
@@ -25,9 +26,10 @@ public class ResultsMusic : Singleton<ResultsMusic>
 
     public void Play()
     {
-        if (_audioSource == null || _audioSource.isPlaying)
+        if (_audioSource == null || (_audioSource.isPlaying && !_fadingOut))
             return;
 
+        _fadingOut = false;
         StopAllCoroutines();
         StartCoroutine(FadeMusic(true));
     }
@@ -46,6 +48,7 @@ public class ResultsMusic : Singleton<ResultsMusic>
         if (_audioSource == null || !_audioSource.isPlaying)
             return;
 
+        _fadingOut = true;
         StopAllCoroutines();
         StartCoroutine(FadeMusic(false, fadeTime));
     }

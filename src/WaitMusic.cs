@@ -40,6 +40,7 @@ public class WaitMusic : Singleton<WaitMusic>
 
     public void ForcePlayFullVolume()
     {
+        _playing = true;
         StopAllCoroutines();
 
         if (!_audioSource.isPlaying)
