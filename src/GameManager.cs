@@ -209,6 +209,7 @@ public class GameManager : MonoBehaviourPunCallbacks
                 }
                 userPool.Remove(userId);
                 nextMovies.Add(userId);
+                firstUser = null;
             }
             else
             {
