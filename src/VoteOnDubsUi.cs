@@ -283,7 +283,12 @@ public class VoteOnDubsUi : MonoBehaviour
 
     private void UserVotedForDub(int index)
     {
-        // Sends the chosen dub's user id to GameManager, then hides this UI.
+        // A button without an entry does nothing; otherwise sends the chosen dub's user id to
+        // GameManager, then hides this UI.
+        if (index >= _dubs.Count)
+        {
+            return;
+        }
         GameManager.INSTANCE.SubmitVote(_dubs[index].userId);
         WaitForVotes();
     }
