@@ -53,6 +53,7 @@ public class LocalPlayWebWaitForPlayersToJoinUi : ILocalPlayWebWaitForPlayersToJ
 	{
 		PhotonNetwork.AddCallbackTarget(this);
 		_playersMap.Clear();
+		_playerJoinOrder.Clear();
 		_audienceMap.Clear();
 		_audienceJoinOrder.Clear();
 		Singleton<LocalPlayWebPlayerList>.Instance.Clear();
@@ -64,6 +65,7 @@ public class LocalPlayWebWaitForPlayersToJoinUi : ILocalPlayWebWaitForPlayersToJ
 	private void OnDisable()
 	{
 		PhotonNetwork.RemoveCallbackTarget(this);
+		_playingWelcome = false;
 		if (Singleton<WaitMusic>.Instance != null)
 			Singleton<WaitMusic>.Instance.Stop();
 	}
@@ -321,6 +323,7 @@ public class LocalPlayWebWaitForPlayersToJoinUi : ILocalPlayWebWaitForPlayersToJ
     public override void BeginStartGameCountdown()
     {
 		StopAllCoroutines();
+		_playingWelcome = false;
 		StartCoroutine(StartGameCountdown());
 	}
 
@@ -370,6 +373,7 @@ public class LocalPlayWebWaitForPlayersToJoinUi : ILocalPlayWebWaitForPlayersToJ
 	public override void CancelStartGameCountdown()
     {
 		StopAllCoroutines();
+		_playingWelcome = false;
 		StartCoroutine(StopCountdown());
     }
 
