@@ -38,7 +38,7 @@ public class WaitingForPlayersUi : MonoBehaviour
 
     private void UpdateDisplay()
     {
-        // Below three players, only the label's text changes; its active state is left as it was.
+        // Below three players, everyone sees the waiting label and nobody the start button.
         if (PhotonNetwork.CurrentRoom.PlayerCount >= 3)
         {
             _waitingLabel.text = "Esperando que el anfitrion inicie el juego";
@@ -48,6 +48,7 @@ public class WaitingForPlayersUi : MonoBehaviour
         else
         {
             _waitingLabel.text = "Esperando que se unan jugadores";
+            _waitingLabel.gameObject.SetActive(true);
             _startGameButton.gameObject.SetActive(false);
         }
     }
