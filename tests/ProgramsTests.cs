@@ -15,8 +15,8 @@ public class ProgramsTests
 
 	static bool Spoken(string text) => Play.Log.Any(l => l.Contains("\"text\":\"" + text + "\""));
 
-	[Fact]
-	public void RemoteGame_LobbyDubsVotesAndScores()
+	/// Remote mode: the host creates a room, the phones join, the host starts the game.
+	static RemotePlayer[] StartRemoteGame(params string[] nicks)
 	{
 		Play.Start("Launcher");
 		Commands.Click("Launcher.StartRemoteGame");
@@ -24,11 +24,18 @@ public class ProgramsTests
 		Commands.Type("NameInput Host");
 		Commands.Click("MainMenu.CreateGame");
 		Assert.True(Play.Until(() => GameManager.INSTANCE != null, 5));
-		var phones = new[] { Commands.Join("Ann"), Commands.Join("Bob") };
+		var phones = nicks.Select(Commands.Join).ToArray();
 		Play.Wait(0.5f);
-		Assert.Contains("Players:\nHost\nAnn\nBob\n", Play.Texts);
+		Assert.Contains("Players:\nHost\n" + string.Concat(nicks.Select(n => n + "\n")), Play.Texts);
 		Commands.Click("WaitingForPlayersUi.StartGame");
 		Assert.True(Play.Until(() => Rpcs("StartGameRPC").Count > 0, 2));
+		return phones;
+	}
+
+	[Fact]
+	public void RemoteGame_LobbyDubsVotesAndScores()
+	{
+		var phones = StartRemoteGame("Ann", "Bob");
 
 		// Each player dubs the two clips the master gave it; the host types, the other instances call the RPC.
 		string host = PhotonNetwork.LocalPlayer.UserId;
@@ -74,7 +81,18 @@ public class ProgramsTests
 		}
 		Assert.True(Play.Until(() => Play.Texts.Any(t => t.StartsWith("PUNTAJES FIN DE JUEGO")), 10));
 		Assert.Contains($"PUNTAJES FIN DE JUEGO:\n\nHost: {votes[host]}\n\nAnn: {votes["user-Ann"]}\n\nBob: {votes["user-Bob"]}\n", Play.Texts);
+		Play.Wait(0.1f);  // the master ran each step once: one state change each
+		var states = PhotonServer.Sent.Where(r => r.Kind == "room props" && ((Hashtable)r.Content).ContainsKey("state"));
+		Assert.Equal(new byte[] { 1, 2, 3, 2, 3, 2, 3, 4 }, states.Select(r => (byte)((Hashtable)r.Content)["state"]));
 		Assert.Empty(Play.Errors);
+	}
+
+	[Fact]
+	public void RemoteGame_FivePlayersDubTwoClipsEach()
+	{
+		StartRemoteGame("Ann", "Bob", "Cid", "Dee");
+		var users = ((string[])Args(Rpcs("StartGameRPC")[0])[0]).Select(c => c.Split('|')[0]);
+		Assert.Equal(new[] { 2, 2, 2, 2, 2 }, users.GroupBy(u => u).Select(g => g.Count()));
 	}
 
 	[Fact]
@@ -99,9 +117,14 @@ public class ProgramsTests
 		Commands.Rpc($"Mia StartGameRPC [[\"{me}|CowboyChef_0_33_05-m-1.00-3.5.mp4\",\"user-mia|CowboyChef_0_33_05-m-1.00-3.5.mp4\"]]");
 		Commands.Rpc("Mia SubmitDubRPC [\"m1\",\"CowboyChef_0_33_05-m-1.00-3.5.mp4\",\"Mia line\",null]");  // the master's side, as typed
 		Commands.Rpc("Mia ShowDubsAndVoteRPC [[\"m1\"]]");
+		Assert.True(Play.Until(() => Engine.Find("Button2", false) != null, 30));  // after the one dub played
+		Commands.Click("Button2");  // labelled <None>: no vote
+		Assert.Empty(Rpcs("SubmitVoteRPC"));
+		Commands.Click("Button1");
+		Assert.Equal(new object[] { "user-mia" }, Args(Rpcs("SubmitVoteRPC").Single()));
 		Commands.Rpc("Mia DisplayVotingResultsRPC");
 		Commands.Rpc("Mia DisplayEndOfRoundScoresRPC");
-		Assert.True(Play.Until(() => Play.Texts.Contains("PUNTAJES FIN DE JUEGO:\n\nMia: 0\n\nZed: 0\n\nNed: 0\n"), 2));
+		Assert.True(Play.Until(() => Play.Texts.Contains("PUNTAJES FIN DE JUEGO:\n\nMia: 1\n\nZed: 0\n\nNed: 0\n"), 2));
 	}
 
 	[Fact]
@@ -201,6 +224,10 @@ public class ProgramsTests
 		Assert.NotNull(Engine.Find("_startGameButton", false));  // four in the room
 		Commands.Join("Ann user-ann2");  // a second Ann is renamed and listed
 		Assert.True(Play.Until(() => Play.Texts.Contains("Ann\nBob\nCid\nAnn 1\n"), 5));
+		var lobby = Play.Find<LocalPlayWebWaitForPlayersToJoinUi>();
+		lobby.SetActive(false);
+		lobby.SetActive(true);  // shown again: the list starts over
+		Assert.Empty(Play.Errors);
 		Commands.Click("LocalPlayWebWaitForPlayersToJoinUi.BeginStartGameCountdown");
 		Assert.True(Play.Until(() => Spoken("Starting the game in"), 5));
 		Assert.Contains("Starting the Game", Play.Texts);
