@@ -120,6 +120,7 @@ public class AlertUi : MonoBehaviour
             case AlertType.CouldNotConnect : return "Could not connect to server. Please check your internet settings and try again.";
             case AlertType.Disconnected : return "Lost connection to server. Please check your internet settings and try again.";
             case AlertType.SwitchAccountProblem : return "There is a problem with your account and it could not connect to the server. Please check your account settings and try again.";
+            case AlertType.ProfileSignedOut : return "Your profile has been signed out. Please sign in again to continue playing.";
             case AlertType.ControllerPairingChanged : return "Your controller has been paired with another profile. Continue playing with the previous profile?";
             case AlertType.WhatsNew: return "- Twitch Audience Voting Option\n- Single & Two Player Modes\n-Additional TTS Language Options\n- Now up to 12 Audience Members";
         }
