@@ -259,14 +259,14 @@ public class GameDataHelper {
 		if (dubs.Count <= 1)
 		{
 			// special case of only 1 dub, submitted by every player - nothing to vote on
-			if (dubs.Count == 0 || _deduplicatedDubList[0].playerIDs.Count == _playerUserIds.Count)
+			if (dubs.Count == 0 || dubs[0].playerIDs.Count == _playerUserIds.Count)
 			{
 				return null;
 			}
 			else
 			{
 				// special case of only 1 dub and at least one other player voted too
-				foreach (string submitterId in _deduplicatedDubList[0].playerIDs)
+				foreach (string submitterId in dubs[0].playerIDs)
 				{
 					_waitingForInputPlayerIds.Remove(submitterId);
 				}
@@ -639,7 +639,7 @@ public class GameDataHelper {
 				return 4000;
 			default:
 				// in case we have more than 11
-				return 1350;
+				return 4000;
 		}
 	}
 
