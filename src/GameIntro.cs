@@ -41,7 +41,7 @@ public class GameIntro : MonoBehaviour
 
 	/// <summary>
 	/// The holder is destroyed only when a player existed, since SetupVideoPlayer creates the two
-	/// together.
+	/// together. A running DoTheIntro is stopped with the player it drives.
 	/// </summary>
 	public void DisposeVideoPlayer()
 	{
@@ -50,6 +50,7 @@ public class GameIntro : MonoBehaviour
 			return;
 		}
 
+		StopAllCoroutines();
 		_videoPlaybackTarget.gameObject.SetActive(false);
 		_videoPlayer.Dispose();
 		_videoPlayer = null;
