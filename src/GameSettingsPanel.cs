@@ -221,7 +221,7 @@ public class GameSettingsPanel : GameSettingsPanelBase
     {
         _isCrossFading = true;
         
-        _audioVideoGraphics.SetAlpha(0);
+        _advancedMenuGraphics.SetAlpha(0);
         
         _advancedMenuButtonGroup.enabled = false;
         _topLevelMenuButtonGroup.enabled = false;
