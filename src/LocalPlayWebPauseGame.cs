@@ -204,6 +204,7 @@ public class LocalPlayWebPauseGame : MonoBehaviour
 	public void Pause()
 	{
 		ScreenDimmingManager.Instance.AllowSleep();
+		_cursorWasVisible = Cursor.visible;
 
 		HashSet<int> toNotPause = new HashSet<int>();
 		_pausedVideoPlayers.Clear();
