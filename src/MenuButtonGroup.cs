@@ -143,7 +143,7 @@ public class MenuButtonGroup : MonoBehaviour
 
     public void AutoLayout(bool forceRefresh = false)
     {
-        float gap = _autoLayoutConsoleGap;
+        float gap = _autoLayoutGap;
         var buttons = StoreButtons(forceRefresh);
         Dictionary<int, Vector2> optionSizes = new Dictionary<int, Vector2>();
         float totalLength = 0;
