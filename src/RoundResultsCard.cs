@@ -159,7 +159,7 @@ public class RoundResultsCard : MonoBehaviour
             yield return null;
         }
 
-        gameObject.SetActive(true);
+        gameObject.SetActive(false);
     }
 
     public IEnumerator DisplayCardInfo(AnimationCurve curve, RoundResultsUi.FeaturedCardType featuredCardType)
