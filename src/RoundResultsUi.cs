@@ -236,7 +236,7 @@ public class RoundResultsUi : MonoBehaviour
         
         _uiHolder.SetActive(true);
 
-        if (_videoPlayer == null) { PrepareVideoPlayer(false); }
+        if (_videoPlayer == null) { PrepareVideoPlayer(lastRound); }
         while (!_videoPlayer.IsPrepared()) { yield return null; }
         _videoPlayer.Play(_videoPlaybackTarget);
         _videoPlaybackTarget.SetAlpha(1f);
