@@ -61,6 +61,14 @@ public class TheaterTransitionAnimator : MonoBehaviour
     /// </summary>
     private bool _fadingAudienceText = false;
     /// <summary>
+    /// Counts the caption fades started, so an earlier fade stops once a later one has begun.
+    /// </summary>
+    private int _audienceTextFades = 0;
+    /// <summary>
+    /// Counts countdown fades and updates, so a fade stops once a new value is set.
+    /// </summary>
+    private int _countdownChanges = 0;
+    /// <summary>
     /// When true, UpdateAudienceText returns at once, so the count never replaces the override
     /// message.
     /// </summary>
@@ -202,10 +210,12 @@ public class TheaterTransitionAnimator : MonoBehaviour
 
     /// <summary>
     /// Lerps the caption alpha between 0 and 1 and the panel alpha between 0 and 0.7 over
-    /// audienceFadeTime, after an optional delay. A fade-out blanks the text at the end.
+    /// audienceFadeTime, after an optional delay. A fade-out blanks the text at the end. A fade that
+    /// a later one has replaced stops where it is and changes nothing more.
     /// </summary>
     private IEnumerator FadeAudienceText(bool on, float waitTime = 0f)
     {
+        int fade = ++_audienceTextFades;
         if (on)
         {
             // The resize starts immediately and is not held back by waitTime.
@@ -226,12 +236,17 @@ public class TheaterTransitionAnimator : MonoBehaviour
 
         // Because elapsed grows before it is used, the last ratio can exceed 1. Mathf.Lerp clamps
         // it, so the alpha ends exactly on its target.
-        while (elapsed <= audienceFadeTime)
+        while (elapsed <= audienceFadeTime && fade == _audienceTextFades)
         {
             elapsed += Time.deltaTime;
             _waitingForAudienceText.SetAlpha(Mathf.Lerp(start, end, (elapsed / audienceFadeTime)));
             _waitingForAudienceOverlay.SetAlpha(Mathf.Lerp(overlayStart, overlayEnd, (elapsed / audienceFadeTime)));
             yield return null;
+        }
+
+        if (fade != _audienceTextFades)
+        {
+            yield break;
         }
 
         if (!on)
@@ -255,7 +270,9 @@ public class TheaterTransitionAnimator : MonoBehaviour
 
     public void UpdateCountdown(string value)
     {
-        // Restores full alpha, so a value set after FadeCountdown becomes visible again.
+        // Ends a running countdown fade and restores full alpha, so a value set after FadeCountdown
+        // becomes visible again.
+        _countdownChanges++;
         _countdownText.SetAlpha(1);
         _countdownText.text = value;
     }
@@ -284,13 +301,19 @@ public class TheaterTransitionAnimator : MonoBehaviour
 
     private IEnumerator FadeCountdownRoutine()
     {
+        int fade = ++_countdownChanges;
         float elapsed = 0f;
 
-        while (elapsed <= audienceFadeTime)
+        while (elapsed <= audienceFadeTime && fade == _countdownChanges)
         {
             elapsed += Time.deltaTime;
             _countdownText.SetAlpha(Mathf.Lerp(1, 0f, (elapsed / audienceFadeTime)));
             yield return null;
+        }
+
+        if (fade != _countdownChanges)
+        {
+            yield break;
         }
 
         _countdownText.text = "";
