@@ -213,6 +213,8 @@ public partial class LocalPlayWebGameManager : PunCallbackSingleton<LocalPlayWeb
         var countdown = prefabHolder.GetTwoSecondCountdown();
         countdown.transform.SetParent(_gameUi.transform, false);
         countdown.Hide();
+
+        _hasInitPrefabs = true;
     }
 
     private void SetupInitDisplay(bool isSamePlayers = false)
