@@ -2,8 +2,8 @@
  * Shows one subtitle line over the video with a backing panel sized to fit it. SetText colours the
  * line, routes it through Utils.SetUiText into a TextMeshPro text or a plain UI Text with an
  * ArabicText helper, and copies the TMP content into a sizing text. It then resizes the panel now
- * and again next frame. UpdateTextWidth gives all three texts the same width and resizes
- * immediately.
+ * and again next frame. UpdateTextWidth gives all three texts the same width and resizes a shown
+ * panel immediately.
  */
 using System.Collections;
 using TMPro;
@@ -104,7 +104,10 @@ public class VideoPlaybackSubtitles : Singleton<VideoPlaybackSubtitles>
         _textRect.sizeDelta = size;
         _sizingTextRect.sizeDelta = size;
         _plainTextRect.sizeDelta = size;
-        // Resizes at once, because the same text now wraps at the new width.
-        ResizeOverlay();
+        // Resizes a shown panel at once, because the same text now wraps at the new width.
+        if (_overlayRect.gameObject.activeSelf)
+        {
+            ResizeOverlay();
+        }
     }
 }
