@@ -64,9 +64,13 @@ public class RoundCards : MonoBehaviour
 
     private IEnumerator Play(float fadeTime = 0f)
     {
-        while (!_videoPlayer.IsPrepared())
+        while (_videoPlayer != null && !_videoPlayer.IsPrepared())
         {
             yield return null;
+        }
+        if (_videoPlayer == null)
+        {
+            yield break;
         }
         _videoPlayer.Play(_videoPlaybackTarget);
         if (fadeTime > 0)
