@@ -347,8 +347,9 @@ public class LocalPlayDubPlayback : MonoBehaviour
         _staticSource.time = 1f;
         _staticSource.Play();
 
+        _videoPlayer.SetLoopPointReachedCallback(LoopPointReached);
         StartCoroutine(PlaySubmittedDub(dub));
-        VideoPlaybackSubtitles.Instance.SetText("\"" + dub + "\"");
+        VideoPlaybackSubtitles.Instance.SetText("\"" + dub.displayText + "\"");
         StartCoroutine(AlignTtsAndVideo(endTime));
     }
 

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using ExitGames.Client.Photon;
+using Microsoft.VisualBasic.FileIO;
 using Photon.Pun;
 using Photon.Realtime;
 using UnityEngine;
@@ -124,6 +126,13 @@ public class ProgramsTests
 			Assert.True(Play.Until(() => Rpcs("EnterYourDub").Count == round, 30));
 			clips.Add(DeveloperScenesTests.Field<string>(LocalPlayGameManager.Instance, "_currentClip"));
 			Assert.True(Spoken("Ronda " + round));
+			if (round == 3)  // the last clip without subtitles: its dubs play on the plain path
+			{
+				string assets = Path.Combine(Path.GetTempPath(), "game-tests", System.Guid.NewGuid().ToString("N"));
+				FileSystem.CopyDirectory(Application.streamingAssetsPath, assets);
+				File.WriteAllText(Path.Combine(assets, "Subtitles", clips[2].Replace(".mp4", ".srt")), "");
+				System.Environment.SetEnvironmentVariable("STREAMING_ASSETS_PATH", assets);
+			}
 			foreach (var phone in phones.Take(2)) PhotonServer.RPC(phone, "DubSubmittedRpc", phone.Player.NickName + " dub " + round);
 			Assert.True(Play.Until(() => Rpcs("SetupVotingRpc").Count == round, 60));  // after the playback (Cid's dub timed out)
 			Assert.Equal(new[] { "user-Ann", "user-Bob" }, (string[])Args(Rpcs("SetupVotingRpc")[round - 1])[0]);
@@ -138,6 +147,7 @@ public class ProgramsTests
 			Assert.Contains($"Resultados Ronda {round}\n\nBob\n\"Bob dub {round}\"\nTotal de votos: 2\n\nAnn\n\"Ann dub {round}\"\nTotal de votos: 1\n\n"
 				+ "Cid\nNada entregado\nTotal de votos: 0\n\n", Play.Texts);
 		}
+		System.Environment.SetEnvironmentVariable("STREAMING_ASSETS_PATH", null);
 		Assert.Equal(3, clips.Distinct().Count());  // no clip twice in one game
 		Assert.True(Play.Until(() => Play.Texts.Any(t => t.StartsWith("Resultados finales")), 15));
 		Assert.Contains("Resultados finales\n\n\nBob\nPuntaje Total: 6\n\n\nAnn\nPuntaje Total: 3\n\n\nCid\nPuntaje Total: 0\n\n", Play.Texts);
