@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
@@ -133,12 +134,12 @@ public class Utils : MonoBehaviour {
             float start = 0.0f;
             float? end = null;
             try {
-                start = float.Parse(parts[2]);
+                start = float.Parse(parts[2], CultureInfo.InvariantCulture);
             } catch (Exception) {
             }
 
             try {
-                end = float.Parse(parts[3]);
+                end = float.Parse(parts[3], CultureInfo.InvariantCulture);
             } catch (Exception) {
             }
 
@@ -179,7 +180,7 @@ public class Utils : MonoBehaviour {
         string processedForTranslation = "";
         bool continuousBad = true;
         for (int i = 0; i < input.Length; i++) {
-            if (input[i] == badWordProcessed[i]) {
+            if (char.ToLower(input[i]) == char.ToLower(badWordProcessed[i])) {
                 processedForSubtitles += input[i];
                 processedForTranslation += input[i];
                 continuousBad = true;

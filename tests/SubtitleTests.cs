@@ -1,3 +1,4 @@
+using System.Globalization;
 using Crosstales.RTVoice.Model.Enum;
 using Xunit;
 
@@ -19,7 +20,10 @@ public class SubtitleTests
 	[InlineData("Untagged_0_01_02-m-2.mp4", Gender.MALE, 2f, null)]
 	public void WithoutADubTagTheClipNameGivesGenderAndWindow(string clip, Gender gender, float start, float? end)
 	{
+		var culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");  // a comma for decimals, a dot between thousands
 		var info = Utils.GetClipInfo(clip);
+		CultureInfo.CurrentCulture = culture;
 		Assert.Equal(gender, info.gender);
 		Assert.Equal(start, info.startTime, 3);
 		Assert.Equal(end, info.endTime);
