@@ -106,6 +106,24 @@ public class GameTests
 		Assert.DoesNotContain(Play.Log, l => l.StartsWith("Exception"));
 	}
 
+	[Fact]
+	public void TheNextGamePanelQuitsToTheTitleMenu()
+	{
+		var game = LobbyTests.OpenLobby(s => s.numberOfRounds = 1);
+		foreach (var nick in new[] { "Ann", "Bob", "Cy" }) Commands.Join(nick);
+		Commands.Send("Ann 11");
+		Assert.True(Play.Until(() => game.GetGameState() == GameState.UserSubmittingDubs, 60));
+		foreach (var nick in new[] { "Ann", "Bob", "Cy" }) Commands.Send(nick + " 2 {\"id\":\"" + nick + "\",\"dub\":\"line\"}");
+		Assert.True(Play.Until(() => game.GetGameState() == GameState.WaitingForNextGame, 300));  // one dub: no vote
+		Play.Wait(1);
+		Commands.Click("LocalPlayWebNextGameUi.Quit");
+		Play.Wait(1);  // the panel is down
+		Commands.Click("LocalPlayWebNextGameUi.StartGameNewPlayers");
+		Play.Wait(0.1f);
+		Assert.Single(LobbyTests.Sent(EventType.DisconnectGameOver));
+		Assert.True(Play.Until(StartTests.TitleMenuUp, 30));
+	}
+
 	/// Phones in the lobby: the first ones players, the rest audience, handed to a new game's data.
 	static GameDataHelper Players(int players, int audience = 0, System.Action<SaveDataGameSettings> settings = null)
 	{
