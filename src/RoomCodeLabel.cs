@@ -62,8 +62,13 @@ public class RoomCodeLabel : MonoBehaviour, IPointerClickHandler
 
     private void OnEnable()
     {
-        _visibleLabel = PhotonNetwork.CurrentRoom != null ? PhotonNetwork.CurrentRoom.Name : "";
-        UpdateDisplay();
+        // The room name after the prefix that Start gives the hidden label of a label that finds its own text;
+        // such a label is first shown by Start, which runs after its first OnEnable.
+        _visibleLabel = _hiddenLabel.Replace("????", "") + (PhotonNetwork.CurrentRoom != null ? PhotonNetwork.CurrentRoom.Name : "");
+        if (_code != null)
+        {
+            UpdateDisplay();
+        }
     }
 
     void UpdateDisplay()
