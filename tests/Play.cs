@@ -31,6 +31,15 @@ public static class Play
 		return dataFolder;
 	}
 
+	/// From now on the game reads a copy of its StreamingAssets, for a test to change a file in, until STREAMING_ASSETS_PATH is unset.
+	public static string UseStreamingAssetsCopy()
+	{
+		string copy = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+		Microsoft.VisualBasic.FileIO.FileSystem.CopyDirectory(Application.streamingAssetsPath, copy);
+		Environment.SetEnvironmentVariable("STREAMING_ASSETS_PATH", copy);
+		return copy;
+	}
+
 	public static bool Until(Func<bool> condition, float maxSeconds = 60) => Engine.RunUntil(condition, maxSeconds);
 
 	public static void Wait(float seconds) => Engine.Advance(seconds);

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using ExitGames.Client.Photon;
-using Microsoft.VisualBasic.FileIO;
 using Photon.Pun;
 using Photon.Realtime;
 using UnityEngine;
@@ -151,10 +150,7 @@ public class ProgramsTests
 			Assert.True(Spoken("Ronda " + round));
 			if (round == 3)  // the last clip without subtitles: its dubs play on the plain path
 			{
-				string assets = Path.Combine(Path.GetTempPath(), "game-tests", System.Guid.NewGuid().ToString("N"));
-				FileSystem.CopyDirectory(Application.streamingAssetsPath, assets);
-				File.WriteAllText(Path.Combine(assets, "Subtitles", clips[2].Replace(".mp4", ".srt")), "");
-				System.Environment.SetEnvironmentVariable("STREAMING_ASSETS_PATH", assets);
+				File.WriteAllText(Path.Combine(Play.UseStreamingAssetsCopy(), "Subtitles", clips[2].Replace(".mp4", ".srt")), "");
 			}
 			foreach (var phone in phones.Take(2)) PhotonServer.RPC(phone, "DubSubmittedRpc", phone.Player.NickName + " dub " + round);
 			Assert.True(Play.Until(() => Rpcs("SetupVotingRpc").Count == round, 60));  // after the playback (Cid's dub timed out)

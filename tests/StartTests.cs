@@ -52,10 +52,7 @@ public class StartTests
 		Assert.NotNull(Play.Find<TwitchManager>());
 		Assert.Empty(Play.Errors);
 
-		var assets = Path.Combine(Path.GetTempPath(), "game-tests", System.Guid.NewGuid().ToString("N"));
-		Microsoft.VisualBasic.FileIO.FileSystem.CopyDirectory(Application.streamingAssetsPath, assets);
-		File.WriteAllText(Path.Combine(assets, "AssetBundles", "thumbnails"), "");  // a damaged bundle: the rest still load
-		System.Environment.SetEnvironmentVariable("STREAMING_ASSETS_PATH", assets);
+		File.WriteAllText(Path.Combine(Play.UseStreamingAssetsCopy(), "AssetBundles", "thumbnails"), "");  // a damaged bundle: the rest still load
 		Play.Start();
 		bool up = Play.Until(TitleMenuUp, 15);
 		System.Environment.SetEnvironmentVariable("STREAMING_ASSETS_PATH", null);
