@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using ExitGames.Client.Photon;
-using PhotonChatCommon;
 using UnityEngine;
 using Photon.Pun;
 using Photon.Realtime;

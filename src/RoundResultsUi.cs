@@ -5,7 +5,7 @@ using SonyPS4SaveData;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using Video;
+using UnityEngine.Video;
 
 public class RoundResultsUi : MonoBehaviour
 {
