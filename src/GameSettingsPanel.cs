@@ -358,7 +358,7 @@ public class GameSettingsPanel : GameSettingsPanelBase
 
     private void Update()
     {
-        if (_canHide && !_isCrossFading && InputDeviceManager.Input.GetButtonDown(0))
+        if (_canHide && !_isCrossFading && InputDeviceManager.Input.GetButtonDown(RewiredConsts.Action.MenuBack))
         {
             if (_inSubMenu)
             {

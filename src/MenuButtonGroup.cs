@@ -25,8 +25,8 @@ public class MenuButtonGroup : MonoBehaviour
     #endregion
     private void Awake()
     {
-        _decreaseIndexAction = _isVertical ? 2 : 4;
-        _increaseIndexAction = _isVertical ? 3 : 5;
+        _decreaseIndexAction = _isVertical ? RewiredConsts.Action.MenuUp : RewiredConsts.Action.MenuLeft;
+        _increaseIndexAction = _isVertical ? RewiredConsts.Action.MenuDown : RewiredConsts.Action.MenuRight;
         StoreButtons();
         if (_autoLayout)
             AutoLayout();

@@ -64,7 +64,7 @@ public class OptionsMenu : MonoBehaviour
 
     private void Update()
     {
-        if (!_isCrossFading && InputDeviceManager.Input.GetButtonDown(0))
+        if (!_isCrossFading && InputDeviceManager.Input.GetButtonDown(RewiredConsts.Action.MenuBack))
         {
             if (_inSubmenu)
             {
