@@ -164,10 +164,10 @@ public class GameSettingsPanelBase : MonoBehaviour
 
     private void UpdateVideoClipVolume(object value)
     {
-        int pre = (int)value;
+        int video = (int)value;
         
-        SaveDataManager.Instance.GetGameSettings().videoVolume = pre;
-        AudioManager.Instance.SetVideoClipVolume(pre);   
+        SaveDataManager.Instance.GetGameSettings().videoVolume = video;
+        AudioManager.Instance.SetVideoClipVolume(video);   
     }
     
     private void ShowSubitlesValueChanged(bool value)

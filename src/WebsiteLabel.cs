@@ -26,10 +26,10 @@ public class WebsiteLabel : MonoBehaviour
 
         _originalText = _text.text;
         var rectTransform = gameObject.GetComponent<RectTransform>();
-        var sizeDelig = rectTransform.sizeDelta;
+        var sizeDelta = rectTransform.sizeDelta;
         // Widens the rect to 1000 units and keeps its height.
-        sizeDelig.x = 1000;
-        rectTransform.sizeDelta = sizeDelig;
+        sizeDelta.x = 1000;
+        rectTransform.sizeDelta = sizeDelta;
     }
 
     public void UpdateDisplay(bool canJoinAudience)
