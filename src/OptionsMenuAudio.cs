@@ -77,51 +77,51 @@ public class OptionsMenuAudio : OptionsSubMenu
     
     private void UpdateMasterVolume(object value)
     {
-        int intValue = (int)value;
-        SaveDataManager.Instance.GetGameSettings().masterVolume = intValue;
-        AudioManager.Instance.SetMasterVolume(intValue);
+        int volume = (int)value;
+        SaveDataManager.Instance.GetGameSettings().masterVolume = volume;
+        AudioManager.Instance.SetMasterVolume(volume);
     }
     
     private void UpdateMusicVolume(object value)
     {
-        int intValue = (int)value;
-        SaveDataManager.Instance.GetGameSettings().musicVolume = intValue;
-        AudioManager.Instance.SetMusicVolume(intValue);
+        int volume = (int)value;
+        SaveDataManager.Instance.GetGameSettings().musicVolume = volume;
+        AudioManager.Instance.SetMusicVolume(volume);
     }
     
     private void UpdateVoiceOverVolume(object value)
     {
-        int intValue = (int)value;
-        SaveDataManager.Instance.GetGameSettings().voiceOverVolume = intValue;
-        AudioManager.Instance.SetVoiceOverVolume(intValue);
+        int volume = (int)value;
+        SaveDataManager.Instance.GetGameSettings().voiceOverVolume = volume;
+        AudioManager.Instance.SetVoiceOverVolume(volume);
     }
     
     private void UpdateSfxVolume(object value)
     {
-        int intValue = (int)value;
-        SaveDataManager.Instance.GetGameSettings().sfxVolume = intValue;
-        AudioManager.Instance.SetSfxVolume(intValue);
+        int volume = (int)value;
+        SaveDataManager.Instance.GetGameSettings().sfxVolume = volume;
+        AudioManager.Instance.SetSfxVolume(volume);
     }
     
     private void UpdateVideoClipVolume(object value)
     {
-        int intValue = (int)value;
-        SaveDataManager.Instance.GetGameSettings().videoVolume = intValue;
-        AudioManager.Instance.SetVideoClipVolume(intValue);
+        int volume = (int)value;
+        SaveDataManager.Instance.GetGameSettings().videoVolume = volume;
+        AudioManager.Instance.SetVideoClipVolume(volume);
     }
 
     private void UpdateDubVolume(object value)
     {
-        int intValue = (int)value;
-        SaveDataManager.Instance.GetGameSettings().dubVolume = intValue;
-        AudioMixerManager.Instance.SetDubVolume(intValue);
+        int volume = (int)value;
+        SaveDataManager.Instance.GetGameSettings().dubVolume = volume;
+        AudioMixerManager.Instance.SetDubVolume(volume);
     }
     
     private void UpdateDubSfxVolume(object value)
     {
-        int intValue = (int)value;
-        SaveDataManager.Instance.GetGameSettings().dubSfxVolume = intValue;
-        AudioMixerManager.Instance.SetDubSfxVolume(intValue);
+        int volume = (int)value;
+        SaveDataManager.Instance.GetGameSettings().dubSfxVolume = volume;
+        AudioMixerManager.Instance.SetDubSfxVolume(volume);
     }
 
     private void UseNativeTtsChanged(bool value)
