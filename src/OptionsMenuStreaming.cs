@@ -133,7 +133,7 @@ public class OptionsMenuStreaming : OptionsSubMenu
             _optionsMenu.enabled = false;
             _menuGroup.enabled = false;
             enabled = false;
-            _twitchIntegrationModal.Display(OnTwitchModelClosing, OnTwitchModalClosed);
+            _twitchIntegrationModal.Display(OnModalClosing, OnModalClosed);
         }
         
         UpdateAvailableOptions();
@@ -148,18 +148,18 @@ public class OptionsMenuStreaming : OptionsSubMenu
             _optionsMenu.enabled = false;
             _menuGroup.enabled = false;
             enabled = false;
-            _moderationModal.Display(OnTwitchModelClosing, OnTwitchModalClosed);
+            _moderationModal.Display(OnModalClosing, OnModalClosed);
         }
 
         UpdateAvailableOptions();
     }
 
-    private void OnTwitchModelClosing()
+    private void OnModalClosing()
     {
         UpdateAvailableOptions();
     }
 
-    private void OnTwitchModalClosed()
+    private void OnModalClosed()
     {
         enabled = true;
         _optionsMenu.enabled = true;
