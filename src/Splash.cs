@@ -11,7 +11,7 @@ using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
-using CR = UnityEngine.CrashReportHandler.CrashReportHandler;
+using UnityEngine.CrashReportHandler;
 
 public class Splash : Singleton<Splash>
 {
@@ -263,7 +263,7 @@ public class Splash : Singleton<Splash>
 		GameBehaviorLogger.Instance.Init();
 		AudioManager.Instance.ResetVolumes();
 
-		CR.SetUserMetadata("version", Application.version);
-		CR.SetUserMetadata("env", "release");
+		CrashReportHandler.SetUserMetadata("version", Application.version);
+		CrashReportHandler.SetUserMetadata("env", "release");
 	}
 }
