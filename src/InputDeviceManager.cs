@@ -57,18 +57,18 @@ public class InputDeviceManager
     {
         if (_switchDefaultMenuConfirmAndBack)
         {
-            return 0;
+            return RewiredConsts.Action.MenuBack;
         }
-        return 1;
+        return RewiredConsts.Action.MenuConfirm;
     }
 
     static int GetMenuBackAction()
     {
         if (_switchDefaultMenuConfirmAndBack)
         {
-            return 1;
+            return RewiredConsts.Action.MenuConfirm;
         }
-        return 0;
+        return RewiredConsts.Action.MenuBack;
     }
     
     public static bool GetAnyButton()
