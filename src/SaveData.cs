@@ -359,7 +359,7 @@ public class SaveDataGameSettings
         allowSleepDisable = true;
     }
 
-    public int showUpdatedOptionsVersion = 4;
+    public int showUpdatedOptionsVersion = WtdConstants.SHOW_UPDATED_OPTIONS_CURRENT_VERSION;
 
     public ProfanityFilterType profanityFilterType = ProfanityFilterType.Unknown;
 
@@ -391,13 +391,13 @@ public class SaveDataGameSettings
             moderationPassword = Utils.GetRandomModerationPassword(5);
         }
 
-        if (numberOfRounds < 3)
+        if (numberOfRounds < WtdConstants.MIN_ROUNDS)
         {
-            numberOfRounds = 3;
+            numberOfRounds = WtdConstants.MIN_ROUNDS;
         }
-        else if (numberOfRounds > 10)
+        else if (numberOfRounds > WtdConstants.MAX_ROUNDS)
         {
-            numberOfRounds = 10;
+            numberOfRounds = WtdConstants.MAX_ROUNDS;
         }
 
         if (profanityFilterType == ProfanityFilterType.Unknown)
@@ -428,13 +428,13 @@ public class SaveDataGameSettings
                 dubSfxVolume = 10;
                 break;
         }
-        showUpdatedOptionsVersion = 4;
+        showUpdatedOptionsVersion = WtdConstants.SHOW_UPDATED_OPTIONS_CURRENT_VERSION;
 
-        if (enterDubTime < 30)
+        if (enterDubTime < WtdConstants.MIN_DUB_INPUT_TIME)
         {
             enterDubTime = 45;
         }
-        if (voteTime < 15)
+        if (voteTime < WtdConstants.MIN_VOTE_TIME)
         {
             voteTime = 30;
         }
