@@ -54,13 +54,13 @@ public class DebugConsole : MonoBehaviour
     {
 	    try
 	    {
-		    string temp = "";
+		    string consoleText = "";
 		    for (int i = 0; i < _logItems.Count; i++)
 		    {
-			    temp += _logItems[i] + "\n";
+			    consoleText += _logItems[i] + "\n";
 		    }
 
-		    _text.text = temp;
+		    _text.text = consoleText;
 		    _text.ForceMeshUpdate();
 
 		    if (_logItems.Count > 0)
