@@ -7,7 +7,7 @@
  * finishes.
  */
 using System;
-using Action = RewiredActions;
+using Action = RewiredConsts.Action;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
@@ -106,7 +106,7 @@ public class AchievementUi : Singleton<AchievementUi>
     {
         if (!_canHide) return;
 
-        if (InputDeviceManager.Input.GetButton(Action.CELEBRATION) && !_movingDown)
+        if (InputDeviceManager.Input.GetButton(Action.MenuDown) && !_movingDown)
         {
             // Scrolling down stops while four rows remain past the index; with 30 rows the index
             // peaks at 26, which is content y 3510.
@@ -122,7 +122,7 @@ public class AchievementUi : Singleton<AchievementUi>
             StopAllCoroutines();
             StartCoroutine(LerpToIndex());
         }
-        else if (InputDeviceManager.Input.GetButton(Action.SCENE_DIRECTION) && !_movingUp)
+        else if (InputDeviceManager.Input.GetButton(Action.MenuUp) && !_movingUp)
         {
             if (_index == 0)
             {

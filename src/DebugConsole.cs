@@ -1,8 +1,8 @@
 /*
  * Mirrors every Unity log message into an on-screen TextMeshPro list, with errors and exceptions
- * in red. The Cancel button shows or hides the list, and Clear empties it while it is visible. The
- * static Log goes through the most recently awakened instance, or falls back to plain Debug.Log
- * when there is none.
+ * in red. The ShowDebugConsole action shows or hides the list, and ClearDebugConsole empties it
+ * while it is visible. The static Log goes through the most recently awakened instance, or falls
+ * back to plain Debug.Log when there is none.
  */
 using System;
 using System.Collections.Generic;
@@ -34,12 +34,12 @@ public class DebugConsole : MonoBehaviour
 
     private void Update()
     {
-        if (InputDeviceManager.Input.GetButtonDown(InputKeyMappingNames.Cancel))
+        if (InputDeviceManager.Input.GetButtonDown(RewiredConsts.Action.ShowDebugConsole))
         {
             _canvas.enabled = !_canvas.enabled;
         }
 
-        if (_canvas.enabled && InputDeviceManager.Input.GetButtonDown(InputKeyMappingNames.Clear))
+        if (_canvas.enabled && InputDeviceManager.Input.GetButtonDown(RewiredConsts.Action.ClearDebugConsole))
         {
 	        _logItems.Clear();
 	        UpdateConsoleDisplay();
