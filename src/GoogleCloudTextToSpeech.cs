@@ -86,7 +86,6 @@ public class GoogleCloudTextToSpeech
 
     public static string GetAudio(UnityWebRequest request)
     {
-        AudioResponse response = (JsonUtility.FromJson<AudioResponse>(request.downloadHandler.text));
-        return response.audioContent;
+        return JsonUtility.FromJson<AudioResponse>(request.downloadHandler.text).audioContent;
     }
 }
