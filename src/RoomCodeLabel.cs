@@ -48,7 +48,7 @@ public class RoomCodeLabel : MonoBehaviour, IPointerClickHandler
 
     private void Update()
     {
-        if (InputDeviceManager.Input.GetButtonDown(8))
+        if (InputDeviceManager.Input.GetButtonDown(RewiredConsts.Action.ToggleHideRoomCode))
         {
             var now = Time.time;
             if (Mathf.Abs(now - _lastButtonToggle) < 0.03)
