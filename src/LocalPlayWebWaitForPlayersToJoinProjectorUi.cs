@@ -147,7 +147,7 @@ public class LocalPlayWebWaitForPlayersToJoinProjectorUi : ILocalPlayWebWaitForP
             maxPlayers += 2; //add projector and watcher
             bool allowAudience = SaveDataManager.Instance.GetGameSettings().ShouldAllowAudiencePlayers();
             if (allowAudience) {
-                maxPlayers += 12;
+                maxPlayers += WtdConstants.MAX_AUDIENCE;
             }
 
             if (SaveDataManager.Instance.GetGameSettings().AllowModerator()) {
@@ -173,7 +173,7 @@ public class LocalPlayWebWaitForPlayersToJoinProjectorUi : ILocalPlayWebWaitForP
         DebugConsole.Log("OnCreateRoomFailed " + message);
         Debug.LogError("OnCreateRoomFailed " + message);
         _createGameAttemptCount++;
-        if (_createGameAttemptCount > 50) {
+        if (_createGameAttemptCount > WtdConstants.MAX_CREATE_ROOM_ATTEMPTS) {
             OnCheckedNetworkState(AlertUi.AlertType.CouldNotConnect);
         }
         else {
@@ -205,7 +205,7 @@ public class LocalPlayWebWaitForPlayersToJoinProjectorUi : ILocalPlayWebWaitForP
         _availablePlayerSfx.Shuffle();
         
         ExitGames.Client.Photon.Hashtable options = new ExitGames.Client.Photon.Hashtable();
-        options.Add("min_players", 3);
+        options.Add("min_players", WtdConstants.MIN_PLAYERS);
         options.Add("client_can_manage", SaveDataManager.Instance.GetGameSettings().allowClientManagement);
         options.Add("js_version", "3");
         options.Add("inline_sfx", AudioManager.Instance.GetInlineSfxForFrontEnd());
@@ -214,7 +214,7 @@ public class LocalPlayWebWaitForPlayersToJoinProjectorUi : ILocalPlayWebWaitForP
         if (WtdConstants.MAX_INLINE_SFX.HasValue) {
             options.Add("max_inline_sfx", WtdConstants.MAX_INLINE_SFX.Value);
         }
-        options.Add("max_dub_length", 150);
+        options.Add("max_dub_length", WtdConstants.MAX_DUB_LENGTH_CHARACTERS);
         options.Add("languages", WtdTtsManager.Instance.GetLanguageOptionsForFrontEnd());
         options.Add("allow_no_score_mode", WtdConstants.ALLOW_NO_SCORE_MODE);
         PhotonNetwork.CurrentRoom.SetCustomProperties(options);
@@ -307,12 +307,12 @@ public class LocalPlayWebWaitForPlayersToJoinProjectorUi : ILocalPlayWebWaitForP
         else if (_countingDownToPlay) {
             UpdateTitle("Iniciando el juego");
         }
-        else if (_playerJoinOrder.Count < 6) {
+        else if (_playerJoinOrder.Count < WtdConstants.MAX_LOCAL_PLAYERS) {
             UpdateTitle("Esperando que se unan jugadores...");
         }
         else {
             bool allowAudience = SaveDataManager.Instance.GetGameSettings().ShouldAllowAudiencePlayers();
-            if (allowAudience && _audienceJoinOrder.Count < 12) {
+            if (allowAudience && _audienceJoinOrder.Count < WtdConstants.MAX_AUDIENCE) {
                 UpdateTitle("Unirse al publico");
             }
             else {
@@ -323,7 +323,7 @@ public class LocalPlayWebWaitForPlayersToJoinProjectorUi : ILocalPlayWebWaitForP
 
     public override void PlayerEnteredRoom(Player newPlayer) {
         string internalID = newPlayer.GetInternalPlayerID();
-        if (_playersMap.Count < 6) {
+        if (_playersMap.Count < WtdConstants.MAX_LOCAL_PLAYERS) {
             _playersMap[internalID] = newPlayer;
             _playerJoinOrder.Add(internalID);
             AssignPlayerAudioClip(internalID);
@@ -380,7 +380,7 @@ public class LocalPlayWebWaitForPlayersToJoinProjectorUi : ILocalPlayWebWaitForP
             _audienceJoinOrder.Remove(internalId);
         }
 
-        if (_countingDownToPlay && _playerJoinOrder.Count < 3) {
+        if (_countingDownToPlay && _playerJoinOrder.Count < WtdConstants.MIN_PLAYERS) {
             CancelStartGameCountdown();
         }
 
@@ -439,8 +439,8 @@ public class LocalPlayWebWaitForPlayersToJoinProjectorUi : ILocalPlayWebWaitForP
                             cleanUpName = CENSORED_NAME_REPLACEMENTS[Random.Range(0, CENSORED_NAME_REPLACEMENTS.Length)];
                         } else {
                             //Let's make sure we are under 10 characters
-                            if (cleanUpName.Length > 10) {
-                                cleanUpName = cleanUpName.Substring(0, 10).Trim();
+                            if (cleanUpName.Length > WtdConstants.MAX_PLAYER_NAME_LENGTH) {
+                                cleanUpName = cleanUpName.Substring(0, WtdConstants.MAX_PLAYER_NAME_LENGTH).Trim();
                             }   
                         }
                             
@@ -491,7 +491,7 @@ public class LocalPlayWebWaitForPlayersToJoinProjectorUi : ILocalPlayWebWaitForP
         } 
         else {
             _projectorRoomCodeInfo.SetActive(true);
-            _haveEnoughPlayers = _playerJoinOrder.Count >= 3 || (WtdConstants.ALLOW_NO_SCORE_MODE && _playerJoinOrder.Count > 0);
+            _haveEnoughPlayers = _playerJoinOrder.Count >= WtdConstants.MIN_PLAYERS || (WtdConstants.ALLOW_NO_SCORE_MODE && _playerJoinOrder.Count > 0);
             _gameButtonHolder.gameObject.SetActive(_haveEnoughPlayers);
             _startGameButton.gameObject.SetActive(_haveEnoughPlayers);
             _cancelStartGameButton.gameObject.SetActive(false);
@@ -534,7 +534,7 @@ public class LocalPlayWebWaitForPlayersToJoinProjectorUi : ILocalPlayWebWaitForP
 
         _countingDownToPlay = true;
         UpdateUi();
-        float countdownTime = 3f;
+        float countdownTime = WtdConstants.START_GAME_COUNTDOWN_TIME;
         UpdateCountdown(Mathf.CeilToInt(countdownTime).ToString());
         int lastSpoke = 10000;
         while (countdownTime > -1) {
@@ -604,7 +604,7 @@ public class LocalPlayWebWaitForPlayersToJoinProjectorUi : ILocalPlayWebWaitForP
             
             PlayerLeftRoom(player);
 
-            if (_countingDownToPlay && _playerJoinOrder.Count < 3) {
+            if (_countingDownToPlay && _playerJoinOrder.Count < WtdConstants.MIN_PLAYERS) {
                 CancelStartGameCountdown();   
                 UpdateUi();
             }
