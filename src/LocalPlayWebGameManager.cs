@@ -518,7 +518,7 @@ public partial class LocalPlayWebGameManager : PunCallbackSingleton<LocalPlayWeb
         }
 
         _canSubmitRiffForModeration = false;
-        _waitingForPlayerCountdown = 20.0f;
+        _waitingForPlayerCountdown = WtdConstants.SUBMISSION_MODERATION_COUNTDOWN;
         while (_gameDataHelper.WaitingForModeration() && _waitingForPlayerCountdown > -0.5f)
         {
             _waitingForPlayerCountdown -= Time.deltaTime;
@@ -680,7 +680,7 @@ public partial class LocalPlayWebGameManager : PunCallbackSingleton<LocalPlayWeb
         {
             _waitingForPlayerCountdown -= Time.deltaTime;
 
-            if (audienceCheckKick == null && _waitingForPlayerCountdown <= 15)
+            if (audienceCheckKick == null && _waitingForPlayerCountdown <= WtdConstants.MIN_VOTE_TIME_KICK_AUDIENCE)
             {
                 audienceCheckKick = _gameDataHelper.GetAudienceUserIds();
             }
@@ -959,9 +959,9 @@ public partial class LocalPlayWebGameManager : PunCallbackSingleton<LocalPlayWeb
         {
             var result = JsonUtility.FromJson<TwitchUserDetailList>(www.text);
             var displayName = result.data[0].display_name;
-            if (displayName.Length > 10)
+            if (displayName.Length > WtdConstants.MAX_PLAYER_NAME_LENGTH)
             {
-                displayName = displayName.Substring(0, 10);
+                displayName = displayName.Substring(0, WtdConstants.MAX_PLAYER_NAME_LENGTH);
             }
 
             player.NickName = displayName;
