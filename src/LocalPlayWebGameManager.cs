@@ -410,12 +410,12 @@ public partial class LocalPlayWebGameManager : PunCallbackSingleton<LocalPlayWeb
         var scriptHtml = scriptParser.GetScriptHtml();
 
         SetRoomProperty("script", scriptHtml);
-        var roi = new Dictionary<string, object>()
+        var eventContent = new Dictionary<string, object>()
         {
             {"script", scriptHtml}
         };
 
-        RaiseEvent(LocalPlayEventType.EnterDubTime, roi);
+        RaiseEvent(LocalPlayEventType.EnterDubTime, eventContent);
         UpdateState(GameState.UserSubmittingDubs);
 
         _playVideoToDub.gameObject.SetActive(false);
@@ -586,7 +586,7 @@ public partial class LocalPlayWebGameManager : PunCallbackSingleton<LocalPlayWeb
 
     public void DubPlaybackComplete()
     {
-        var roi = _gameDataHelper.InitWaitingForVotes();
+        var eventContent = _gameDataHelper.InitWaitingForVotes();
 
         _submittedDubPlaybackUi.gameObject.SetActive(false);
 
@@ -605,13 +605,13 @@ public partial class LocalPlayWebGameManager : PunCallbackSingleton<LocalPlayWeb
             return;
         }
 
-        if (roi == null)
+        if (eventContent == null)
         {
             DisplayVotingResults();
         }
         else
         {
-            RaiseEvent(LocalPlayEventType.VoteTime, roi);
+            RaiseEvent(LocalPlayEventType.VoteTime, eventContent);
 
             StoreCurrentRoundDubs();
 
@@ -833,12 +833,12 @@ public partial class LocalPlayWebGameManager : PunCallbackSingleton<LocalPlayWeb
 
     public void PlayerNameChanged(Player player)
     {
-        var roi = new Dictionary<string, string>()
+        var eventContent = new Dictionary<string, string>()
         {
             {"playerID", player.GetInternalPlayerID()},
             {"name", player.NickName}
         };
-        PhotonNetwork.RaiseEvent((byte) LocalPlayEventType.PlayerNameChange, roi, DEFAULT_EVENT_OPTIONS,
+        PhotonNetwork.RaiseEvent((byte) LocalPlayEventType.PlayerNameChange, eventContent, DEFAULT_EVENT_OPTIONS,
             SendOptions.SendReliable);
     }
 
