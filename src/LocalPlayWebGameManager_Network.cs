@@ -197,13 +197,13 @@ public partial class LocalPlayWebGameManager
         {
             case ModerationEventType.VerifyPassword:
             {
-                var type = modEvent.GetEventObject<VerifyModerationPasswordEvent>();
-                if (!type.IsPasswordValid())
+                var verifyPasswordEvent = modEvent.GetEventObject<VerifyModerationPasswordEvent>();
+                if (!verifyPasswordEvent.IsPasswordValid())
                 {
                     var kickEventType = ModerationEventType.ModeratorKicked;
                     var kicked = new ModerationPlayerEvent
                     {
-                        playerId = type.playerId
+                        playerId = verifyPasswordEvent.playerId
                     };
                     new ModerationEvent(kickEventType, kicked).RaiseEvent();
                     return;
