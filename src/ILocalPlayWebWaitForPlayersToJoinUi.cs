@@ -17,7 +17,7 @@ public abstract class ILocalPlayWebWaitForPlayersToJoinUi : MonoBehaviourPunCall
     public abstract List<Player> GetPlayers();
     public abstract List<Player> GetAudience();
     public abstract void PlayerEnteredRoom(Player newPlayer);
-    public abstract void PlayerLeftRoom(Player newPlayer);
+    public abstract void PlayerLeftRoom(Player player);
     public abstract void BeginStartGameCountdown();
     public abstract void CancelStartGameCountdown();
 }

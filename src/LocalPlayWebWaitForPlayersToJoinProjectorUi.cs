@@ -356,8 +356,8 @@ public class LocalPlayWebWaitForPlayersToJoinProjectorUi : ILocalPlayWebWaitForP
         }
     }
 
-    public override void PlayerLeftRoom(Player newPlayer) {
-        string internalId = newPlayer.GetInternalPlayerID();
+    public override void PlayerLeftRoom(Player player) {
+        string internalId = player.GetInternalPlayerID();
         if (_playersMap.ContainsKey(internalId)) {
             if (_playerAudioMap.ContainsKey(internalId)) {
                 _availablePlayerSfx.Add(_playerAudioMap[internalId]);
