@@ -136,7 +136,7 @@ public class GameIntro : MonoBehaviour
 		}
 		else
 		{
-			Singleton<JoinGameMusic>.Instance.TransitionToDrumAndBase();
+			Singleton<JoinGameMusic>.Instance.TransitionToDrumAndBass();
 		}
 
 		if (!includeInstructions)

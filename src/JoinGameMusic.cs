@@ -45,7 +45,7 @@ public class JoinGameMusic : Singleton<JoinGameMusic>
 		StartCoroutine(FadeAudioSource(_fullAudioSource, 0, 1, fadeUpTime));
 	}
 
-	public void TransitionToDrumAndBase()
+	public void TransitionToDrumAndBass()
     {
 		StartCoroutine(FadeAudioSource(_fullAudioSource, _fullAudioSource.volume, 0, 1));
 		StartCoroutine(FadeAudioSource(_drumAndBassAudioSource, _drumAndBassAudioSource.volume, 0.5f, 1));
