@@ -924,12 +924,11 @@ public partial class LocalPlayWebGameManager : PunCallbackSingleton<LocalPlayWeb
         {
             _waitingModerationLogin.Remove(player);
 
-            var kickEventType = ModerationEventType.ModeratorKicked;
             var kicked = new ModerationPlayerEvent
             {
                 playerId = player.GetInternalPlayerID()
             };
-            new ModerationEvent(kickEventType, kicked).RaiseEvent();
+            new ModerationEvent(ModerationEventType.ModeratorKicked, kicked).RaiseEvent();
         }
     }
 

@@ -192,20 +192,18 @@ public partial class LocalPlayWebGameManager
     private void HandleModerationEvent(EventData photonEvent)
     {
         var modEvent = JsonUtility.FromJson<ModerationEvent>((string) photonEvent.CustomData);
-        var modEventType = modEvent.eventType;
-        switch (modEventType)
+        switch (modEvent.eventType)
         {
             case ModerationEventType.VerifyPassword:
             {
                 var verifyPasswordEvent = modEvent.GetEventObject<VerifyModerationPasswordEvent>();
                 if (!verifyPasswordEvent.IsPasswordValid())
                 {
-                    var kickEventType = ModerationEventType.ModeratorKicked;
                     var kicked = new ModerationPlayerEvent
                     {
                         playerId = verifyPasswordEvent.playerId
                     };
-                    new ModerationEvent(kickEventType, kicked).RaiseEvent();
+                    new ModerationEvent(ModerationEventType.ModeratorKicked, kicked).RaiseEvent();
                     return;
                 }
 
