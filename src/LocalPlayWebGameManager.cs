@@ -410,12 +410,12 @@ public partial class LocalPlayWebGameManager : PunCallbackSingleton<LocalPlayWeb
         var scriptHtml = scriptParser.GetScriptHtml();
 
         SetRoomProperty("script", scriptHtml);
-        var roi = new Dictionary<string, object>()
+        var eventContent = new Dictionary<string, object>()
         {
             {"script", scriptHtml}
         };
 
-        RaiseEvent(LocalPlayEventType.EnterDubTime, roi);
+        RaiseEvent(LocalPlayEventType.EnterDubTime, eventContent);
         UpdateState(GameState.UserSubmittingDubs);
 
         _playVideoToDub.gameObject.SetActive(false);
@@ -518,7 +518,7 @@ public partial class LocalPlayWebGameManager : PunCallbackSingleton<LocalPlayWeb
         }
 
         _canSubmitRiffForModeration = false;
-        _waitingForPlayerCountdown = 20.0f;
+        _waitingForPlayerCountdown = WtdConstants.SUBMISSION_MODERATION_COUNTDOWN;
         while (_gameDataHelper.WaitingForModeration() && _waitingForPlayerCountdown > -0.5f)
         {
             _waitingForPlayerCountdown -= Time.deltaTime;
@@ -586,7 +586,7 @@ public partial class LocalPlayWebGameManager : PunCallbackSingleton<LocalPlayWeb
 
     public void DubPlaybackComplete()
     {
-        var roi = _gameDataHelper.InitWaitingForVotes();
+        var eventContent = _gameDataHelper.InitWaitingForVotes();
 
         _submittedDubPlaybackUi.gameObject.SetActive(false);
 
@@ -605,13 +605,13 @@ public partial class LocalPlayWebGameManager : PunCallbackSingleton<LocalPlayWeb
             return;
         }
 
-        if (roi == null)
+        if (eventContent == null)
         {
             DisplayVotingResults();
         }
         else
         {
-            RaiseEvent(LocalPlayEventType.VoteTime, roi);
+            RaiseEvent(LocalPlayEventType.VoteTime, eventContent);
 
             StoreCurrentRoundDubs();
 
@@ -680,7 +680,7 @@ public partial class LocalPlayWebGameManager : PunCallbackSingleton<LocalPlayWeb
         {
             _waitingForPlayerCountdown -= Time.deltaTime;
 
-            if (audienceCheckKick == null && _waitingForPlayerCountdown <= 15)
+            if (audienceCheckKick == null && _waitingForPlayerCountdown <= WtdConstants.MIN_VOTE_TIME_KICK_AUDIENCE)
             {
                 audienceCheckKick = _gameDataHelper.GetAudienceUserIds();
             }
@@ -833,12 +833,12 @@ public partial class LocalPlayWebGameManager : PunCallbackSingleton<LocalPlayWeb
 
     public void PlayerNameChanged(Player player)
     {
-        var roi = new Dictionary<string, string>()
+        var eventContent = new Dictionary<string, string>()
         {
             {"playerID", player.GetInternalPlayerID()},
             {"name", player.NickName}
         };
-        PhotonNetwork.RaiseEvent((byte) LocalPlayEventType.PlayerNameChange, roi, DEFAULT_EVENT_OPTIONS,
+        PhotonNetwork.RaiseEvent((byte) LocalPlayEventType.PlayerNameChange, eventContent, DEFAULT_EVENT_OPTIONS,
             SendOptions.SendReliable);
     }
 
@@ -924,12 +924,11 @@ public partial class LocalPlayWebGameManager : PunCallbackSingleton<LocalPlayWeb
         {
             _waitingModerationLogin.Remove(player);
 
-            var kickEventType = ModerationEventType.ModeratorKicked;
             var kicked = new ModerationPlayerEvent
             {
                 playerId = player.GetInternalPlayerID()
             };
-            new ModerationEvent(kickEventType, kicked).RaiseEvent();
+            new ModerationEvent(ModerationEventType.ModeratorKicked, kicked).RaiseEvent();
         }
     }
 
@@ -959,9 +958,9 @@ public partial class LocalPlayWebGameManager : PunCallbackSingleton<LocalPlayWeb
         {
             var result = JsonUtility.FromJson<TwitchUserDetailList>(www.text);
             var displayName = result.data[0].display_name;
-            if (displayName.Length > 10)
+            if (displayName.Length > WtdConstants.MAX_PLAYER_NAME_LENGTH)
             {
-                displayName = displayName.Substring(0, 10);
+                displayName = displayName.Substring(0, WtdConstants.MAX_PLAYER_NAME_LENGTH);
             }
 
             player.NickName = displayName;
