@@ -128,11 +128,11 @@ public class GameIntro : MonoBehaviour
 		// Start playing the video
 		_videoPlayer.Play(_videoPlaybackTarget, AudioManager.Instance.GetSfxMixerGroup());
 
-		// The short form seeks to frame 424, the same frame as _zoomInFrame, then advances the
-		// round state at once and stops the join music.
+		// The short form seeks to _zoomInFrame, then advances the round state at once and stops
+		// the join music.
 		if (!includeInstructions)
 		{
-			_videoPlayer.SetCurrentFrame(424);
+			_videoPlayer.SetCurrentFrame(_zoomInFrame);
 		}
 		else
 		{
@@ -145,9 +145,9 @@ public class GameIntro : MonoBehaviour
 			
 			Singleton<JoinGameMusic>.Instance.Stop();
 			
-			// The target stays transparent until the reported frame passes 424, so frames from
-			// before the seek are never shown.
-			while (_videoPlayer.GetCurrentFrame() <= 424)
+			// The target stays transparent until the reported frame passes _zoomInFrame, so frames
+			// from before the seek are never shown.
+			while (_videoPlayer.GetCurrentFrame() <= _zoomInFrame)
 			{
 				yield return null;
 			}

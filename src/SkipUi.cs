@@ -44,7 +44,7 @@ public class SkipUi : MonoBehaviour
             return;
         }
 
-        if (InputDeviceManager.Input.GetButton(11) || InputDeviceManager.Input.GetButton(1))
+        if (InputDeviceManager.Input.GetButton(RewiredConsts.Action.Skip) || InputDeviceManager.Input.GetButton(RewiredConsts.Action.MenuConfirm))
         {
             _heldTime += Time.deltaTime;
             _image.SetAlpha(1);
