@@ -42,9 +42,9 @@ public class LocalPlayDubPlayback : MonoBehaviour
 
     public void SetupStaticSource(AudioSource source)
     {
-        GameObject staticTransform = new GameObject("WhiteNoise");
-        staticTransform.transform.parent = transform;
-        _staticSource = staticTransform.AddComponent<AudioSource>();
+        GameObject staticObject = new GameObject("WhiteNoise");
+        staticObject.transform.parent = transform;
+        _staticSource = staticObject.AddComponent<AudioSource>();
         _staticSource.volume = 0.07f;
         _staticSource.outputAudioMixerGroup = source.outputAudioMixerGroup;
         _staticSource.clip = source.clip;
@@ -222,7 +222,7 @@ public class LocalPlayDubPlayback : MonoBehaviour
             else
             {
                 lastBlock = subtitleAtTime;
-                var t = "";
+                var subtitleText = "";
 
                 if (subtitleAtTime.IsForDub)
                 {
@@ -238,19 +238,19 @@ public class LocalPlayDubPlayback : MonoBehaviour
                     if (string.IsNullOrWhiteSpace(subtitleAtTime.Text)
                         || !SaveDataManager.Instance.GetGameSettings().showAllSubtitles)
                     {
-                        t = "";
+                        subtitleText = "";
                     }
                     else
                     {
-                        t = subtitleAtTime.Text + " ";
+                        subtitleText = subtitleAtTime.Text + " ";
                     }
 
                     if (SaveDataManager.Instance.GetGameSettings().showDubSubtitles)
                     {
-                        t += dub.displayText;
+                        subtitleText += dub.displayText;
                     }
                     
-                    VideoPlaybackSubtitles.Instance.SetText(t, true);
+                    VideoPlaybackSubtitles.Instance.SetText(subtitleText, true);
 
                     StartCoroutine(PlaySubmittedDub(dub));
 
@@ -260,14 +260,14 @@ public class LocalPlayDubPlayback : MonoBehaviour
                 {
                     if (string.IsNullOrWhiteSpace(subtitleAtTime.Text))
                     {
-                        t = "";
+                        subtitleText = "";
                     }
                     else
                     {
-                        t = SaveDataManager.Instance.GetGameSettings().showAllSubtitles ? subtitleAtTime.Text : "";
+                        subtitleText = SaveDataManager.Instance.GetGameSettings().showAllSubtitles ? subtitleAtTime.Text : "";
                     }
 
-                    VideoPlaybackSubtitles.Instance.SetText(t);
+                    VideoPlaybackSubtitles.Instance.SetText(subtitleText);
                     yield return null;
                 }
             }

@@ -234,7 +234,7 @@ public class LocalPlayVideoToDub : MonoBehaviour
             yield return null;
         }
 
-        SubtitleBlock currentSongText = null;
+        SubtitleBlock currentSubtitle = null;
 
         while (srtParser.HasSubtitles() && !_currentVideoLoopComplete)
         {
@@ -242,26 +242,26 @@ public class LocalPlayVideoToDub : MonoBehaviour
 
             if (newSubtitle == null)
             {
-                if (currentSongText != null && currentSongText.IsForDub)
+                if (currentSubtitle != null && currentSubtitle.IsForDub)
                 {
                     _videoAudioSource.volume = 1;
                     _staticAudioSource.Stop();
                 }
                 VideoPlaybackSubtitles.Instance.SetText("");
-                currentSongText = null;
+                currentSubtitle = null;
 
                 yield return null;
                 continue;
             }
 
-            if (currentSongText != null && newSubtitle.Index == currentSongText.Index)
+            if (currentSubtitle != null && newSubtitle.Index == currentSubtitle.Index)
             {
                 // we are currently displaying this subtitle, nothing to do yet
                 yield return null;
                 continue;
             }
 
-            currentSongText = newSubtitle;
+            currentSubtitle = newSubtitle;
 
             if (newSubtitle.IsForDub)
             {
@@ -316,7 +316,7 @@ public class LocalPlayVideoToDub : MonoBehaviour
 
         VideoPlaybackSubtitles.Instance.SetText("");
 
-        if (currentSongText != null && currentSongText.IsForDub)
+        if (currentSubtitle != null && currentSubtitle.IsForDub)
         {
             try
             {

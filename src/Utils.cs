@@ -176,23 +176,23 @@ public class Utils : MonoBehaviour {
             return (badWordProcessed, badWordProcessed);
         }
 
-        string processedForSubtitles = "";
-        string processedForTranslation = "";
+        string processedForSpeech = "";
+        string processedForDisplay = "";
         bool continuousBad = true;
         for (int i = 0; i < input.Length; i++) {
             if (char.ToLower(input[i]) == char.ToLower(badWordProcessed[i])) {
-                processedForSubtitles += input[i];
-                processedForTranslation += input[i];
+                processedForSpeech += input[i];
+                processedForDisplay += input[i];
                 continuousBad = true;
             } else if (continuousBad) {
                 continuousBad = false;
-                processedForSubtitles += "(censored)";
+                processedForSpeech += "(censored)";
                 badWordReplacementCharacters.Shuffle();
-                processedForTranslation += string.Join("", badWordReplacementCharacters);
+                processedForDisplay += string.Join("", badWordReplacementCharacters);
             }
         }
 
-        return (processedForTranslation, processedForSubtitles);
+        return (processedForDisplay, processedForSpeech);
     }
 
     public static bool IsArabic(string text) {
