@@ -80,7 +80,7 @@ public class VideoPlaybackSubtitles : Singleton<VideoPlaybackSubtitles>
         if (string.IsNullOrWhiteSpace(_plainText.text))
         {
             _sizingText.ForceMeshUpdate();
-            newSize = (Vector2)_sizingText.bounds.size;
+            newSize = _sizingText.bounds.size;
         }
         else
         {
