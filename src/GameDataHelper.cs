@@ -186,7 +186,7 @@ public class GameDataHelper {
 		}
 
 		// no score mode -- if we have too few players and game mode on
-		_skipScoreAndVoting = _playerUserIds.Count < 3 && WtdConstants.ALLOW_NO_SCORE_MODE;
+		_skipScoreAndVoting = _playerUserIds.Count < WtdConstants.MIN_PLAYERS && WtdConstants.ALLOW_NO_SCORE_MODE;
 
 		for (int i = 0; i < audience.Count; i++)
 		{
@@ -207,7 +207,7 @@ public class GameDataHelper {
 
 	private void UpdateWebsiteLabel()
 	{
-		Singleton<HeaderRoomInfo>.Instance.UpdateWebsiteLabel(!SkipScoreAndVoting() && SaveDataManager.Instance.GetGameSettings().ShouldAllowAudiencePlayers() && _audienceUserIds.Count < 12);
+		Singleton<HeaderRoomInfo>.Instance.UpdateWebsiteLabel(!SkipScoreAndVoting() && SaveDataManager.Instance.GetGameSettings().ShouldAllowAudiencePlayers() && _audienceUserIds.Count < WtdConstants.MAX_AUDIENCE);
 	}
 
 	private void CheckMaxAudience()
@@ -217,13 +217,13 @@ public class GameDataHelper {
 			return;
 		}
 
-		if (_audienceUserIds.Count == 12) {
+		if (_audienceUserIds.Count == WtdConstants.MAX_AUDIENCE) {
 			AchievementManager.UnlockAchievement(Achievement.MAX_AUDIENCE);
 		}
 	}
 
 	private void CheckMaxPlayers() {
-		if (_playerUserIds.Count == 6) {
+		if (_playerUserIds.Count == WtdConstants.MAX_LOCAL_PLAYERS) {
 			AchievementManager.UnlockAchievement(Achievement.MAX_PLAYERS);
 		}
 	}
@@ -862,7 +862,7 @@ public class GameDataHelper {
 			CheckMaxPlayers();
 		}
 
-		if (SaveDataManager.Instance.GetGameSettings().numberOfRounds == 10)
+		if (SaveDataManager.Instance.GetGameSettings().numberOfRounds == WtdConstants.MAX_ROUNDS)
 		{
 			AchievementManager.UnlockAchievement(Achievement.MAX_ROUNDS);
 		}
@@ -971,7 +971,7 @@ public class GameDataHelper {
 	public void DubSubmitted(string id, string dub, string playerID, Crosstales.RTVoice.Model.Enum.Gender? gender, string languageCode = null)
 	{
 		// prevent players from trying to submit more than they're allowed to
-		int sfxAndDubMaxLength = 150 + AudioManager.MAX_SFX_REPLACEMENT_LENGTH + 2;
+		int sfxAndDubMaxLength = WtdConstants.MAX_DUB_LENGTH_CHARACTERS + AudioManager.MAX_SFX_REPLACEMENT_LENGTH + 2;
 		if (dub.Length > sfxAndDubMaxLength)
 		{
 			dub = dub.Substring(0, sfxAndDubMaxLength);
@@ -1043,7 +1043,7 @@ public class GameDataHelper {
 
 			if (gameSettings.ShouldAllowAudiencePlayers() && !SkipScoreAndVoting())
 			{
-				if (_audienceUserIds.Count >= 12)
+				if (_audienceUserIds.Count >= WtdConstants.MAX_AUDIENCE)
 				{
 					// there is already a max audience, kick this player
 					LocalPlayWebGameManager.RaiseEvent(LocalPlayWebGameManager.LocalPlayEventType.AudienceFullKickUser, playerId);

@@ -46,7 +46,7 @@ public class KickPlayerPanel : MonoBehaviour
     public void Reset(List<PlayerAndColor> players)
     {
         _players = players;
-        bool kickUiState = players.Count > 3 || PunCallbackSingleton<LocalPlayWebGameManager>.Instance.GetGameState() ==
+        bool kickUiState = players.Count > WtdConstants.MIN_PLAYERS || PunCallbackSingleton<LocalPlayWebGameManager>.Instance.GetGameState() ==
             LocalPlayWebGameManager.GameState.WaitingForPlayersToJoin;
         if (kickUiState)
         {
@@ -56,7 +56,7 @@ public class KickPlayerPanel : MonoBehaviour
         }
         else
         {
-            _subHeaderText.text = "El juego requiere de al menos " + 3 + " jugadores.\nSi quieres echar a un jugador, sal e inicia una nueva partida.";
+            _subHeaderText.text = "El juego requiere de al menos " + WtdConstants.MIN_PLAYERS + " jugadores.\nSi quieres echar a un jugador, sal e inicia una nueva partida.";
         }
         for (int i = 0; i < _buttonLabels.Length; i++)
         {

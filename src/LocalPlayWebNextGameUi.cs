@@ -115,7 +115,7 @@ public class LocalPlayWebNextGameUi : MonoBehaviour {
 
 		_countingDownToPlay = true;
 		UpdateUi();
-		float countdownTime = 3f;
+		float countdownTime = WtdConstants.START_GAME_COUNTDOWN_TIME;
 		_creditsUi.UpdateCountdownText(Mathf.CeilToInt(countdownTime)+"");
 
 		int lastSpoke = 10000;
