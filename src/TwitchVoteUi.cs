@@ -116,7 +116,7 @@ public class TwitchVoteUi : MonoBehaviour
         _cardPositions = new Dictionary<int, Vector2[]>();
         _cardPositions.Add(1, new Vector2[]
         {
-            new Vector2(0f, 145f),
+            new Vector2(0f, CARD_SINGLE_ROW),
         });
         _cardPositions.Add(2, new Vector2[]
         {
