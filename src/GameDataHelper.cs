@@ -274,9 +274,7 @@ public class GameDataHelper {
 		}
 
 		// send these through to the host so the host can vote
-		Dictionary<string, Dictionary<string, object>> data = GetVotingDubs();
-
-		return data;
+		return GetVotingDubs();
 	}
 
 	public Dictionary<string, Dictionary<string, object>> GetVotingDubs()
@@ -805,14 +803,12 @@ public class GameDataHelper {
 		int score = _gameScore.ContainsKey(userId) ? _gameScore[userId] : 0;
 		string nickname = _playerNicknameLookup[userId];
 
-		LeaderboardEntry entry = new LeaderboardEntry
+		return new LeaderboardEntry
 		{
 			totalScore = score,
 			userId = userId,
 			player = _playerColorLookup.Get(userId, defaultPlayerAndColor)
 		};
-
-		return entry;
 	}
 
 	public List<LeaderboardEntry> GetEndOfGameScores()
@@ -1274,29 +1270,24 @@ public class GameDataHelper {
 	{
 		if (_moderator != null && _moderator.GetInternalPlayerID() != player.GetInternalPlayerID())
 		{
-			ModerationEventType eventType = ModerationEventType.AlreadyHasModerator;
-
 			ModerationPlayerEvent data = new ModerationPlayerEvent
 			{
 				playerId = player.GetInternalPlayerID()
 			};
 
-			ModerationEvent newMod = new ModerationEvent(eventType, data);
-			newMod.RaiseEvent();
+			new ModerationEvent(ModerationEventType.AlreadyHasModerator, data).RaiseEvent();
 
 			return;
 		}
 
 		_moderator = player;
 
-		ModerationEventType eventTypeApprove = ModerationEventType.ModeratorApproved;
 		ModerationPlayerEvent dataForApproval = new ModerationPlayerEvent
 		{
 			playerId = player.GetInternalPlayerID()
 		};
 
-		ModerationEvent mod = new ModerationEvent(eventTypeApprove, dataForApproval);
-		mod.RaiseEvent();
+		new ModerationEvent(ModerationEventType.ModeratorApproved, dataForApproval).RaiseEvent();
 	}
 
 	public void CheckRemoveModerator(Player player)
