@@ -434,9 +434,9 @@ public class GameDataHelper {
 
 		// start with twitch audience votes, lookups
 		string twitchVote;
-		foreach (string voters in _currentRoundTwitchVotes.Keys)
+		foreach (string voterId in _currentRoundTwitchVotes.Keys)
 		{
-			twitchVote = _currentRoundTwitchVotes[voters];
+			twitchVote = _currentRoundTwitchVotes[voterId];
 			if (!dubTwitchAudienceVoteCount.ContainsKey(twitchVote))
 			{
 				dubTwitchAudienceVoteCount[twitchVote] = 0;
