@@ -345,14 +345,14 @@ public class RoundResultsUi : MonoBehaviour
     private IEnumerator DisplayCards(List<LeaderboardEntry> entries, bool isLastRound)
     {
         List<LeaderboardEntry> entriesByScore = entries
-            .OrderByDescending(b => b.currentRoundScore)
-            .ThenByDescending(g => g.preRoundScore)
+            .OrderByDescending(x => x.currentRoundScore)
+            .ThenByDescending(x => x.preRoundScore)
             .ToList();
         
         LeaderboardEntry best = entriesByScore[0];
         LeaderboardEntry worst = entriesByScore[entries.Count-1];
         
-        int numberOfVotes = entriesByScore.Sum(i => i.GetTotalVotes());
+        int numberOfVotes = entriesByScore.Sum(x => x.GetTotalVotes());
         if (numberOfVotes == 0)
         {
             AudioManager.Instance.PlayVoiceOver(AudioManager.Instance.GetAllEnteredSameDub());
