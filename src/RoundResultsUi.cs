@@ -280,7 +280,7 @@ public class RoundResultsUi : MonoBehaviour
             yield return Yielders.Get(1f);
             yield return StartCoroutine(_scoreHolder.ReorderLeaderboard(entries));
             yield return Yielders.Get(3f);
-            Singleton<ResultsMusic>.Instance.FadeToVolume(FEATURE_CARD_UNDERSHOOT_SCALE, .3f);
+            Singleton<ResultsMusic>.Instance.FadeToVolume(.8f, .3f);
         }
         else
         {
