@@ -115,22 +115,22 @@ public class GameManager : MonoBehaviourPunCallbacks
         }
         
         //Check if there are any players haven't submitted their dubs
-        Dictionary<string,int> votingPlayerCounter = new Dictionary<string, int>();
+        Dictionary<string,int> submittedDubCounts = new Dictionary<string, int>();
         for (int i = 0; i < _submittedDubs.Count; i++)
         {
             SubmittedDubOld dub = _submittedDubs[i];
-            if (!votingPlayerCounter.ContainsKey(dub.userId))
+            if (!submittedDubCounts.ContainsKey(dub.userId))
             {
-                votingPlayerCounter[dub.userId] = 0;
+                submittedDubCounts[dub.userId] = 0;
             }
 
-            votingPlayerCounter[dub.userId]++;
+            submittedDubCounts[dub.userId]++;
         }
 
         List<Player> waitingPlayers = new List<Player>();
         for (int i = 0; i < _players.Length; i++)
         {
-            if (!votingPlayerCounter.ContainsKey(_players[i].UserId) || votingPlayerCounter[_players[i].UserId] < 2)
+            if (!submittedDubCounts.ContainsKey(_players[i].UserId) || submittedDubCounts[_players[i].UserId] < 2)
             {
                 waitingPlayers.Add(_players[i]);
             }
@@ -198,17 +198,17 @@ public class GameManager : MonoBehaviourPunCallbacks
             randomVideos.RemoveAt(randomIndex);
             _currentRoundClips.Add(movie);
             
-            List<string> nextMovies = new List<string>();
+            List<string> movieUserIds = new List<string>();
             if (firstUser != null)
             {
-                nextMovies.Add(firstUser);
+                movieUserIds.Add(firstUser);
                 string userId = firstUser;
                 while (userId == firstUser)
                 {
                     userId = userPool[Random.Range(0, userPool.Count)];
                 }
                 userPool.Remove(userId);
-                nextMovies.Add(userId);
+                movieUserIds.Add(userId);
                 firstUser = null;
             }
             else
@@ -217,13 +217,13 @@ public class GameManager : MonoBehaviourPunCallbacks
                 {
                     string userId = userPool[Random.Range(0, userPool.Count)];
                     userPool.Remove(userId);
-                    nextMovies.Add(userId);
+                    movieUserIds.Add(userId);
                 }
             }
 
-            for (int movieIndex = 0; movieIndex < nextMovies.Count; movieIndex++)
+            for (int userIndex = 0; userIndex < movieUserIds.Count; userIndex++)
             {
-                allDubCommands.Add(nextMovies[movieIndex] + "|" + movie);
+                allDubCommands.Add(movieUserIds[userIndex] + "|" + movie);
             }
         }
 
