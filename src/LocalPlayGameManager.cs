@@ -154,9 +154,9 @@ public class LocalPlayGameManager : PunCallbackSingleton<LocalPlayGameManager>
         // Setup game data
         _playerUserIds.Clear();
 
-        foreach (int i in PhotonNetwork.CurrentRoom.Players.Keys)
+        foreach (int actorNumber in PhotonNetwork.CurrentRoom.Players.Keys)
         {
-            Player p = PhotonNetwork.CurrentRoom.Players[i];
+            Player p = PhotonNetwork.CurrentRoom.Players[actorNumber];
             if (PhotonNetwork.LocalPlayer.UserId == p.UserId)
             {
                 continue;
@@ -255,9 +255,9 @@ public class LocalPlayGameManager : PunCallbackSingleton<LocalPlayGameManager>
                 timeRemaining -= Time.deltaTime;
                 _infoText.text = "Tiempo restante: " + Mathf.CeilToInt(timeRemaining) + "\n\n";
                 _infoText.text += "Esperando a:\n";
-                foreach (string p in _waitingForInputPlayerIds)
+                foreach (string userId in _waitingForInputPlayerIds)
                 {
-                    _infoText.text += _playerNicknameLookup[p] + "\n";
+                    _infoText.text += _playerNicknameLookup[userId] + "\n";
                 }
 
                 if (!playedTimeRunningOut && timeRemaining < 10)
@@ -289,19 +289,19 @@ public class LocalPlayGameManager : PunCallbackSingleton<LocalPlayGameManager>
         _currentRoundVotes.Clear();
 
         // Start every player at zero votes so everyone shows up in the round results
-        foreach (string p in _playerUserIds)
+        foreach (string userId in _playerUserIds)
         {
-            _currentRoundVotes[p] = 0;
+            _currentRoundVotes[userId] = 0;
         }
 
         string[] userIds = new string[_currentRoundDubs.Count];
         string[] dubs = new string[_currentRoundDubs.Count];
 
         int ind = 0;
-        foreach (string k in _currentRoundDubs.Keys)
+        foreach (string userId in _currentRoundDubs.Keys)
         {
-            userIds[ind] = k;
-            dubs[ind] = _currentRoundDubs[k];
+            userIds[ind] = userId;
+            dubs[ind] = _currentRoundDubs[userId];
             ind++;
         }
 
@@ -352,9 +352,9 @@ public class LocalPlayGameManager : PunCallbackSingleton<LocalPlayGameManager>
             timeRemaining -= Time.deltaTime;
             _infoText.text = "Tiempo restante: " + Mathf.CeilToInt(timeRemaining) + "\n\n";
             _infoText.text += "Esperando a:\n";
-            foreach (string p in _waitingForInputPlayerIds)
+            foreach (string userId in _waitingForInputPlayerIds)
             {
-                _infoText.text += _playerNicknameLookup[p] + "\n";
+                _infoText.text += _playerNicknameLookup[userId] + "\n";
             }
 
             if (!playedTimeRunningOut && timeRemaining < 10)
@@ -390,16 +390,16 @@ public class LocalPlayGameManager : PunCallbackSingleton<LocalPlayGameManager>
     private IEnumerator ShowRoundScores()
     {
         List<LeaderboardEntry> entries = new List<LeaderboardEntry>();
-        foreach (string p in _playerUserIds)
+        foreach (string userId in _playerUserIds)
         {
-            int num = _currentRoundVotes.ContainsKey(p) ? _currentRoundVotes[p] : 0;
-            string dub = _currentRoundDubs.ContainsKey(p) ? "\"" + _currentRoundDubs[p] + "\"" : "Nada entregado";
-            string nickname = _playerNicknameLookup[p];
+            int votes = _currentRoundVotes.ContainsKey(userId) ? _currentRoundVotes[userId] : 0;
+            string dub = _currentRoundDubs.ContainsKey(userId) ? "\"" + _currentRoundDubs[userId] + "\"" : "Nada entregado";
+            string nickname = _playerNicknameLookup[userId];
             entries.Add(new LeaderboardEntry()
             {
-                score = num,
+                score = votes,
                 dub = dub,
-                userId = p,
+                userId = userId,
                 nickname = nickname,
             });
         }
@@ -456,14 +456,14 @@ public class LocalPlayGameManager : PunCallbackSingleton<LocalPlayGameManager>
     private IEnumerator ShowGameEndScores()
     {
         List<LeaderboardEntry> entries = new List<LeaderboardEntry>();
-        foreach (string p in _playerUserIds)
+        foreach (string userId in _playerUserIds)
         {
-            int num = _gameScore.ContainsKey(p) ? _gameScore[p] : 0;
-            string nickname = _playerNicknameLookup[p];
+            int totalScore = _gameScore.ContainsKey(userId) ? _gameScore[userId] : 0;
+            string nickname = _playerNicknameLookup[userId];
             entries.Add(new LeaderboardEntry()
             {
-                score = num,
-                userId = p,
+                score = totalScore,
+                userId = userId,
                 nickname = nickname,
             });
         }

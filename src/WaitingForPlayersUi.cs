@@ -30,9 +30,9 @@ public class WaitingForPlayersUi : MonoBehaviour
         // Rebuilt from scratch every frame, so joins and leaves show up without any event
         // handling.
         _playerList.text = "Players:" + "\n";
-        foreach (int number in PhotonNetwork.CurrentRoom.Players.Keys)
+        foreach (int actorNumber in PhotonNetwork.CurrentRoom.Players.Keys)
         {
-            _playerList.text += PhotonNetwork.CurrentRoom.Players[number].NickName + "\n";
+            _playerList.text += PhotonNetwork.CurrentRoom.Players[actorNumber].NickName + "\n";
         }
     }
 
