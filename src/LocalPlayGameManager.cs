@@ -307,7 +307,7 @@ public class LocalPlayGameManager : PunCallbackSingleton<LocalPlayGameManager>
 
         _waitingForInputPlayerIds = new List<string>(_playerUserIds);
 
-        photonView.RPC("SetupVotingRpc", RpcTarget.All, (object)userIds, (object)dubs);
+        photonView.RPC("SetupVotingRpc", RpcTarget.All, userIds, dubs);
     }
 
     /// <summary>
