@@ -61,27 +61,27 @@ public class LocalPlayWaitForPlayersToJoinUi : MonoBehaviour
             if (PhotonNetwork.LocalPlayer.UserId == player.UserId) continue;
 
             string name = player.NickName;
-            string testName = name;
+            string uniqueName = name;
             int testCount = 1;
-            while (names.Contains(testName))
+            while (names.Contains(uniqueName))
             {
-                testName = name + " " + testCount;
+                uniqueName = name + " " + testCount;
                 testCount++;
             }
-            if (name != testName) {
-                player.NickName = testName;
+            if (name != uniqueName) {
+                player.NickName = uniqueName;
             }
 
-            _playerList.text += testName + "\n";
-            names.Add(testName);
+            _playerList.text += uniqueName + "\n";
+            names.Add(uniqueName);
 
-            if (!_welcomedList.Contains(testName)) {
-                _welcomedList.Add(testName);
+            if (!_welcomedList.Contains(uniqueName)) {
+                _welcomedList.Add(uniqueName);
 
-                string[] greeting = new string[] { "Welcome", "Hello", "How's it going" };
-                var w = greeting[Random.Range(0,greeting.Length)];
+                string[] greetings = new string[] { "Welcome", "Hello", "How's it going" };
+                var greeting = greetings[Random.Range(0,greetings.Length)];
 
-                Speaker.Instance.SpeakNative(w + " " + testName, null, 1f, 1, 1);
+                Speaker.Instance.SpeakNative(greeting + " " + uniqueName, null, 1f, 1, 1);
             }
         }
     }

@@ -217,25 +217,25 @@ public class LocalPlayWebWaitForPlayersToJoinUi : ILocalPlayWebWaitForPlayersToJ
 				name = CENSORED_NAME_REPLACEMENTS[Random.Range(0, CENSORED_NAME_REPLACEMENTS.Length)];
 			}
 
-			var tmpName = name;
+			var uniqueName = name;
 			var count = 1;
-			while (names.Contains(tmpName))
+			while (names.Contains(uniqueName))
 			{
-				tmpName = name + " " + (count);
+				uniqueName = name + " " + (count);
 				count++;
 			}
 
-			if (name != tmpName || isBad)
+			if (name != uniqueName || isBad)
 			{
-				player.NickName = tmpName;
+				player.NickName = uniqueName;
 				PunCallbackSingleton<LocalPlayWebGameManager>.Instance?.PlayerNameChanged(player);
 			}
 
-			names.Add(tmpName);
-			if (!_welcomedList.Contains(tmpName))
+			names.Add(uniqueName);
+			if (!_welcomedList.Contains(uniqueName))
 			{
-				_welcomedList.Add(tmpName);
-				_toWelcome.Add(tmpName);
+				_welcomedList.Add(uniqueName);
+				_toWelcome.Add(uniqueName);
 				if (!_playingWelcome)
 				{
 					StartCoroutine(PlayWelcomeMessage());
@@ -281,8 +281,8 @@ public class LocalPlayWebWaitForPlayersToJoinUi : ILocalPlayWebWaitForPlayersToJ
 				yield return Yielders.Get(0.3f);
 			}
 
-			var names = new string[] { "Welcome", "Hello", "How's it going" };
-			var text = names[Random.Range(0, names.Length)] + " " + nickname;
+			var greetings = new string[] { "Welcome", "Hello", "How's it going" };
+			var text = greetings[Random.Range(0, greetings.Length)] + " " + nickname;
 			yield return StartCoroutine(WtdTtsManager.Instance.SpeakAndWait(text));
 		}
 
