@@ -50,7 +50,7 @@ public class LocalPlayWebCreateGame : MonoBehaviourPunCallbacks
 			PhotonNetwork.ConnectUsingSettings(new AppSettings
 			{
 				AppIdRealtime = "YOUR_PHOTON_APP_ID",
-				AppVersion = "v0.1_local_play",
+				AppVersion = WtdConstants.GAME_VERSION,
 				FixedRegion = "us"
 			});
 	}
@@ -67,7 +67,7 @@ public class LocalPlayWebCreateGame : MonoBehaviourPunCallbacks
 			byte maxPlayers = 7;
 			if (SaveDataManager.Instance.GetGameSettings().ShouldAllowAudiencePlayers())
 			{
-				maxPlayers += 12;
+				maxPlayers += WtdConstants.MAX_AUDIENCE;
 			}
 			PhotonNetwork.CreateRoom(_roomName, new RoomOptions {PublishUserId = true, MaxPlayers = maxPlayers});
 		}
@@ -78,7 +78,7 @@ public class LocalPlayWebCreateGame : MonoBehaviourPunCallbacks
 		Debug.LogError("OnCreateRoomFailed " + message);
 		_createGameAttemptCount++;
 
-		if (_createGameAttemptCount > 50)
+		if (_createGameAttemptCount > WtdConstants.MAX_CREATE_ROOM_ATTEMPTS)
 		{
 			Debug.Log("Error creating new game, please try again.");
 			SceneManager.LoadScene("LocalPlayWebMenu");
@@ -119,7 +119,7 @@ public class LocalPlayWebCreateGame : MonoBehaviourPunCallbacks
 		
 		// set as local play room
 		ExitGames.Client.Photon.Hashtable  props = new ExitGames.Client.Photon.Hashtable();
-		props.Add("min_players", 3);
+		props.Add("min_players", WtdConstants.MIN_PLAYERS);
 		props.Add("client_can_manage", SaveDataManager.Instance.GetGameSettings().allowClientManagement);
 		PhotonNetwork.CurrentRoom.SetCustomProperties(props);
 

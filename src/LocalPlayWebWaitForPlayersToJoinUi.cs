@@ -108,13 +108,13 @@ public class LocalPlayWebWaitForPlayersToJoinUi : ILocalPlayWebWaitForPlayersToJ
 			return;
 		}
 
-		if (_playerJoinOrder.Count < 6)
+		if (_playerJoinOrder.Count < WtdConstants.MAX_LOCAL_PLAYERS)
 		{
 			UpdateTitle("Waiting for Players to Join...");
 			return;
 		}
 
-		if (SaveDataManager.Instance.GetGameSettings().ShouldAllowAudiencePlayers() && _audienceJoinOrder.Count < 12)
+		if (SaveDataManager.Instance.GetGameSettings().ShouldAllowAudiencePlayers() && _audienceJoinOrder.Count < WtdConstants.MAX_AUDIENCE)
 		{
 			UpdateTitle("Join the Audience" + (_audienceJoinOrder.Count > 0 ? " (" + _audienceJoinOrder.Count + ")" : ""));
 			return;
@@ -130,7 +130,7 @@ public class LocalPlayWebWaitForPlayersToJoinUi : ILocalPlayWebWaitForPlayersToJ
 	public override void PlayerEnteredRoom(Photon.Realtime.Player newPlayer)
 	{
 		var playerId = newPlayer.GetInternalPlayerID();
-		if (_playersMap.Count < 6)
+		if (_playersMap.Count < WtdConstants.MAX_LOCAL_PLAYERS)
 		{
 			_playersMap[playerId] = newPlayer;
 			_playerJoinOrder.Add(playerId);
@@ -337,7 +337,7 @@ public class LocalPlayWebWaitForPlayersToJoinUi : ILocalPlayWebWaitForPlayersToJ
 		_countingDownToPlay = true;
 		UpdateUi();
 
-		var time = 3f;
+		var time = WtdConstants.START_GAME_COUNTDOWN_TIME;
 		UpdateCountdown("" + Mathf.CeilToInt(time));
 
 		yield return WtdTtsManager.Instance.SpeakAndWait("Starting the game in");
