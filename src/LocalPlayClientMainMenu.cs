@@ -33,7 +33,7 @@ public class LocalPlayClientMainMenu : PunCallbackSingleton<LocalPlayClientMainM
             return char.ToUpper(c);
         };
         _nameInput.text = PlayerPrefs.GetString("nickname", "");
-        PhotonNetwork.GameVersion = "1";
+        PhotonNetwork.GameVersion = LocalPlayServerMainMenu.GAME_VERSION;
         PhotonNetwork.AutomaticallySyncScene = true;
         _joinGameButton.onClick.AddListener(JoinGame);
     }
