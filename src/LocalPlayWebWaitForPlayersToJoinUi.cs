@@ -144,9 +144,9 @@ public class LocalPlayWebWaitForPlayersToJoinUi : ILocalPlayWebWaitForPlayersToJ
 		UpdateUi();
 	}
 
-	public override void PlayerLeftRoom(Photon.Realtime.Player newPlayer)
+	public override void PlayerLeftRoom(Photon.Realtime.Player otherPlayer)
 	{
-		var playerId = newPlayer.GetInternalPlayerID();
+		var playerId = otherPlayer.GetInternalPlayerID();
 		if (_playersMap.ContainsKey(playerId))
 		{
 			_playersMap.Remove(playerId);
