@@ -108,13 +108,13 @@ public class LocalPlayWebWaitForPlayersToJoinUi : ILocalPlayWebWaitForPlayersToJ
 			return;
 		}
 
-		if (_playerJoinOrder.Count < 6)
+		if (_playerJoinOrder.Count < WtdConstants.MAX_LOCAL_PLAYERS)
 		{
 			UpdateTitle("Waiting for Players to Join...");
 			return;
 		}
 
-		if (SaveDataManager.Instance.GetGameSettings().ShouldAllowAudiencePlayers() && _audienceJoinOrder.Count < 12)
+		if (SaveDataManager.Instance.GetGameSettings().ShouldAllowAudiencePlayers() && _audienceJoinOrder.Count < WtdConstants.MAX_AUDIENCE)
 		{
 			UpdateTitle("Join the Audience" + (_audienceJoinOrder.Count > 0 ? " (" + _audienceJoinOrder.Count + ")" : ""));
 			return;
@@ -130,7 +130,7 @@ public class LocalPlayWebWaitForPlayersToJoinUi : ILocalPlayWebWaitForPlayersToJ
 	public override void PlayerEnteredRoom(Photon.Realtime.Player newPlayer)
 	{
 		var playerId = newPlayer.GetInternalPlayerID();
-		if (_playersMap.Count < 6)
+		if (_playersMap.Count < WtdConstants.MAX_LOCAL_PLAYERS)
 		{
 			_playersMap[playerId] = newPlayer;
 			_playerJoinOrder.Add(playerId);
@@ -144,9 +144,9 @@ public class LocalPlayWebWaitForPlayersToJoinUi : ILocalPlayWebWaitForPlayersToJ
 		UpdateUi();
 	}
 
-	public override void PlayerLeftRoom(Photon.Realtime.Player newPlayer)
+	public override void PlayerLeftRoom(Photon.Realtime.Player otherPlayer)
 	{
-		var playerId = newPlayer.GetInternalPlayerID();
+		var playerId = otherPlayer.GetInternalPlayerID();
 		if (_playersMap.ContainsKey(playerId))
 		{
 			_playersMap.Remove(playerId);
@@ -217,25 +217,25 @@ public class LocalPlayWebWaitForPlayersToJoinUi : ILocalPlayWebWaitForPlayersToJ
 				name = CENSORED_NAME_REPLACEMENTS[Random.Range(0, CENSORED_NAME_REPLACEMENTS.Length)];
 			}
 
-			var tmpName = name;
+			var uniqueName = name;
 			var count = 1;
-			while (names.Contains(tmpName))
+			while (names.Contains(uniqueName))
 			{
-				tmpName = name + " " + (count);
+				uniqueName = name + " " + (count);
 				count++;
 			}
 
-			if (name != tmpName || isBad)
+			if (name != uniqueName || isBad)
 			{
-				player.NickName = tmpName;
+				player.NickName = uniqueName;
 				PunCallbackSingleton<LocalPlayWebGameManager>.Instance?.PlayerNameChanged(player);
 			}
 
-			names.Add(tmpName);
-			if (!_welcomedList.Contains(tmpName))
+			names.Add(uniqueName);
+			if (!_welcomedList.Contains(uniqueName))
 			{
-				_welcomedList.Add(tmpName);
-				_toWelcome.Add(tmpName);
+				_welcomedList.Add(uniqueName);
+				_toWelcome.Add(uniqueName);
 				if (!_playingWelcome)
 				{
 					StartCoroutine(PlayWelcomeMessage());
@@ -281,8 +281,8 @@ public class LocalPlayWebWaitForPlayersToJoinUi : ILocalPlayWebWaitForPlayersToJ
 				yield return Yielders.Get(0.3f);
 			}
 
-			var names = new string[] { "Welcome", "Hello", "How's it going" };
-			var text = names[Random.Range(0, names.Length)] + " " + nickname;
+			var greetings = new string[] { "Welcome", "Hello", "How's it going" };
+			var text = greetings[Random.Range(0, greetings.Length)] + " " + nickname;
 			yield return StartCoroutine(WtdTtsManager.Instance.SpeakAndWait(text));
 		}
 
@@ -337,7 +337,7 @@ public class LocalPlayWebWaitForPlayersToJoinUi : ILocalPlayWebWaitForPlayersToJ
 		_countingDownToPlay = true;
 		UpdateUi();
 
-		var time = 3f;
+		var time = WtdConstants.START_GAME_COUNTDOWN_TIME;
 		UpdateCountdown("" + Mathf.CeilToInt(time));
 
 		yield return WtdTtsManager.Instance.SpeakAndWait("Starting the game in");
