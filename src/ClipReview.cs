@@ -134,11 +134,11 @@ public class ClipReview : MonoBehaviour
 		PlayNextMovie();
 	}
 
-	private string GetFilename(string x)
+	private string GetFilename(string path)
 	{
 		// Keeps the text after the last separator. With no separator, LastIndexOf gives -1 and the
 		// whole string is returned.
-		return x.Substring(x.LastIndexOf(Path.DirectorySeparatorChar) + 1);
+		return path.Substring(path.LastIndexOf(Path.DirectorySeparatorChar) + 1);
 	}
 
 	private void BadButtonClicked()

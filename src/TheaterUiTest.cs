@@ -50,11 +50,11 @@ public class TheaterUiTest : MonoBehaviour
         while (elapsed <= time)
         {
             elapsed += Time.deltaTime;
-            float a = Mathf.Lerp(1f, 0f, elapsed / time);
+            float alpha = Mathf.Lerp(1f, 0f, elapsed / time);
             for (int i = 0; i < _logoGraphics.Length; i++)
             {
                 Color color = _logoGraphics[i].color;
-                color.a = a;
+                color.a = alpha;
                 _logoGraphics[i].color = color;
             }
 
