@@ -51,7 +51,7 @@ public class AudioMixerVolumeTest : MonoBehaviour
             iVolume /= DEFAULT_VOLUME_PERCENT;
             // Quarter-circle curve: 0 maps to -80 dB, 1 maps to 0 dB, and the curve rises steeply
             // at low volumes.
-            float lerp = (float)System.Math.Sqrt((float)(1 - (((iVolume - 1) * (iVolume - 1)))));
+            float lerp = (float)System.Math.Sqrt(1 - (((iVolume - 1) * (iVolume - 1))));
             dB = Mathf.Lerp(MIN_DB, MAX_DB, lerp);
         }
 

@@ -69,7 +69,7 @@ public class AudioRecordTest : MonoBehaviourPunCallbacks
 
         // RpcTarget.All includes the sender, so the sending client also receives and decodes its
         // own audio.
-        photonView.RPC(nameof(ReceivedAudio), RpcTarget.All, (object) audioData);
+        photonView.RPC(nameof(ReceivedAudio), RpcTarget.All, audioData);
 
         yield return null;
     }
