@@ -13,7 +13,6 @@ public class TestTwitchDisconnect : MonoBehaviour
 
     public void OnClick()
     {
-        var text = _input.text;
-        Singleton<TwitchManager>.Instance.SendMessage(text);
+        Singleton<TwitchManager>.Instance.SendMessage(_input.text);
     }
 }
