@@ -144,9 +144,9 @@ public class LocalPlayWebWaitForPlayersToJoinUi : ILocalPlayWebWaitForPlayersToJ
 		UpdateUi();
 	}
 
-	public override void PlayerLeftRoom(Photon.Realtime.Player otherPlayer)
+	public override void PlayerLeftRoom(Photon.Realtime.Player player)
 	{
-		var playerId = otherPlayer.GetInternalPlayerID();
+		var playerId = player.GetInternalPlayerID();
 		if (_playersMap.ContainsKey(playerId))
 		{
 			_playersMap.Remove(playerId);
