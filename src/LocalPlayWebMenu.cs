@@ -118,7 +118,7 @@ public class LocalPlayWebMenu : Singleton<LocalPlayWebMenu> {
 
 		ReturnedToMenuFromGame();
 
-		PhotonNetwork.GameVersion = "v0.1_local_play";
+		PhotonNetwork.GameVersion = WtdConstants.GAME_VERSION;
 
 		PhotonNetwork.LocalPlayer.SetIsLocalPlayServer();
 

@@ -103,7 +103,7 @@ public class LocalPlayWebWaitForPlayersToJoinProjectorUi : ILocalPlayWebWaitForP
     private void ConnectToPhoton() {
         AppSettings serverSettings = new AppSettings {
             AppIdRealtime = "YOUR_PHOTON_APP_ID",
-            AppVersion = "v0.1_local_play",
+            AppVersion = WtdConstants.GAME_VERSION,
             FixedRegion = "us",
             Protocol = ConnectionProtocol.Udp,
         };

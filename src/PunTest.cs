@@ -32,7 +32,7 @@ public class PunTest : MonoBehaviourPunCallbacks
         _isConnecting = PhotonNetwork.ConnectUsingSettings(new AppSettings
         {
             AppIdRealtime = "YOUR_PHOTON_APP_ID",
-            AppVersion = "v0.1_local_play",
+            AppVersion = WtdConstants.GAME_VERSION,
             FixedRegion = "us"
         });
     }
@@ -83,7 +83,7 @@ public class PunTest : MonoBehaviourPunCallbacks
 
         Hashtable properties = new Hashtable
         {
-            { "min_players", 3 },
+            { "min_players", WtdConstants.MIN_PLAYERS },
             { "client_can_manage", SaveDataManager.Instance.GetGameSettings().allowClientManagement }
         };
         PhotonNetwork.CurrentRoom.SetCustomProperties(properties, null);
