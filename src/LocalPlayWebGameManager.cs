@@ -944,7 +944,7 @@ public partial class LocalPlayWebGameManager : PunCallbackSingleton<LocalPlayWeb
         // validate login - request current user
         var header = new System.Collections.Hashtable();
         header.Add("Authorization", $"Bearer {accessToken}");
-        header.Add("Client-Id", "YOUR_TWITCH_CLIENT_ID");
+        header.Add("Client-Id", WtdConstants.TWITCH_CLIENT_ID);
         var www = new WWW("https://api.twitch.tv/helix/users/", null, header);
 
         yield return www;

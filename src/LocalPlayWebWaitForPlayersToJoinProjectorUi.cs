@@ -207,7 +207,7 @@ public class LocalPlayWebWaitForPlayersToJoinProjectorUi : ILocalPlayWebWaitForP
         ExitGames.Client.Photon.Hashtable options = new ExitGames.Client.Photon.Hashtable();
         options.Add("min_players", WtdConstants.MIN_PLAYERS);
         options.Add("client_can_manage", SaveDataManager.Instance.GetGameSettings().allowClientManagement);
-        options.Add("js_version", "3");
+        options.Add("js_version", WtdConstants.JAVASCRIPT_VERSION);
         options.Add("inline_sfx", AudioManager.Instance.GetInlineSfxForFrontEnd());
         options.Add("requires_twitch", SaveDataManager.Instance.GetGameSettings().requireTwitchLogin);
         options.Add("unity_version", Application.version);

@@ -278,7 +278,7 @@ public class TwitchManager : Singleton<TwitchManager>
         
         Hashtable headers = new Hashtable();
         headers.Add("Authorization", "Bearer " + token.ToLower());
-        headers.Add("Client-Id", "YOUR_TWITCH_CLIENT_ID");
+        headers.Add("Client-Id", WtdConstants.TWITCH_CLIENT_ID);
         WWW www = new WWW("https://api.twitch.tv/helix/users/", null, headers);
         yield return www;
 
@@ -304,7 +304,7 @@ public class TwitchManager : Singleton<TwitchManager>
     {
         Hashtable headers = new Hashtable();
         headers.Add("Authorization", "Bearer " + _initTwitchConnectData.TwitchConnectConfig.UserToken);
-        headers.Add("Client-Id", "YOUR_TWITCH_CLIENT_ID");
+        headers.Add("Client-Id", WtdConstants.TWITCH_CLIENT_ID);
         WWW www = new WWW("https://api.twitch.tv/helix/users/?login=" + Uri.EscapeDataString(channelName), null, headers);
         yield return www;
 
@@ -331,7 +331,7 @@ public class TwitchManager : Singleton<TwitchManager>
         uwr.downloadHandler = new DownloadHandlerBuffer();
         uwr.SetRequestHeader("Content-Type", "application/json");
         uwr.SetRequestHeader("Authorization", "Bearer " + _initTwitchConnectData.TwitchConnectConfig.UserToken);
-        uwr.SetRequestHeader("Client-Id", "YOUR_TWITCH_CLIENT_ID");
+        uwr.SetRequestHeader("Client-Id", WtdConstants.TWITCH_CLIENT_ID);
         
         yield return uwr.SendWebRequest();
     }
